@@ -1,0 +1,30 @@
+namespace MIVENIX
+{
+    /// <summary>
+    /// Time-outs in milliseconds. Serial links get longer limits than IP, e.g. 5000 against 2000
+    /// for a receive.
+    /// </summary>
+    public static class TouchPanelTimeOut_ms
+    {
+        public const int test_connexion = 1500;
+        public const int receive = 2000;
+        public const int receive_serial = 5000;
+        public const int send_serial = 3000;
+        public const int receive_ack_IP = 1000;
+        public const int receive_ack_serial = 2000;
+        public const int receive_OnePhoto = 10000;
+        public const int receive_OnePhoto_serial = 120000;
+        public const int receive_MAJ = 120000;
+        public const int receive_listIndividu_tcp = 120000; // timeout for socket...
+        public const int receive_command_getReponse = 2000;
+        public const int receive_command_getReponse_listIndividu = 60000;
+        /// <summary>
+        /// checkAccesMinValue is a lower bound, 4000 ms, for the check-access wait.
+        /// </summary>
+        public const int checkAcces = 10000;
+        public const int checkAccesMinValue = 4000;
+
+        public const int getConfigTimeOut = 4000;
+        public const int shortDatabaseRequete = 4000; // correspond a maxbytes du touchpanel...
+    }
+}

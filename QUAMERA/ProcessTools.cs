@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 
 namespace QUAMERA
 {
@@ -21,6 +23,60 @@ namespace QUAMERA
                 Console.WriteLine("CreateProcess " + file + " : " + e.Message);
                 return false;
             }
+        }
+
+        /// <summary>true si un processus de ce nom (sans .exe, casse ignorée) tourne.</summary>
+        public static bool processIsRunning(string name)
+        {
+            return getProcesses(name).Count > 0;
+        }
+
+        /// <summary>Arrête tous les processus de ce nom (sans .exe, casse ignorée).</summary>
+        public static void KillProcess(string name)
+        {
+            foreach (Process p in getProcesses(name))
+            {
+                try
+                {
+                    p.Kill();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("KillProcess " + name + " : " + e.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Processus de ce nom, hors le processus courant. Sous Mono un programme .NET est vu des autres
+        /// sous le nom "mono-sgen" : on lit alors sa ligne de commande (/proc/PID/cmdline) pour y trouver NOM.exe.
+        /// </summary>
+        static List<Process> getProcesses(string name)
+        {
+            name = Path.GetFileNameWithoutExtension(name).ToLower();
+            int current = Process.GetCurrentProcess().Id;
+            List<Process> list = new List<Process>();
+            foreach (Process p in Process.GetProcesses())
+            {
+                try
+                {
+                    if (p.Id == current) continue;
+                    bool same = p.ProcessName.ToLower() == name;
+                    string cmdline = "/proc/" + p.Id + "/cmdline";
+                    if (!same && p.ProcessName.ToLower().StartsWith("mono") && File.Exists(cmdline))
+                    {
+                        foreach (string arg in File.ReadAllText(cmdline).Split('\0'))
+                        {
+                            if (arg.ToLower().EndsWith(".exe") && Path.GetFileNameWithoutExtension(arg).ToLower() == name) same = true;
+                        }
+                    }
+                    if (same) list.Add(p);
+                }
+                catch
+                {
+                }
+            }
+            return list;
         }
     }
 }

@@ -586,6 +586,7 @@ namespace MIVENIX {
 				// The account counts as a flat rate unless the regime has a canteen tariff marked
 				// ticket, with FORFAIT_TICKET 2.
 				individu.isForfait = !isTicket(individu.ID);
+				ret.isForfait = individu.isForfait;
 				ret.soldeServices = new SoldeService[2];
 				SoldeService ss = new SoldeService();
 				ss.solde = PM.PMTicket.getSolde();
@@ -708,16 +709,14 @@ namespace MIVENIX {
             DataTable dt = getDataConnection().Select(sql);
             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.BAD_HEURE_OCS);
 
-            // DayOfWeek.ToString() gives English day names, so this filter depends on the ACCES
-            // table having day columns with those names set to 1.
-            DataRow[] rows = dt.Select(_jourHeure.DayOfWeek.ToString() + "= 1 ");
+            // The ACCES day columns have French names (LUNDI..DIMANCHE), set to 1 on open days.
+            DataRow[] rows = dt.Select(QUAMERADateTime.DayOfWeekToFrenchString(_jourHeure) + "= 1 ");
             if (rows.Length == 0) throw new AccesException(codeAcces.BAD_JOUR_OCS);
 
 
             if (lecteurID != 0) {
-                // Without parentheses, AND binds tighter than OR. Any row whose reader matches is
-                // kept whatever its day, and rows with no reader are kept only on the right day.
-                rows = dt.Select(_jourHeure.DayOfWeek.ToString() + "= 1  and lecteur is null or lecteur = " + lecteurID.ToString());
+                // Rows of the right day, with no reader or with this reader.
+                rows = dt.Select(QUAMERADateTime.DayOfWeekToFrenchString(_jourHeure) + "= 1  and (lecteur is null or lecteur = " + lecteurID.ToString() + ")");
                 if (rows.Length == 0) throw new AccesException(codeAcces.LECTEUR_INTERDIT);
             }
             prestation = new Prestation();
@@ -767,7 +766,7 @@ namespace MIVENIX {
             prestations.Clear();
 
             DataTable dt = getDataConnection().Select(GetPrestations_sql(true));
-            String condJour = _jourHeure.DayOfWeek.ToString() + "= 1 ";
+            String condJour = QUAMERADateTime.DayOfWeekToFrenchString(_jourHeure) + "= 1 ";
             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.BAD_HEURE_OCS);
             DataRow[] rows = dt.Select(condJour);
             if (rows.Length == 0) throw new AccesException(codeAcces.BAD_JOUR_OCS);
@@ -782,11 +781,10 @@ namespace MIVENIX {
                     throw new AccesException(codeAcces.LECTEUR_INTERDIT);
                 }
             }
-            // The query is run twice with the same filter, so a reader-specific row, when one
-            // exists, narrows the list to that reader.
+            // A reader-specific row, when one exists, narrows the list to that reader.
             if (rows.Length > 1 & lecteurID != 0) {
-                rows = dt.Select(condJour + " and LECTEUR = " + lecteurID.ToString());
-                if (rows.Length > 0) rows = dt.Select(condJour + " and LECTEUR = " + lecteurID.ToString());
+                DataRow[] rowsLecteur = dt.Select(condJour + " and LECTEUR = " + lecteurID.ToString());
+                if (rowsLecteur.Length > 0) rows = rowsLecteur;
             }
             // The left join to PRESTATION_LECTEUR can return the same prestation once per reader,
             // so duplicates are skipped and each id is kept once.
@@ -991,7 +989,7 @@ namespace MIVENIX {
                         , "") +
                          " and SUSPENSION.ID not in (select suspension from SUSPENSION_INACTIF where individu =" + individu.ID.ToString() + ")";
 
-            if ( (int)getDataConnection().SelectValue(sql) > 0) throw new AccesException(codeAcces.SUSPENDU_OCS);
+            if ( Convert.ToInt32(getDataConnection().SelectValue(sql)) > 0) throw new AccesException(codeAcces.SUSPENDU_OCS);
         }
 
         /// <summary>

@@ -294,10 +294,10 @@ namespace MIVENIX
         {
             try
             {
-                // ID 0 means not loaded. Any error, including a null MESSAGE, leaves message
+                // ID 0 means not loaded. Any error, including a null MESSAGES, leaves message
                 // unchanged.
                 if (ID != 0)
-                    message = dataConnection.SelectValue("select MESSAGE from INDIVIDU where ID=" + ID.ToString()).ToString();
+                    message = dataConnection.SelectValue("select MESSAGES from INDIVIDU where ID=" + ID.ToString()).ToString();
             }
             catch
             {

@@ -215,7 +215,7 @@ namespace MIVENIX
 
             List<Prestation> result = new List<Prestation>();
             DataTable t =
-                dataConnection.Select(" select distinct  p.ID as prestation , p.designation,  p.REMISE_PRINCIPE, p.service, p.NB_PLACE  from 	" +
+                dataConnection.Select(" select distinct  p.ID , p.designation,  p.REMISE_PRINCIPE, p.service, p.NB_PLACE  from 	" +
                                                     " PRESTATION p " +
                                                     " join acces a on a.regroupement = 1 " +
                                                     " and  a.valeur = p.id " +

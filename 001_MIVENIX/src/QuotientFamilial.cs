@@ -286,10 +286,12 @@ namespace MIVENIX
             string sql = "";
 
             if (useQuotientFamilialDateValidation)
-                sql = "select qfi.quotient as QUOTIENT_FAMILIAL, qf.montant_ticket, qf.montant " +
+                sql = "select qfi.quotient as qfi, qfi.quotient as QFID_TICKET, qf.montant_ticket as qfimontant_ticket, qf.montant as qfimontant, " +
+                    " qf.montant_ticket as qftMONTANT_TICKET, qf.montant as qffMONTANT " +
                     " from QUOTIENT_FAMILIAL_INDIVIDU qfi " +
                     " join individu i on i.id = qfi.individu " +
-                    " join QUOTIENT_FAMILIAL qf on qf.id = qfi.QUOTIENT ";
+                    " join QUOTIENT_FAMILIAL qf on qf.id = qfi.QUOTIENT and qf.annee = (select anneecourante from parametres_generaux) " +
+                    " where i.id = " + _individu.ToString();
             else
             {
                 // In OGIL mode INDIVIDU.QUOTIENT_FAMILIAL is first aligned with the forfait

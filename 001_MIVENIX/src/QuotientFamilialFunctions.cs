@@ -12,7 +12,7 @@ namespace MIVENIX
         /// </summary>
         /// <param name="individu">individu à tester</param> 
         /// <returns>l'individu   a un tarif avec utiliser le quotient </returns>
-        public static bool individusHasTarifQuotient(int individu, MIVENIX.DataConnectionMIVENIX v_dataConnection)
+        public static bool individusHasTarifQuotient(int individu, DataConnectionMIVENIX v_dataConnection)
         {
             // True when the individual's regime has a tariff for ANNEECOURANTE with
             // USE_QUOTIENT_FAMILIAL = 1. Several matching tariffs still give true.

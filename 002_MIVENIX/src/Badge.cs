@@ -44,7 +44,18 @@ namespace MIVENIX
         FB_AccesContinue,   // =10
         FB_Configuration,   // =11
         FB_Passagemanuel,   // =12
-        FB_End
+        FB_End,
+        // Fonctions sans équivalent ci-dessus : valeurs nouvelles
+        ReloadTable,
+        Montrer,
+        Cloturer,
+        // Autres noms employés par 001_MIVENIX : même valeur
+        Inconnue = FB_Inconnue,
+        ForcerRefus = FB_ForcerRefus,
+        CONTROLE_ACCES = FB_CleControleAcces,
+        CONTROLE_DROIT = FB_CleControleDebit,
+        CONTROLE_RESA_OBLI = FB_CleControleReservation,
+        Ouvrir = FB_EssaiOuverture
     }
 
     /// <summary>
@@ -57,7 +68,14 @@ namespace MIVENIX
         BadgeJetable,       // = 1
         BadgeTechnique,     // = 2
         BadgeOubli,         // = 3
-        NoBadge
+        NoBadge,
+        // Autres noms employés par 001_MIVENIX : même valeur
+        Individu = BadgeClient,
+        PERSONNEL = BadgeClient,
+        Jetable = BadgeJetable,
+        Control = BadgeTechnique,
+        INSTALLATION = BadgeTechnique,
+        OubliTicket = BadgeOubli
     }
 
     public struct BadgeNumSite

@@ -13,7 +13,10 @@ namespace MIVENIX
         Non_init,       // = 0
         Non_Reponse,    // = 1
         Reponse_OK,     // = 2
-        Non_actif       //=3
+        Non_actif,       //=3
+        // Noms employés par Periph (CompteurQUAMERA)
+        online = Reponse_OK,
+        offline = Non_Reponse
     }
     #endregion
 
@@ -98,7 +101,62 @@ namespace MIVENIX
         /// Default for a reservation that has not been processed; ResaInfos.ToString reports it as
         /// a request recorded.
         /// </summary>
-        NotDefined
+        NotDefined,
+        // Codes sans équivalent ci-dessus : valeurs nouvelles
+        DERNIER_FORCE_NON,
+        BADGEOUBLI_QUOTA_ATTEINT,
+        DROIT_EXPIRE_OCS,
+        individuSansRegime,
+        forcer,
+        // Autres noms employés par 001_MIVENIX et 003_OCSSynchro : même valeur que le code correspondant
+        PAS_D_ERREUR = Passage_Autorise,
+        OK = Passage_Autorise,
+        DEBUT = Non_traiter,
+        enregistrer = NotDefined, // demande de réservation pas encore traitée
+        BAD_JOUR_OCS = Mauvais_Jour,
+        BAD_HEURE_OCS = Mauvaise_Heure,
+        SUSPENDU_OCS = Individu_Suspendu,
+        LECTEUR_INTERDIT = Mauvais_Lecteur,
+        RESA_OBLIGATOIRE = Resa_Obligatoire,
+        MULTI_PRESTATIONS_POSSIBLES = PrestationsMultiple,
+        repasNonDetermine = PrestationsMultiple,
+        INTERDIT_CALENDRIER = CalendrierNoAcces,
+        N_PASSAGE_SEMAINE_ATTEINT = Quota_Semaine,
+        repasSemaine = Quota_Semaine,
+        N_PASSAGE_ATTEINT = Deja_Passe,
+        ALREADY_PASSED = Deja_Passe,
+        PAS_DE_TARIF = Tarif_Indisponible,
+        tarifNotFound = Tarif_Indisponible,
+        ENREG_PASSAGE = ErreurCreatePassage,
+        BAD_SERVICE_OCS = Service_inconnu,
+        DEBITEUR_OCS = Droits_Epuises,
+        AUCUN_RESA = Resa_Fermee, // hors période de réservation : le lecteur passe à service_hors_resa
+        resaHorsPeriode = Resa_Fermee,
+        resaPrest = DateResaDepassee,
+        TIMEOUT_RESA = DateResaDepassee,
+        resaAlready = Deja_Reserve,
+        LIMITE_RESAS_PRESTATION = Resa_max_Atteind,
+        resaAlreadyMultiple = Resa_max_Atteind,
+        BADGE_VIRTUEL_DESACTIVE = BJ_Inactif,
+        BADGE_UNKNOWN = Badge_Inconnu,
+        BADGE_NOT_FOUND = Badge_Inconnu,
+        BADGE_INCONUS = Badge_Inconnu,
+        INDIVIDU_INCONNU = Badge_Inconnu,
+        badgeInconnu = Badge_Inconnu,
+        BAD_BADGE_OCS = Badge_Invalide,
+        MAUVAIS_BADGE = Badge_Invalide,
+        NOT_USED_OCS = Badge_Inapplicable,
+        BADGE_DEJA_UTILISE = Badge_Usage,
+        BADGEOUBLI_BADGE_DEJA_UTILISE = NBadgeOubli,
+        BADGEOUBLI_BADPASS = PasseNonValide,
+        PAS_D_ACCES_OCS = Pas_acces,
+        rmPasDeDroitSurPhotocopie = Pas_acces,
+        PAS_DE_PRESTATION = PrestationInterdite,
+        AUCUN_DERNIER_FORCABLE = Pas_De_Passage,
+        ARGH_CONNEXION = DataBaseError,
+        ERR_INCONNUE = Erreur_inconnue,
+        TICKET_BADGEOUBLI = Print_codeBarre,
+        nbrMaxDejaPris = Quota_Prestation_jour
     }
     #endregion
 

@@ -20,7 +20,23 @@ namespace MIVENIX
         C_boisson,                  // =8   //              = 9,
         c_foyer,                    // =9   //              = 10,
         c_retard,                   // =10  //              = 11,
-        c_serviceEnd                // =11  //              = 8 
+        c_serviceEnd,               // =11  //              = 8 
+        CAFETERIA_2,                // =12 : sans équivalent ci-dessus
+        // Autres noms employés par 001_MIVENIX et 003_OCSSynchro : même valeur
+        MESSAGE_OCS = C_NoService,  // pas de service de repli
+        RESTAURATION = C_Restauration,
+        RESTAURANT = C_Restauration,
+        PASSAGE = C_Restauration,
+        restauration = C_Restauration,
+        resto = C_Restauration,
+        RESTAURATION_RESA = C_Reservation,
+        RESERVATION = C_Reservation,
+        PASSAGE_CG = C_Reservation,
+        ACCES_SERVICES = C_Acces,
+        ACCES = C_Acces,
+        Didac = C_Acces,            // seules ses prestations suivent ARCHIVAGE_PASSAGE
+        CAFETERIA = C_Cafeteria,
+        PHOTOCOPIE = C_Photocopie
     }
 
     public interface DataConnectedOCSInterface

@@ -1,0 +1,36 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using MIVENIX;
+
+namespace Tests
+{
+    /// <summary>Base neuve par classe de test (les classes tournent en parallèle) : database/create_db.sh, puis connexion ouverte.</summary>
+    public static class TestDatabase
+    {
+        public static string Root { get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestDatabase).Assembly.Location), "..")); } }
+
+        /// <summary>Crée /var/lib/firebird/3.0/data/ocs_test_NOM.fdb depuis schema.sql, exécute le SQL donné, et rend une connexion ouverte.</summary>
+        public static DataConnectionOCS Create(string name, params string[] sql)
+        {
+            string path = "/var/lib/firebird/3.0/data/ocs_test_" + name + ".fdb";
+            ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "database", "create_db.sh") + "\" " + path);
+            psi.UseShellExecute = false;
+            psi.RedirectStandardError = true;
+            psi.RedirectStandardOutput = true;
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardOutput.ReadToEnd();
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception("create_db.sh : " + err);
+            }
+            DatabaseConnectionParams prm = DataConnectionOCS.getBaseParams();
+            prm.database = path;
+            DataConnectionOCS c = new DataConnectionOCS(prm);
+            c.Connect();
+            foreach (string s in sql) c.Exec(s);
+            return c;
+        }
+    }
+}

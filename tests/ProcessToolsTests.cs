@@ -6,7 +6,13 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>Les tests qui parcourent la liste des processus ne tournent pas en même temps que les autres
+    /// (un processus qui se termine pendant le parcours fait échouer la lecture de son nom).</summary>
+    [CollectionDefinition("Processus", DisableParallelization = true)]
+    public class ProcessusCollection { }
+
     /// <summary>StartProcessNet (004) et StopProcessNet (005), lancés sous mono comme OCSSynchro les lance.</summary>
+    [Collection("Processus")]
     public class ProcessToolsTests
     {
         public static string Out(string file) { return Path.Combine(Path.GetDirectoryName(typeof(ProcessToolsTests).Assembly.Location), file); }

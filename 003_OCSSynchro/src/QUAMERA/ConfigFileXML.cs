@@ -108,7 +108,7 @@ namespace QUAMERA
             string pathDll = "";
             // on enregistre dans le dossier courant
             if ((pathDll == null) || ((pathDll == "")))
-                pathDll =System.IO.Directory.GetCurrentDirectory() + "\\config.xml";
+                pathDll =System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "config.xml");
 
             _XMLFileName = pathDll;
             System.Xml.Serialization.XmlSerializer mySerializer =
@@ -134,7 +134,7 @@ namespace QUAMERA
                 {
                     if (System.IO.File.Exists(ConfigFileXML.XMLFileName))
                     {
-                        string destDir =System.IO.Path.GetDirectoryName( ConfigFileXML.XMLFileName) + "\\save.config";
+                        string destDir =System.IO.Path.Combine(System.IO.Path.GetDirectoryName( ConfigFileXML.XMLFileName), "save.config");
                         // on cree le dossier a save.config s'il n'existe pas
                         if (!System.IO.Directory.Exists(destDir))
                         {
@@ -142,7 +142,7 @@ namespace QUAMERA
                         }
                         System.IO.File.Copy(
                             ConfigFileXML.XMLFileName,
-                            destDir + "\\config." +System.DateTime.Now.ToString("dd.MM.yy_HH.mm") +".xml");
+                            System.IO.Path.Combine(destDir, "config." +System.DateTime.Now.ToString("dd.MM.yy_HH.mm") +".xml"));
 
                     }
                     // Also true when there is no file to copy.

@@ -95,11 +95,16 @@ namespace MIVENIX
 
         #region transactions
 
+        /// <summary>
+        /// Une transaction déjà ouverte est gardée (Firebird n'en permet qu'une par connexion ;
+        /// CheckBadgeForcerRefus rappelle CheckBadge dans la sienne) : le premier Commit/Rollback la termine.
+        /// </summary>
         public void StartTransaction()
         {
             lock (_lock)
             {
                 Connect();
+                if (_transaction != null) return;
                 _transaction = _connection.BeginTransaction();
             }
         }

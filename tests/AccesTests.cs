@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using MIVENIX;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Base "acces" : un régime tarifé (3,50 en prépaiement), un repas toute la journée, des lecteurs de self 1 à 4,
+    /// des individus (un par test) avec chacun un porte-monnaie de 20,00.
+    /// </summary>
+    public class AccesBase
+    {
+        public readonly DataConnectionOCS c;
+
+        static string individu(int id, string nom, string badge, int statut, int regime, int division)
+        {
+            return "INSERT INTO INDIVIDU (ID, NOM, PRENOM, BADGE, STATUT, REGIME, DIVISION) VALUES (" + id + ", '" + nom + "', 'A', "
+                + badge + ", " + statut + ", " + regime + ", " + division + ")";
+        }
+        static string porteMonnaie(int individu)
+        {
+            return "INSERT INTO PORTE_MONNAIE (ID, INDIVIDU, SERVICE, SOUS_SERVICE, TRIMESTRE, ANNEE, PREPAIEMENT, PAYE) VALUES ("
+                + (100 + individu) + ", " + individu + ", 1, 2, 1, 2026, 1, 20.00)";
+        }
+
+        public AccesBase()
+        {
+            List<string> sql = new List<string> {
+                "INSERT INTO REGIME (ID, NPASSAGERESTO) VALUES (1, 1)",
+                "INSERT INTO REGIME (ID, NPASSAGERESTO) VALUES (2, 1)",
+                "INSERT INTO DIVISION (ID, DESIGNATION) VALUES (1, '6A')",
+                "INSERT INTO DIVISION (ID, DESIGNATION) VALUES (2, 'TEMPO 1')",
+                individu(10, "MARTIN", "12345", 1, 1, 1),
+                individu(11, "SANSTARIF", "22222", 1, 2, 1),
+                individu(12, "COMMENSAL", "33333", 2, 1, 1),
+                individu(13, "SANSBADGE", "null", 1, 1, 1),
+                individu(14, "TEMPO", "44444", 1, 1, 2),
+                individu(15, "DUPONT", "55555", 1, 1, 1),
+                individu(16, "LEROY", "66666", 1, 1, 1),
+                individu(17, "PETIT", "77777", 1, 1, 1),
+                "INSERT INTO REPAS (ID, DESIGNATION, HEURE_DEBUT, HEURE_FIN) VALUES (2, 'Midi', '1899-12-30 00:00:00', '1899-12-30 23:59:59')",
+                "INSERT INTO PRESTATION (ID, DESIGNATION, SERVICE, REMISE_PRINCIPE, ARCHIVAGE_PASSAGE) VALUES (1, 'Repas midi', 1, 0, 1)",
+                "INSERT INTO ACCES (ID, PRESTATION, REGROUPEMENT, VALEUR, TYPE_ACCES, LUNDI, MARDI, MERCREDI, JEUDI, VENDREDI, SAMEDI, DIMANCHE) VALUES (1, 1, 1, 1, 2, 1, 1, 1, 1, 1, 1, 1)",
+                "INSERT INTO HEURE_ACCES (ACCES, HEURE_DEBUT, HEURE_FIN) VALUES (1, '1899-12-30 00:00:00', '1899-12-30 23:59:59')",
+                "INSERT INTO ACCES (ID, PRESTATION, REGROUPEMENT, VALEUR, TYPE_ACCES, LUNDI, MARDI, MERCREDI, JEUDI, VENDREDI, SAMEDI, DIMANCHE) VALUES (2, 1, 3, 1, 2, 1, 1, 1, 1, 1, 1, 1)",
+                "CREATE TABLE PHOTO (INDIVIDU INTEGER, DATE_PHOTO TIMESTAMP, PHOTO BLOB SUB_TYPE 0)", // base des photos (ici la même)
+                "INSERT INTO PHOTO (INDIVIDU, DATE_PHOTO, PHOTO) VALUES (10, '2026-09-01', x'FFD8FF')",
+                "INSERT INTO TARIF (ID, REGIME, PRESTATION, ANNEE, TARIF1, TARIF2, TARIF3, FORFAIT_TICKET, PREPAIEMENT) VALUES (1, 1, 1, 2026, 3.50, 3.50, 3.50, 2, 1)",
+            };
+            for (int l = 1; l <= 4; l++) sql.Add("INSERT INTO LECTEUR (ID, DESIGNATION, SERVICE, REPAS) VALUES (" + l + ", 'Self " + l + "', 1, 2)");
+            foreach (int i in new[] { 10, 11, 15, 16, 17 }) sql.Add(porteMonnaie(i));
+            c = TestDatabase.Create("acces", sql.ToArray());
+        }
+    }
+
+    public class AccesTests : IClassFixture<AccesBase>
+    {
+        readonly DataConnectionOCS c;
+        readonly CheckAccesModule module;
+
+        public AccesTests(AccesBase b)
+        {
+            c = b.c;
+            module = new CheckAccesModule(c);
+        }
+
+        CheckAccesInfos passer(string badge, int lecteur)
+        {
+            SendCheckAccesInfo s = new SendCheckAccesInfo();
+            s.readerId = lecteur;
+            s.badge = badge;
+            return module.checkAcces(s);
+        }
+
+        int passages(string where)
+        {
+            return c.SelectInt("select count(*) from PASSAGE where " + where);
+        }
+
+        [Fact]
+        public void CheckAcces_accepte_debite_puis_refuse_avec_son_code()
+        {
+            CheckAccesInfos r = passer("12345", 1);
+            Assert.Equal(codeAcces.Passage_Autorise, r.codeRetour);
+            Assert.Equal("MARTIN A", r.individu.NomPrenom);
+            Assert.Equal(3.50m, r.montantPassage);
+            Assert.Equal(16.50m, r.soldeService);
+            Assert.Equal(1, passages("INDIVIDU = 10 and REFUS = 0 and MONTANT = 3.50 and LECTEUR = 1 and PRESTATION = 1 and BADGE = 12345"));
+
+            // Refus : déjà passé (enregistré, sans débit), badge inconnu, régime sans tarif, lecteur inconnu.
+            Assert.Equal(codeAcces.Deja_Passe, passer("12345", 1).codeRetour);
+            Assert.Equal(1, passages("INDIVIDU = 10 and REFUS = " + (int)codeAcces.Deja_Passe + " and MONTANT = 0"));
+            Assert.Equal(codeAcces.Badge_Inconnu, passer("99999", 1).codeRetour);
+            Assert.Equal(codeAcces.individuSansRegime, passer("22222", 1).codeRetour);
+            Assert.Equal(codeAcces.Lecteur_inconnu, passer("12345", 9).codeRetour);
+            // Badge inconnu et lecteur inconnu ne laissent pas de passage ; les autres refus sont enregistrés.
+            Assert.Equal(0, passages("BADGE = 99999 or LECTEUR = 9"));
+            Assert.Equal(1, passages("BADGE = 22222 and INDIVIDU is null and REFUS = " + (int)codeAcces.individuSansRegime));
+        }
+
+        [Fact]
+        public void SavePassageDone_enregistre_le_passage_fait_sans_controle()
+        {
+            PassageInfos p = new PassageInfos();
+            p.userID = 15;
+            p.readerID = 2;
+            p.count = 1;
+            CheckAccesInfos r = module.savePassageDone(p);
+            Assert.Equal(codeAcces.Passage_Autorise, r.codeRetour);
+            // Un passage fait est enregistré même au-delà du nombre de passages permis.
+            Assert.Equal(codeAcces.Passage_Autorise, module.savePassageDone(p, true));
+            Assert.Equal(2, passages("INDIVIDU = 15 and LECTEUR = 2 and REFUS = 0 and MONTANT = 3.50"));
+        }
+
+        [Fact]
+        public void ForcerRefus_force_le_dernier_refus_du_lecteur()
+        {
+            Assert.Equal(codeAcces.Pas_De_Passage, module.forcerRefus(16, 3).codeRetour);
+            passer("66666", 3);
+            Assert.Equal(codeAcces.Deja_Passe, passer("66666", 3).codeRetour);
+            long refus = c.SelectInt64("select ID from PASSAGE where INDIVIDU = 16 and REFUS > 0");
+
+            CheckAccesInfos r = module.forcerRefus(16, 3);
+            Assert.True(r.codeRetour == codeAcces.Passage_Autorise, r.message);
+            long force = c.SelectInt64("select ID from PASSAGE where INDIVIDU = 16 and FORCED = 1 and REFUS = 0 and MONTANT = 3.50 and PASSAGE = " + refus);
+            Assert.NotEqual(0, force);
+            Assert.Equal(force, c.SelectInt64("select PASSAGE from PASSAGE where ID = " + refus));
+            // Le refus forcé n'est plus forçable.
+            Assert.Equal(codeAcces.Pas_De_Passage, module.forcerRefus(16, 3).codeRetour);
+        }
+
+        [Fact]
+        public void Comptages_du_lecteur_et_compteurs_avec_OnCountChange()
+        {
+            CountPassage avant = module.getCountPassage(4);
+            Assert.Equal(0, avant.countPassageOnReader);
+            Assert.Equal("Midi", avant.repasDes);
+            CheckAccesInfos r = passer("77777", 4);
+            Assert.Equal(1, r.countPassageOnReader);
+            passer("77777", 4); // refusé : non compté
+            CountPassage apres = module.getCountPassage(4);
+            Assert.Equal(1, apres.countPassageOnReader);
+            Assert.Equal(avant.countPassageOnService + 1, apres.countPassageOnService);
+
+            CompteurConfig lecteur4 = new CompteurConfig { id = 1, designation = "Self 4", service = 1, virtuel = true };
+            lecteur4.setLecteurs("4");
+            CompteurConfig autrePrestation = new CompteurConfig { id = 2, designation = "Autre", service = 1, virtuel = true, lecteurs = "4", prestation = 2 };
+            CompteurManager m = new CompteurManager(c, new List<CompteurQUAMERA> { new CompteurQUAMERA(lecteur4), new CompteurQUAMERA(autrePrestation) });
+            Dictionary<int, int> vus = new Dictionary<int, int>();
+            ManualResetEvent recu = new ManualResetEvent(false);
+            m.OnCountChange += (s, e) => { lock (vus) { vus[e.compteurId] = e.count; if (vus.Count == 2) recu.Set(); } };
+            m.start();
+            try
+            {
+                Assert.True(recu.WaitOne(5000));
+            }
+            finally { m.stop(); }
+            Assert.Equal(1, vus[1]);
+            Assert.Equal(0, vus[2]);
+            Assert.Equal(1, m.compteurList[0].currentCount);
+
+            vus.Clear();
+            m.checkCountForce();
+            Assert.Equal(2, vus.Count);
+        }
+
+        [Fact]
+        public void Photo_et_liste_des_individus_pour_les_lecteurs()
+        {
+            CheckAccesModule avecPhotos = new CheckAccesModule(new DataConnectionOCSAndPhoto(c));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, avecPhotos.getPhoto(10));
+            Assert.Null(avecPhotos.getPhoto(15));
+
+            ListIndividuInfo l = module.getListIndividus(false, null);
+            List<int> ids = l.individus.ConvertAll(i => i.ID);
+            // Sans TOUCHPANEL_PARAMS : ni commensaux, ni individus sans badge, ni divisions TEMPO.
+            Assert.Equal(new List<int> { 15, 16, 10, 17, 11 }, ids);
+            Assert.Equal(8, IndivInfo.LoadListIndiv(c).Length);
+        }
+    }
+}

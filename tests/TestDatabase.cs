@@ -2,6 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using MIVENIX;
+using Xunit;
+
+// La bibliothèque garde des paramètres en statiques (paramètres généraux, trimestre, pré-encaissements) :
+// les classes de test, chacune sur sa base, tournent l'une après l'autre.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {

@@ -57,7 +57,7 @@ namespace Tests
 
         public void Dispose()
         {
-            try { if (!process.HasExited) process.Kill(); } catch { }
+            try { if (!process.HasExited) process.Kill(); process.WaitForExit(2000); Directory.Delete(DataDir, true); } catch { }
         }
     }
 }

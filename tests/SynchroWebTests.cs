@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+using FirebirdSql.Data.FirebirdClient;
+using MIVENIX;
+using OCSSynchro;
+using QUAMERA;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// La base par défaut (out/PelmenoCSv2.ini) recréée une fois pour la classe : établissement 1 (ID WEB 1),
+    /// prestation MIDI réservable (ticket 3,50 débité à la réservation), élèves 1 à 3 (3 a un login).
+    /// </summary>
+    public class SynchroWebDb : IDisposable
+    {
+        public static readonly DateTime J = DateTime.Today;
+        public static string Jour(int n) { return QUAMERAFirebird.ToSQLJour(J.AddDays(n)); }
+        public readonly DataConnectionOCS C;
+
+        public SynchroWebDb()
+        {
+            FbConnection.ClearAllPools();
+            ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(TestDatabase.Root, "database", "create_db.sh") + "\"");
+            psi.UseShellExecute = false;
+            psi.RedirectStandardError = true;
+            psi.RedirectStandardOutput = true;
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardOutput.ReadToEnd();
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception("create_db.sh : " + err);
+            }
+            C = new DataConnectionOCS();
+            List<string> sql = new List<string> {
+                "update PARAM_RESA set N_JOURS_APRES = 14",
+                "insert into REGIME (ID,RESA_MULTIPLE,NPASSAGERESTO) values (1,0,1)",
+                "insert into PRESTATION (ID,DESIGNATION,SERVICE,NB_RESERVATION) values (10,'MIDI',1,1)",
+                "insert into REPAS (ID,DESIGNATION,HEURE_DEBUT,HEURE_FIN,RESA_POSSIBLE) values (2,'Midi','1899-12-30 11:00','1899-12-30 14:00',1)",
+                "insert into ACCES (ID,PRESTATION,REGROUPEMENT,VALEUR) values (1,10,1,10)",
+                "insert into HEURE_ACCES (ACCES,HEURE_DEBUT,HEURE_FIN) values (1,'1899-12-30 11:30','1899-12-30 13:30')",
+                "insert into ACCES (ID,PRESTATION,REGROUPEMENT,VALEUR,TYPE_ACCES,LUNDI,MARDI,MERCREDI,JEUDI,VENDREDI,SAMEDI,DIMANCHE) values (2,10,3,1,2,1,1,1,1,1,1,1)",
+                "insert into TARIF (ID,REGIME,PRESTATION,ANNEE,TARIF1,FORFAIT_TICKET,PREPAIEMENT,DEBIT_RESA) values (1,1,10,2026,3.50,2,1,1)",
+                "insert into INDIVIDU (ID,NOM,PRENOM,REGIME) values (1,'N1','P1',1)",
+                "insert into INDIVIDU (ID,NOM,PRENOM,REGIME) values (2,'N2','P2',1)",
+                "insert into INDIVIDU (ID,NOM,PRENOM,REGIME,SESSION,MOT_PASSE) values (3,'N3','P3',1,'login3','pass3')",
+                "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE) values (201,2,1,2,1,2026,1,1,100)",
+                // réservation existante de l'élève 2, que le portail annulera
+                "insert into PASSAGE (ID,INDIVIDU,PORTE_MONNAIE,JOUR,SERVICE,PRESTATION,IDREPAS,MONTANT,REFUS,FORCED,DATE_REPAS_RESA) values (9001,2,201,current_date,4,10,2,0,0,0," + Jour(3) + ")" };
+            for (int d = 1; d <= 7; d++)
+                sql.Add("insert into RESA_JOURS (DEBUT,FIN,JOUR_RESERVER) values (timestamp '1899-12-30 00:00' + " + (d - 1) + ", timestamp '1899-12-30 00:00' + " + d + "," + d + ")");
+            foreach (string s in sql) C.Exec(s);
+        }
+
+        public void Dispose()
+        {
+            C.Disconnect();
+            FbConnection.ClearAllPools();
+        }
+    }
+
+    /// <summary>Les échanges de SynchroManager avec le stand-in du portail, sur la base par défaut.</summary>
+    [Collection("OCSSynchro")]
+    public class SynchroWebTests : IClassFixture<SynchroWebDb>, IDisposable
+    {
+        /// <summary>Le manager tel qu'OCSSynchro le construit, avec sa connexion pour la fermer ensuite.</summary>
+        class WebManager : SynchroManager
+        {
+            public WebManager(bool etabInfos) : base(true, etabInfos) { }
+            public DataConnectionOCS Connexion { get { return dataLoader.getDataConnection(); } }
+        }
+
+        readonly DataConnectionOCS c;
+        readonly Portal portal = new Portal();
+        readonly List<WebManager> managers = new List<WebManager>();
+
+        public SynchroWebTests(SynchroWebDb db)
+        {
+            c = db.C;
+            c.Exec("update or insert into OCSWEB (IDOCS,IDWEB) values (1,1) matching (IDOCS)");
+            ConfigSynchro.createSingleton(false);
+            ConfigSynchro.config.urlWEBOCS = portal.Url;
+        }
+
+        public void Dispose()
+        {
+            foreach (WebManager m in managers) m.Connexion.Disconnect();
+            portal.Dispose();
+        }
+
+        /// <summary>Nouveau manager, l'établissement relu en base (il est gardé en statique par le programme).</summary>
+        WebManager New(bool etabInfos = false)
+        {
+            typeof(SynchroDataLoader).GetField("_etablissement", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            WebManager m = new WebManager(etabInfos);
+            managers.Add(m);
+            return m;
+        }
+
+        /// <summary>Lit le JSON du portail ; un chemin de clés (string) et d'indices (int).</summary>
+        static XElement Json(string json, params object[] path)
+        {
+            XElement e;
+            using (XmlDictionaryReader r = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max))
+                e = XElement.Load(r);
+            foreach (object k in path)
+                e = k is int ? e.Elements().ElementAt((int)k)
+                    : e.Elements().First(x => x.Name.LocalName == (string)k || (string)x.Attribute("item") == (string)k);
+            return e;
+        }
+
+        [Fact]
+        public void EtabID_nouveau_demande_au_portail_puis_ID_connu_verifie()
+        {
+            c.Exec("delete from OCSWEB");
+            Assert.Equal(1, New().getIDEtab());
+            Assert.Equal(1, c.SelectInt("select IDWEB from OCSWEB where IDOCS=1"));
+            Assert.Single(Json(portal.Store("etabs")).Elements());
+
+            Assert.True(New().etabIDExists());
+            // ID inconnu du portail : seulement signalé, ni remplacé ni renouvelé
+            c.Exec("update OCSWEB set IDWEB=7");
+            WebManager m = New();
+            Assert.False(m.etabIDExists());
+            Assert.Equal(7, m.getIDEtab());
+            Assert.Equal(7, c.SelectInt("select IDWEB from OCSWEB where IDOCS=1"));
+            Assert.Single(Json(portal.Store("etabs")).Elements());
+        }
+
+        [Fact]
+        public void EtabInfos_enregistrees_dans_OCSWEB_et_PelmenoParams_envoyes()
+        {
+            portal.Admin("/_set/etabInfos?etabID=1", "{\"display_reservation\":1,\"produit_actif\":1,\"cafeteria_actif\":1,\"display_absence\":0}");
+            New(true);
+            DataRow r = c.Select("select * from OCSWEB where IDOCS=1").Rows[0];
+            Assert.Equal(new object[] { 1, 1, 1, 0, 0 }, new[] { r["RESA"], r["PRODUIT"], r["CAFET"], r["ABSENCE"], r["ENCAISSEMENT"] });
+            Assert.Equal("1", SynchroDataLoader.etablissement.display_reservation);
+
+            XElement p = Json(portal.Store("PelmenoParams"), "1");
+            Assert.Equal("14", p.Element("NJourResa").Value);
+            Assert.Equal("2026", p.Element("anneecourante").Value);
+            Assert.Equal("1", p.Element("trimestrecourant").Value);
+        }
+
+        static string Encaissement(int id, int eleve, string ventilations)
+        {
+            return "{\"id\":" + id + ",\"reference_CMD\":\"" + id + "\",\"date_heure\":\"" + DateTime.Now.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT, CultureInfo.InvariantCulture)
+                + "\",\"etat_encaissement_id\":2,\"eleve_etablissement_id\":1,\"eleve_id\":" + eleve + ",\"montant\":\"25.00\",\"payeur_name\":\"Payeur\""
+                + ",\"type_finance\":1,\"isweb\":1,\"ventilations\":[" + ventilations + "]}";
+        }
+
+        [Fact]
+        public void Encaissements_WEB_enregistres_acquittes_sans_doublon()
+        {
+            string bon = Encaissement(501, 1, "{\"eleve_id\":1,\"service\":1,\"sous_service\":2,\"montant\":\"20.00\"},{\"eleve_id\":1,\"service\":2,\"montant\":\"5.00\"}");
+            // service 3 : pas de porte-monnaie possible, la sauvegarde échoue
+            string mauvais = Encaissement(502, 1, "{\"eleve_id\":1,\"service\":3,\"montant\":\"25.00\"}");
+            portal.Admin("/_queue/encaissements?etabID=1", "[" + bon + "," + mauvais + "," + bon + "]");
+            List<int> ids = new List<int>();
+            New().getEncaissements(false, ids);
+
+            Assert.Equal(new[] { 1 }, ids);
+            DataRow f = Assert.Single(c.Select("select * from FINANCES").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { 1, 25m, 501, "501", 1, "Payeur" }, new[] { f["INDIVIDU"], f["MONTANT"], f["REF_WEB"], f["REFERENCE"], f["TYPE_ENREG"], f["TIRE"] });
+            Assert.Equal("<CB_Internet>", c.SelectString("select DESIGNATION from MODE_REGLEMENT where ID=" + f["MODE"]));
+            DataTable v = c.Select("select v.MONTANT, v.PM_FRAIS_DETAIL, pm.SERVICE, pm.SOUS_SERVICE, pm.TRIMESTRE, pm.ANNEE, d.FRAIS_LIEN, d.PORTE_MONNAIE as PMF"
+                + " from VENTILATION v join PORTE_MONNAIE pm on pm.ID = v.PORTE_MONNAIE left join PM_FRAIS_DETAIL d on d.ID = v.PM_FRAIS_DETAIL"
+                + " where v.ENCAISSEMENT = " + f["ID"] + " order by pm.SERVICE");
+            Assert.Equal(2, v.Rows.Count);
+            Assert.Equal(new object[] { 20m, DBNull.Value, 1, 2, 1, 2026 }, v.Rows[0].ItemArray.Take(6).ToArray());
+            Assert.Equal(new object[] { 5m, 2, 2026, DBNull.Value }, new[] { v.Rows[1]["MONTANT"], v.Rows[1]["SERVICE"], v.Rows[1]["ANNEE"], v.Rows[1]["FRAIS_LIEN"] });
+            Assert.False(c.Select("select LAST_OCSWEB_CONNECT from INDIVIDU where ID=1").Rows[0].IsNull(0));
+
+            XElement encs = Json(portal.Store("encaissements"), "1");
+            Assert.Equal("7", encs.Elements().ElementAt(0).Element("encaissement").Element("etat_encaissement_id").Value);
+            Assert.Equal("8", encs.Elements().ElementAt(1).Element("encaissement").Element("etat_encaissement_id").Value);
+            XElement erreur = Json(portal.Store("erreurs"), 0);
+            Assert.Equal("1", erreur.Element("etab").Value);
+            Assert.Contains("Service non trait", erreur.Element("msg").Value);
+        }
+
+        static string Reservation(string etat, int eleve, int jour, string id_ocs)
+        {
+            return "{\"id\":\"7" + etat + "\",\"etat\":\"" + etat + "\",\"eleve_id\":\"" + eleve + "\",\"prestation\":\"MIDI\",\"id_ocs\":\"" + id_ocs
+                + "\",\"date_heure\":\"" + DateTime.Now.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT, CultureInfo.InvariantCulture) + "\",\"dateHeure_repasResa\":\"" + SynchroWebDb.J.AddDays(jour).ToString(SynchroClass.SYNCHRO_DATE_FORMAT, CultureInfo.InvariantCulture) + "\"}";
+        }
+
+        [Fact]
+        public void Reservations_WEB_enregistree_par_CheckAcces_et_annulee()
+        {
+            portal.Admin("/_queue/reservations?etabID=1", "[" + Reservation("1", 2, 2, "") + "," + Reservation("4", 2, 3, "9001") + "]");
+            List<int> ids = new List<int>();
+            New().getReservations(false, ids);
+
+            Assert.Equal(new[] { 2 }, ids);
+            Assert.Equal(0, c.SelectInt("select count(*) from PASSAGE where ID=9001"));
+            DataRow p = Assert.Single(c.Select("select * from PASSAGE where INDIVIDU=2").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { 4, 10, 0, SynchroWebDb.J.AddDays(2), 201, 3.50m },
+                new[] { p["SERVICE"], p["PRESTATION"], p["REFUS"], p["DATE_REPAS_RESA"], p["PORTE_MONNAIE"], p["MONTANT"] });
+            Assert.Equal("<RESA_WEB>", c.SelectString("select DESIGNATION from LECTEUR where ID=" + p["LECTEUR"]));
+            DataRow w = c.Select("select * from RESA_WEB where ID=71").Rows[0];
+            Assert.Equal(new object[] { p["ID"], 2, 1 }, new[] { w["ID_OCS"], w["INDIVIDU"], w["ENREGISTRER"] });
+        }
+
+        [Fact]
+        public void NewLogin_date_de_connexion_et_eleve_envoye()
+        {
+            portal.Admin("/_queue/logins?etabID=1", "[3]");
+            Assert.Equal(new[] { 3 }, New().newLogins(true));
+
+            Assert.False(c.Select("select LAST_OCSWEB_CONNECT from INDIVIDU where ID=3").Rows[0].IsNull(0));
+            XElement e = Json(portal.Store("eleves"), "1", "3");
+            Assert.Equal("login3", e.Element("login_init").Value);
+            Assert.Equal("N3", e.Element("nom").Value);
+        }
+    }
+}

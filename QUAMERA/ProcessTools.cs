@@ -15,6 +15,8 @@ namespace QUAMERA
             {
                 ProcessStartInfo psi = new ProcessStartInfo(file, args);
                 psi.UseShellExecute = true;
+                // Mono n'ouvre par le shell que des programmes : un autre fichier est ouvert par xdg-open
+                if (Type.GetType("Mono.Runtime") != null && !file.ToLower().EndsWith(".exe") && File.Exists(file)) psi = new ProcessStartInfo("xdg-open", "\"" + file + "\"") { UseShellExecute = false };
                 Process.Start(psi);
                 return true;
             }

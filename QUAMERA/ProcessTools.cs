@@ -15,9 +15,9 @@ namespace QUAMERA
             {
                 ProcessStartInfo psi = new ProcessStartInfo(file, args);
                 psi.UseShellExecute = true;
-                // Mono n'ouvre par le shell que des programmes : un autre fichier est ouvert par xdg-open
-                if (Type.GetType("Mono.Runtime") != null && !file.ToLower().EndsWith(".exe") && File.Exists(file)) psi = new ProcessStartInfo("xdg-open", "\"" + file + "\"") { UseShellExecute = false };
-                Process.Start(psi);
+                // Mono n'ouvre par le shell que des programmes (sinon "Access denied") : un autre fichier est ouvert par xdg-open
+                try { Process.Start(psi); }
+                catch (System.ComponentModel.Win32Exception) when (Type.GetType("Mono.Runtime") != null && File.Exists(file)) { Process.Start(new ProcessStartInfo("xdg-open", "\"" + file + "\"") { UseShellExecute = false }); }
                 return true;
             }
             catch (Exception e)

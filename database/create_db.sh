@@ -24,7 +24,9 @@ if [ ! -d "$DB_DIR" ]; then
 fi
 
 if [ -e "$DB_PATH" ]; then
-    # suppression par le serveur (ferme aussi son cache), sinon suppression du fichier
+    # suppression par le serveur (ferme aussi son cache), sinon suppression du fichier ;
+    # les connexions encore ouvertes sur cette base sont coupées d'abord (arrêt mono-utilisateur forcé)
+    gfix -shut single -force 0 -user "$FB_USER" -password "$FB_PASS" "$SERVER:$DB_PATH" >/dev/null 2>&1
     echo "drop database;" | isql-fb -q -user "$FB_USER" -password "$FB_PASS" "$SERVER:$DB_PATH" >/dev/null 2>&1
     rm -f "$DB_PATH" || die "suppression de $DB_PATH impossible"
 fi

@@ -18,9 +18,17 @@ namespace Tests
         public static readonly string FichierRun = Path.Combine(Registre, "microsoft", "windows", "currentversion", "run", "values.xml");
         public static readonly string FichierAppli = Path.Combine(Registre, "ocssynchro", "values.xml");
         readonly Dictionary<string, string> sauvegarde = new Dictionary<string, string>();
+        /// <summary>Écran Xvfb propre à ces tests : les fenêtres des autres tests (formulaires dans le processus de test) n'y sont pas.</summary>
+        public static string Display;
+        readonly Process xvfb;
 
         public OCSSynchroProgramBase()
         {
+            int n = 91;
+            while (File.Exists("/tmp/.X11-unix/X" + n) || File.Exists("/tmp/.X" + n + "-lock")) n++;
+            Display = ":" + n;
+            xvfb = Process.Start(new ProcessStartInfo("Xvfb", Display + " -screen 0 1280x1024x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
+            for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + n); i++) Thread.Sleep(100);
             TestDatabase.Create("gui").Disconnect();
             FbConnection.ClearAllPools();
             foreach (string f in new[] { FichierRun, FichierAppli }) sauvegarde[f] = File.Exists(f) ? File.ReadAllText(f) : null;
@@ -28,6 +36,7 @@ namespace Tests
 
         public void Dispose()
         {
+            try { xvfb.Kill(); } catch { }
             foreach (var kv in sauvegarde)
                 if (kv.Value == null) File.Delete(kv.Key); else File.WriteAllText(kv.Key, kv.Value);
         }
@@ -80,12 +89,14 @@ namespace Tests
             ProcessStartInfo psi = new ProcessStartInfo("sh", "-c \"exec mono OCSSynchro.exe " + args + " >> sortie.txt 2>&1\"") { UseShellExecute = false, WorkingDirectory = dir };
             psi.EnvironmentVariables["PATH"] = Path.Combine(dir, "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
             psi.EnvironmentVariables["TMPDIR"] = Path.Combine(dir, "tmp");
+            psi.EnvironmentVariables["DISPLAY"] = OCSSynchroProgramBase.Display;
             return Process.Start(psi);
         }
 
         static string Exec(string file, string args)
         {
             ProcessStartInfo psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.EnvironmentVariables["DISPLAY"] = OCSSynchroProgramBase.Display;
             using (Process p = Process.Start(psi))
             {
                 string s = p.StandardOutput.ReadToEnd();

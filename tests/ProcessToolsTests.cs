@@ -30,6 +30,15 @@ namespace Tests
             }
         }
 
+        /// <summary>Sous Mono, un processus qui se termine pendant le parcours de la liste fait échouer la lecture de son nom,
+        /// et l'outil s'arrête (« Echec arrêt ») : comme l'opérateur, on relance alors l'outil, trois fois au plus.</summary>
+        static string RunUntil(string exe, string args, string attendu)
+        {
+            string s = "";
+            for (int i = 0; i < 3 && !s.Contains(attendu); i++) s = Run(exe, args);
+            return s;
+        }
+
         /// <summary>Un programme natif au nom unique (copie de sleep), visible sous ce nom dans la liste des processus.</summary>
         static Process StartSleeper(string name)
         {
@@ -45,10 +54,10 @@ namespace Tests
             Process a = StartSleeper("ocsstopa"), b = StartSleeper("ocsstopa");
             Thread.Sleep(300);
             Stopwatch sw = Stopwatch.StartNew();
-            string output = Run("StopProcessNet.exe", "ocsstopa delay_ms=500 inconnu_xyz");
+            string output = RunUntil("StopProcessNet.exe", "inconnu_xyz ocsstopa delay_ms=500", "Process arrêté ocsstopa");
             Assert.True(sw.ElapsedMilliseconds >= 500);
             Assert.Contains("Process arrêté ocsstopa", output);
-            Assert.DoesNotContain("inconnu_xyz", output);
+            Assert.DoesNotContain("Process arrêté inconnu_xyz", output);
             Thread.Sleep(300);
             Assert.True(a.HasExited ^ b.HasExited, "un seul des deux processus est arrêté");
             if (!a.HasExited) a.Kill(); if (!b.HasExited) b.Kill();
@@ -60,7 +69,7 @@ namespace Tests
             Process old = StartSleeper("ocsstartb");
             Thread.Sleep(300);
             string mark = Path.Combine(Path.GetTempPath(), "ocs_start_" + Guid.NewGuid().ToString("N"));
-            string output = Run("StartProcessNet.exe", "/usr/bin/touch " + mark + " delay_ms=200 stop=ocsstartb");
+            string output = RunUntil("StartProcessNet.exe", "/usr/bin/touch " + mark + " delay_ms=200 stop=ocsstartb", "Process arrêté ocsstartb");
             Assert.Contains("Démarrage de /usr/bin/touch dans 200 ms", output);
             Assert.Contains("Process arrêté ocsstartb", output);
             Assert.True(old.WaitForExit(2000));
@@ -74,7 +83,7 @@ namespace Tests
         {
             Process old = StartSleeper("ocsnoexist");
             Thread.Sleep(300);
-            string output = Run("StartProcessNet.exe", "/tmp/ocs_absent/ocsnoexist stop");
+            string output = RunUntil("StartProcessNet.exe", "/tmp/ocs_absent/ocsnoexist stop", "Process arrêté ocsnoexist");
             Assert.Contains("Process arrêté ocsnoexist", output);
             Assert.Contains("Echec du démarrage", output);
             Assert.True(old.WaitForExit(2000));

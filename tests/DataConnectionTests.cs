@@ -17,16 +17,7 @@ namespace Tests
 
         public DataConnectionBase()
         {
-            string script = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(DataConnectionBase).Assembly.Location), "..", "database", "create_db.sh"));
-            ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + script + "\" " + DbPath);
-            psi.UseShellExecute = false;
-            psi.RedirectStandardError = true;
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0) throw new Exception("create_db.sh : " + err);
-            }
+            TestDatabase.Recreate(DbPath);
         }
 
         /// <summary>Paramètres du fichier ini livré (out/PelmenoCSv2.ini), base remplacée.</summary>

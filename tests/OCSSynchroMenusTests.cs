@@ -51,15 +51,7 @@ namespace Tests
         }
 
         /// <summary>Partie du portail ; un chemin de clés ; null si absent.</summary>
-        XElement Store(string part, params string[] path)
-        {
-            XElement e;
-            using (XmlDictionaryReader r = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(portal.Store(part)), XmlDictionaryReaderQuotas.Max))
-                e = XElement.Load(r);
-            foreach (string k in path)
-                if (e != null) e = e.Elements().FirstOrDefault(x => x.Name.LocalName == k || (string)x.Attribute("item") == k);
-            return e;
-        }
+        XElement Store(string part, params string[] path) { return Portal.Json(portal.Store(part), path); }
 
         static string Lire(string f)
         {

@@ -1,10 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading;
+using System.Xml;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Tests
@@ -47,6 +51,21 @@ namespace Tests
         public string Store(string part)
         {
             using (WebClient w = new WebClient()) { w.Encoding = Encoding.UTF8; return w.DownloadString("http://127.0.0.1:" + Port + "/_store?part=" + part); }
+        }
+
+        /// <summary>Lit un JSON du portail ; un chemin de clés (ou d'index) ; null si absent.</summary>
+        public static XElement Json(string json, params object[] path)
+        {
+            XElement e;
+            using (XmlDictionaryReader r = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max))
+                e = XElement.Load(r);
+            foreach (object k in path)
+            {
+                if (e == null) return null;
+                e = k is int ? e.Elements().ElementAtOrDefault((int)k)
+                    : e.Elements().FirstOrDefault(x => x.Name.LocalName == (string)k || (string)x.Attribute("item") == (string)k);
+            }
+            return e;
         }
 
         /// <summary>POST d'administration (/_queue/..., /_set/...) avec un corps JSON.</summary>

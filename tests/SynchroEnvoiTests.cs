@@ -27,18 +27,7 @@ namespace Tests
 
         public SynchroEnvoiDb()
         {
-            FbConnection.ClearAllPools();
-            ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(TestDatabase.Root, "database", "create_db.sh") + "\"");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardError = true;
-            psi.RedirectStandardOutput = true;
-            using (Process p = Process.Start(psi))
-            {
-                p.StandardOutput.ReadToEnd();
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0) throw new Exception("create_db.sh : " + err);
-            }
+            TestDatabase.Recreate();
             C = new DataConnectionOCS();
             string ind = "insert into INDIVIDU (ID,NOM,PRENOM,REGIME,DIVISION,BADGE,SESSION,MOT_PASSE,OCSWEB_INACTIF,LAST_OCSWEB_CONNECT) values ";
             string pas = "insert into PASSAGE (ID,INDIVIDU,PORTE_MONNAIE,JOUR,HEURE,SERVICE,PRESTATION,MONTANT,REFUS,FORCED,RESERVATION,DATE_REPAS_RESA) values ";
@@ -118,19 +107,6 @@ namespace Tests
             Assert.False(m.isBusy());
         }
 
-        static XElement Json(string json, params object[] path)
-        {
-            XElement e;
-            using (XmlDictionaryReader r = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max))
-                e = XElement.Load(r);
-            foreach (object k in path)
-            {
-                if (e == null) return null;
-                e = k is int ? e.Elements().ElementAtOrDefault((int)k)
-                    : e.Elements().FirstOrDefault(x => x.Name.LocalName == (string)k || (string)x.Attribute("item") == (string)k);
-            }
-            return e;
-        }
 
         static string[] V(XElement e, params string[] cles) { return cles.Select(k => e.Element(k).Value).ToArray(); }
 
@@ -142,7 +118,7 @@ namespace Tests
         {
             Efface("eleves");
             envoi();
-            XElement e = Json(Part("eleves"), "1");
+            XElement e = Portal.Json(Part("eleves"), "1");
             return e == null ? new int[0] : e.Elements().Select(x => int.Parse(x.Element("id").Value)).OrderBy(i => i).ToArray();
         }
 
@@ -179,10 +155,10 @@ namespace Tests
         {
             SynchroManager m = New(() => new SynchroManager(true));
             m.sendEleve_byID(2);
-            XElement e = Json(Part("eleves"), "1", "2");
+            XElement e = Portal.Json(Part("eleves"), "1", "2");
             Assert.Equal(new[] { "N2", "l2", "p2", "1", "1", "1", "1" }, V(e, "nom", "login_init", "password_init", "withEncaissements", "withPassages", "withResa", "withPresences"));
 
-            XElement pm = Json(Part("eleves"), "1", "2", "portemonnaies", 0);
+            XElement pm = Portal.Json(Part("eleves"), "1", "2", "portemonnaies", 0);
             Assert.Equal(new[] { "1", "0", "2", "23", "3.5" }, V(pm, "service", "sous_service", "sous_service_actif", "solde", "montant"));
 
             XElement enc = e.Element("encaissements").Elements().Single();
@@ -208,7 +184,7 @@ namespace Tests
             SynchroManager.TaskOptions o = SynchroManager.TaskOptions.sendElevesAllLogins();
             o.sendParams.noSendTempoAndSansRegime = false;
             Tache(New(() => new SynchroManagerSendEleves(0, true, false)), o);
-            e = Json(Part("eleves"), "1", "2");
+            e = Portal.Json(Part("eleves"), "1", "2");
             Assert.Equal("23", e.Element("portemonnaies").Elements().Single().Element("solde").Value);
             Assert.Equal(new[] { "0", "0", "0", "0" }, V(e, "withEncaissements", "withPassages", "withResa", "withPresences"));
             Assert.Equal("null", (string)e.Element("reservations").Attribute("type"));
@@ -227,12 +203,12 @@ namespace Tests
             Assert.True(m.sendResasJours());
             Assert.True(m.sendPelmenoParams(false));
 
-            XElement cg = Json(Part("conges"), "1", 0);
+            XElement cg = Portal.Json(Part("conges"), "1", 0);
             Assert.Equal(new[] { "2026-10-17", "2026-11-02", "Toussaint" }, V(cg, "debut", "fin", "designation"));
-            XElement rj = Json(Part("resasjours"), "1", 0);
+            XElement rj = Portal.Json(Part("resasjours"), "1", 0);
             Assert.Equal(new[] { "1", "1", "5", "08:00:00", "10:00:00", "MIDI" },
                 V(rj, "jour_reserver", "jour_debut", "jour_fin", "heure_debut", "heure_fin", "prestation_designation"));
-            XElement pp = Json(Part("PelmenoParams"), "1");
+            XElement pp = Portal.Json(Part("PelmenoParams"), "1");
             Assert.Equal(new[] { "21", "0", "2026", "1" }, V(pp, "NJourResa", "NJourResaAvant", "anneecourante", "trimestrecourant"));
         }
 
@@ -252,22 +228,22 @@ namespace Tests
             Assert.True(c.Select("select CONGE_SIGN from OCSWEB").Rows[0].IsNull(0));
             ConfigSynchro.config.urlWEBOCS = portal.Url;
             Tache(m, null);
-            Assert.Equal("Noel", Json(Part("conges"), "1", 0, "designation").Value);
-            Assert.Equal("1", Json(Part("resasjours"), "1", 0, "jour_reserver").Value);
-            Assert.Null(Json(Part("PelmenoParams"), "1"));
+            Assert.Equal("Noel", Portal.Json(Part("conges"), "1", 0, "designation").Value);
+            Assert.Equal("1", Portal.Json(Part("resasjours"), "1", 0, "jour_reserver").Value);
+            Assert.Null(Portal.Json(Part("PelmenoParams"), "1"));
 
             // sans changement rien ne part ; un changement n'envoie que sa partie
             Efface("conges"); Efface("resasjours");
             c.Exec("update PARAM_RESA set N_JOURS_APRES = 30");
             Tache(m, null);
-            Assert.Equal("30", Json(Part("PelmenoParams"), "1", "NJourResa").Value);
-            Assert.Null(Json(Part("conges"), "1"));
+            Assert.Equal("30", Portal.Json(Part("PelmenoParams"), "1", "NJourResa").Value);
+            Assert.Null(Portal.Json(Part("conges"), "1"));
             Efface("PelmenoParams");
             c.Exec("insert into CONGE (DEBUT,FIN,DESIGNATION) values ('2027-02-13','2027-03-01','Hiver')");
             Tache(m, null);
-            Assert.Equal(2, Json(Part("conges"), "1").Elements().Count());
-            Assert.Null(Json(Part("resasjours"), "1"));
-            Assert.Null(Json(Part("PelmenoParams"), "1"));
+            Assert.Equal(2, Portal.Json(Part("conges"), "1").Elements().Count());
+            Assert.Null(Portal.Json(Part("resasjours"), "1"));
+            Assert.Null(Portal.Json(Part("PelmenoParams"), "1"));
             c.Exec("update PARAM_RESA set N_JOURS_APRES = 21");
         }
 
@@ -284,7 +260,7 @@ namespace Tests
             }
             finally { QUAMERAConsole.Create(null, true, false, QUAMERAConsole.LogLevel.Info, 300, true); }
 
-            XElement f = Json(Part("files"), 0);
+            XElement f = Portal.Json(Part("files"), 0);
             Assert.Equal("synchro.1.local.log", f.Element("name").Value);
             Assert.Contains("ligne du journal à envoyer", File.ReadAllText(Path.Combine(portal.DataDir, "files", "synchro.1.local.log")));
             // la copie envoyée est effacée, le journal reste
@@ -296,7 +272,7 @@ namespace Tests
         public void Erreur_http_envoyee_a_erreur_php()
         {
             New(() => new SynchroManager(true)).sendErrorToHttpServeur("message d'erreur de test");
-            XElement e = Json(Part("erreurs"), 0);
+            XElement e = Portal.Json(Part("erreurs"), 0);
             Assert.Equal(new[] { "OCSSynchro", "1", "message d'erreur de test", Environment.MachineName },
                 V(e, "programme", "etab", "msg", "computer"));
         }
@@ -306,13 +282,13 @@ namespace Tests
         {
             SynchroManager m = New(() => new SynchroManager(true));
             m.setDebugModeForWebSession(true);
-            Assert.Equal("true", Json(Part("etabs"), "1", "debug").Value);
+            Assert.Equal("true", Portal.Json(Part("etabs"), "1", "debug").Value);
             m.maintenanceMode(true);
-            Assert.Equal("1", Json(Part("portail"), "maintenance").Value);
+            Assert.Equal("1", Portal.Json(Part("portail"), "maintenance").Value);
             m.setDebugModeForWebSession(false);
-            Assert.Equal("false", Json(Part("etabs"), "1", "debug").Value);
+            Assert.Equal("false", Portal.Json(Part("etabs"), "1", "debug").Value);
             m.maintenanceMode(false);
-            Assert.Equal("0", Json(Part("portail"), "maintenance").Value);
+            Assert.Equal("0", Portal.Json(Part("portail"), "maintenance").Value);
         }
 
         [Fact]

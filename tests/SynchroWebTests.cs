@@ -29,18 +29,7 @@ namespace Tests
 
         public SynchroWebDb()
         {
-            FbConnection.ClearAllPools();
-            ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(TestDatabase.Root, "database", "create_db.sh") + "\"");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardError = true;
-            psi.RedirectStandardOutput = true;
-            using (Process p = Process.Start(psi))
-            {
-                p.StandardOutput.ReadToEnd();
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0) throw new Exception("create_db.sh : " + err);
-            }
+            TestDatabase.Recreate();
             C = new DataConnectionOCS();
             List<string> sql = new List<string> {
                 "update PARAM_RESA set N_JOURS_APRES = 14",
@@ -107,25 +96,13 @@ namespace Tests
             return m;
         }
 
-        /// <summary>Lit le JSON du portail ; un chemin de clés (string) et d'indices (int).</summary>
-        static XElement Json(string json, params object[] path)
-        {
-            XElement e;
-            using (XmlDictionaryReader r = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max))
-                e = XElement.Load(r);
-            foreach (object k in path)
-                e = k is int ? e.Elements().ElementAt((int)k)
-                    : e.Elements().First(x => x.Name.LocalName == (string)k || (string)x.Attribute("item") == (string)k);
-            return e;
-        }
-
         [Fact]
         public void EtabID_nouveau_demande_au_portail_puis_ID_connu_verifie()
         {
             c.Exec("delete from OCSWEB");
             Assert.Equal(1, New().getIDEtab());
             Assert.Equal(1, c.SelectInt("select IDWEB from OCSWEB where IDOCS=1"));
-            Assert.Single(Json(portal.Store("etabs")).Elements());
+            Assert.Single(Portal.Json(portal.Store("etabs")).Elements());
 
             Assert.True(New().etabIDExists());
             // ID inconnu du portail : seulement signalé, ni remplacé ni renouvelé
@@ -134,7 +111,7 @@ namespace Tests
             Assert.False(m.etabIDExists());
             Assert.Equal(7, m.getIDEtab());
             Assert.Equal(7, c.SelectInt("select IDWEB from OCSWEB where IDOCS=1"));
-            Assert.Single(Json(portal.Store("etabs")).Elements());
+            Assert.Single(Portal.Json(portal.Store("etabs")).Elements());
         }
 
         [Fact]
@@ -146,7 +123,7 @@ namespace Tests
             Assert.Equal(new object[] { 1, 1, 1, 0, 0 }, new[] { r["RESA"], r["PRODUIT"], r["CAFET"], r["ABSENCE"], r["ENCAISSEMENT"] });
             Assert.Equal("1", SynchroDataLoader.etablissement.display_reservation);
 
-            XElement p = Json(portal.Store("PelmenoParams"), "1");
+            XElement p = Portal.Json(portal.Store("PelmenoParams"), "1");
             Assert.Equal("14", p.Element("NJourResa").Value);
             Assert.Equal("2026", p.Element("anneecourante").Value);
             Assert.Equal("1", p.Element("trimestrecourant").Value);
@@ -181,10 +158,10 @@ namespace Tests
             Assert.Equal(new object[] { 5m, 2, 2026, DBNull.Value }, new[] { v.Rows[1]["MONTANT"], v.Rows[1]["SERVICE"], v.Rows[1]["ANNEE"], v.Rows[1]["FRAIS_LIEN"] });
             Assert.False(c.Select("select LAST_OCSWEB_CONNECT from INDIVIDU where ID=1").Rows[0].IsNull(0));
 
-            XElement encs = Json(portal.Store("encaissements"), "1");
+            XElement encs = Portal.Json(portal.Store("encaissements"), "1");
             Assert.Equal("7", encs.Elements().ElementAt(0).Element("encaissement").Element("etat_encaissement_id").Value);
             Assert.Equal("8", encs.Elements().ElementAt(1).Element("encaissement").Element("etat_encaissement_id").Value);
-            XElement erreur = Json(portal.Store("erreurs"), 0);
+            XElement erreur = Portal.Json(portal.Store("erreurs"), 0);
             Assert.Equal("1", erreur.Element("etab").Value);
             Assert.Contains("Service non trait", erreur.Element("msg").Value);
         }
@@ -219,7 +196,7 @@ namespace Tests
             Assert.Equal(new[] { 3 }, New().newLogins(true));
 
             Assert.False(c.Select("select LAST_OCSWEB_CONNECT from INDIVIDU where ID=3").Rows[0].IsNull(0));
-            XElement e = Json(portal.Store("eleves"), "1", "3");
+            XElement e = Portal.Json(portal.Store("eleves"), "1", "3");
             Assert.Equal("login3", e.Element("login_init").Value);
             Assert.Equal("N3", e.Element("nom").Value);
         }

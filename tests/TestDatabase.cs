@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using FirebirdSql.Data.FirebirdClient;
 using MIVENIX;
 using Xunit;
 
@@ -15,10 +16,10 @@ namespace Tests
     {
         public static string Root { get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestDatabase).Assembly.Location), "..")); } }
 
-        /// <summary>Crée /var/lib/firebird/3.0/data/ocs_test_NOM.fdb depuis schema.sql, exécute le SQL donné, et rend une connexion ouverte.</summary>
-        public static DataConnectionOCS Create(string name, params string[] sql)
+        /// <summary>Recrée la base du chemin donné (par défaut celle de out/PelmenoCSv2.ini) par database/create_db.sh.</summary>
+        public static void Recreate(string path = "")
         {
-            string path = "/var/lib/firebird/3.0/data/ocs_test_" + name + ".fdb";
+            FbConnection.ClearAllPools();
             ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "database", "create_db.sh") + "\" " + path);
             psi.UseShellExecute = false;
             psi.RedirectStandardError = true;
@@ -30,6 +31,13 @@ namespace Tests
                 p.WaitForExit();
                 if (p.ExitCode != 0) throw new Exception("create_db.sh : " + err);
             }
+        }
+
+        /// <summary>Crée /var/lib/firebird/3.0/data/ocs_test_NOM.fdb depuis schema.sql, exécute le SQL donné, et rend une connexion ouverte.</summary>
+        public static DataConnectionOCS Create(string name, params string[] sql)
+        {
+            string path = "/var/lib/firebird/3.0/data/ocs_test_" + name + ".fdb";
+            Recreate(path);
             DatabaseConnectionParams prm = DataConnectionOCS.getBaseParams();
             prm.database = path;
             DataConnectionOCS c = new DataConnectionOCS(prm);

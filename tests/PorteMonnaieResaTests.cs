@@ -136,7 +136,8 @@ namespace Tests
 namespace Tests
 {
     /// <summary>
-    /// Réservations sur la prestation 10 (ticket 3,50 débité à la réservation, quota 1 par jour).
+    /// Réservations sur la prestation 10 (ticket 3,50 débité à la réservation, quota 1 par jour) ;
+    /// sur la prestation 11, le régime 2 a un tarif limité à 2 jours par semaine.
     /// RESA_JOURS : chaque jour se réserve jusqu'à ce jour-là 00:00, donc plus aujourd'hui.
     /// </summary>
     public class ResaDb
@@ -158,11 +159,19 @@ namespace Tests
                 "insert into HEURE_ACCES (ACCES,HEURE_DEBUT,HEURE_FIN) values (1,'1899-12-30 11:30','1899-12-30 13:30')",
                 "insert into ACCES (ID,PRESTATION,REGROUPEMENT,VALEUR,TYPE_ACCES,LUNDI,MARDI,MERCREDI,JEUDI,VENDREDI,SAMEDI,DIMANCHE) values (2,10,3,1,2,1,1,1,1,1,1,1)",
                 "insert into TARIF (ID,REGIME,PRESTATION,ANNEE,TARIF1,FORFAIT_TICKET,PREPAIEMENT,DEBIT_RESA) values (1,1,10,2026,3.50,2,1,1)",
+                "insert into REGIME (ID,RESA_MULTIPLE,NPASSAGERESTO) values (2,0,1)",
+                "insert into PRESTATION (ID,DESIGNATION,SERVICE) values (11,'Midi semaine',1)",
+                "insert into ACCES (ID,PRESTATION,REGROUPEMENT,VALEUR) values (3,11,1,11)",
+                "insert into HEURE_ACCES (ACCES,HEURE_DEBUT,HEURE_FIN) values (3,'1899-12-30 11:30','1899-12-30 13:30')",
+                "insert into ACCES (ID,PRESTATION,REGROUPEMENT,VALEUR,TYPE_ACCES,LUNDI,MARDI,MERCREDI,JEUDI,VENDREDI,SAMEDI,DIMANCHE) values (4,11,3,2,2,1,1,1,1,1,1,1)",
+                "insert into TARIF (ID,REGIME,PRESTATION,ANNEE,TARIF1,FORFAIT_TICKET,PREPAIEMENT,DEBIT_RESA,NB_JOUR_SEM) values (2,2,11,2026,3.50,2,1,1,2)",
+                "insert into INDIVIDU (ID,NOM,PRENOM,REGIME) values (9,'N9','P9',2)",
+                "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE) values (901,9,1,2,1,2026,1,1,100)",
                 "insert into CONGE (DEBUT,FIN,DESIGNATION) values (" + Jour(5) + "," + Jour(5) + ",'Pont')",
-                Resa(9001, 7, 701, 4), Resa(9002, 8, 801, 4), Resa(9101, 2, 201, 0), Resa(9201, 3, 301, 0), Resa(9301, 4, 401, 6), Resa(9401, 1, 101, 8) };
+                Resa(9001, 7, 701, 4), Resa(9101, 2, 201, 0), Resa(9201, 3, 301, 0), Resa(9301, 4, 401, 6), Resa(9401, 1, 101, 8) };
             for (int d = 1; d <= 7; d++)
                 l.Add("insert into RESA_JOURS (DEBUT,FIN,JOUR_RESERVER) values (timestamp '1899-12-30 00:00' + " + (d - 1) + ", timestamp '1899-12-30 00:00' + " + d + "," + d + ")");
-            foreach (int i in new[] { 1, 2, 3, 4, 5, 7, 8 })
+            foreach (int i in new[] { 1, 2, 3, 4, 5, 7 })
             {
                 l.Add("insert into INDIVIDU (ID,NOM,PRENOM,REGIME) values (" + i + ",'N" + i + "','P" + i + "',1)");
                 l.Add("insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE) values (" + (i * 100 + 1) + "," + i + ",1,2,1,2026,1,1,100)");
@@ -209,7 +218,7 @@ namespace Tests
                 { 5, codeAcces.Resa_Fermee },       // congé
                 { 0, codeAcces.Resa_Fermee },       // aujourd'hui : fenêtre close à 00:00
                 { -1, codeAcces.DateResaDepassee },
-                { 4, codeAcces.Resa_max_Atteind } };// 2 réservations déjà pour un quota de 1
+                { 4, codeAcces.Resa_max_Atteind } };// une réservation déjà pour un quota de 1
             foreach (KeyValuePair<int, codeAcces> a in attendus)
             {
                 ResaInfos r = Demande(5, a.Key);
@@ -217,6 +226,16 @@ namespace Tests
                 Assert.Equal(a.Value, r.codeRetour);
             }
             Assert.Equal(1, c.SelectInt("select count(*) from PASSAGE where INDIVIDU=5"));
+        }
+
+        [Fact]
+        public void saveReservation_limite_de_jours_par_semaine_du_tarif()
+        {
+            // lundi, mardi et mercredi de la semaine d'après la prochaine (après le congé de J+5)
+            int lundi = 15 - QUAMERADateTime.DayOfWeekToInt(ResaDb.J);
+            ResaInfos[] r = { Demande(9, lundi), Demande(9, lundi + 1), Demande(9, lundi + 2) };
+            foreach (ResaInfos d in r) { d.prestation = 11; CheckAcces.saveReservation(d, c); }
+            Assert.Equal(new[] { codeAcces.OK, codeAcces.OK, codeAcces.Quota_Semaine }, Array.ConvertAll(r, d => d.codeRetour));
         }
 
         [Fact]

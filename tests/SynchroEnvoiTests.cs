@@ -50,11 +50,9 @@ namespace Tests
                 "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE,CONSOMME) values (201,2,1,2,1,2026,1,1,30,7)",
                 "insert into FINANCES (ID,INDIVIDU,MONTANT,REFERENCE,DATE_ENCAISSEMENT,TYPE_ENREG) values (1,2,30,'CHQ12',current_timestamp,1)",
                 "insert into VENTILATION (ID,ENCAISSEMENT,PORTE_MONNAIE,MONTANT) values (1,1,201,30)",
-                // RESERVATION vaut 0 sur chaque passage : avec un NULL, « p.id not in (select reservation from PASSAGE) »
-                // (loadReservationsEleve) ne rendrait aucune réservation.
-                pas + "(9101,2,201,current_date - 1,null,4,10,3.50,0,0,0,current_date + 2)", // réservation WEB à venir
-                pas + "(9102,2,201,current_date - 1,null,4,10,3.50,0,0,0,current_date)",     // validée par 9003
-                pas + "(9103,2,201,current_date - 1,null,4,10,3.50,5,0,0,current_date + 3)", // refusée
+                pas + "(9101,2,201,current_date - 1,null,4,10,3.50,0,0,null,current_date + 2)", // réservation WEB à venir
+                pas + "(9102,2,201,current_date - 1,null,4,10,3.50,0,0,null,current_date)",     // validée par 9003
+                pas + "(9103,2,201,current_date - 1,null,4,10,3.50,5,0,null,current_date + 3)", // refusée
                 pas + "(9003,2,201,current_date,'1899-12-30 12:00',1,10,0,0,0,9102,null)",
                 "insert into RESA_WEB (ID,ID_OCS,INDIVIDU,ENREGISTRER,JOURHEUREOFRESA) values (55,9101,2,1,current_timestamp)" })
                 C.Exec(s);

@@ -105,13 +105,12 @@ namespace Tests
             Assert.Single(Portal.Json(portal.Store("etabs")).Elements());
 
             Assert.True(New().etabIDExists());
-            // ID inconnu du portail : seulement signalé, ni remplacé ni renouvelé
+            // ID inconnu du portail : renouvelé, un nouvel ID est demandé au portail
             c.Exec("update OCSWEB set IDWEB=7");
-            WebManager m = New();
-            Assert.False(m.etabIDExists());
-            Assert.Equal(7, m.getIDEtab());
-            Assert.Equal(7, c.SelectInt("select IDWEB from OCSWEB where IDOCS=1"));
-            Assert.Single(Portal.Json(portal.Store("etabs")).Elements());
+            int nouveau = New().getIDEtab();
+            Assert.True(nouveau > 0 && nouveau != 7, nouveau.ToString());
+            Assert.Equal(nouveau, c.SelectInt("select IDWEB from OCSWEB where IDOCS=1"));
+            Assert.Equal(2, Portal.Json(portal.Store("etabs")).Elements().Count());
         }
 
         [Fact]

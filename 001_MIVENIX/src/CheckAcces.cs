@@ -261,7 +261,6 @@ namespace MIVENIX {
 
         public void forcerRefus(int individuID, int vLecteurID) {
             try {
-                _lastForcerRefus = DateTime.Now;
                 getDataConnection().StartTransaction();
                 codeRetour = codeAcces.DEBUT;
                 ErrorMsg = "";
@@ -270,7 +269,7 @@ namespace MIVENIX {
                 _service = _reader.service;
                 GetPrestation();
                 forceAccessAllowed = true;
-                CheckBadgeForcerRefus();
+                CheckBadgeForcerRefus(individuID);
                 codeRetour = codeAcces.PAS_D_ERREUR;
             }
             catch (AccesException ex) {
@@ -1488,13 +1487,13 @@ namespace MIVENIX {
         
         protected void checkNResaMaxForPrestation () {
             int maxResa = SelectInt("select NB_RESERVATION from PRESTATION where id = " + prestation.id.ToString());
-            // Counts booked, or forced, reservations for that day, and refuses once the count is
-            // over NB_RESERVATION. 0 means no limit.
+            // Counts booked, or forced, reservations for that day, and refuses once the count
+            // reaches NB_RESERVATION. 0 means no limit.
             if (maxResa > 0)
                 if (SelectInt(" select count(*) from PASSAGE where " +
                           "  DATE_REPAS_RESA = " + QUAMERAFirebird.ToSQLJour(resaInfos.jourReserved) +
                           " and service = 4 and (refus = 0 or forced = 1) "+
-                          " and prestation = " + prestation.id.ToString()) > maxResa)
+                          " and prestation = " + prestation.id.ToString()) >= maxResa)
                     throw new AccesException(codeAcces.LIMITE_RESAS_PRESTATION);
         }
 

@@ -369,7 +369,7 @@ namespace MIVENIX
 
 
         /// <summary>
-        /// Throws repasSemaine when the individual has fewer than NJoursSemaine distinct days of
+        /// Throws repasSemaine when the individual already has NJoursSemaine or more distinct days of
         /// passages or pending reservations in the week of jourReserved. A value of 7, 0 or below
         /// skips the check.
         /// </summary>
@@ -381,14 +381,14 @@ namespace MIVENIX
                 // Thursday (4) gives Monday 3 days earlier and Sunday 3 days later.
                 DateTime lundi = _resa.jourReserved.Date.AddDays(-(JourSemaine - 1));
                 DateTime dimanche = _resa.jourReserved.Date.AddDays(7 - JourSemaine);
-                if (_data.SelectInt("select count(distinct jour) from PASSAGE p1 " +
+                if (_data.SelectInt("select count(distinct iif(service = " + ((int)Service.RESERVATION).ToString() + ", DATE_REPAS_RESA, jour)) from PASSAGE p1 " +
                     " where (INDIVIDU = " + _resa.individu.ToString() + ") and (REFUS = 0 or FORCED = 1) " +
                     " and ((service=1 " +
                     " and jour >= " + QUAMERAFirebird.ToSQLJour(lundi) + " and jour <= " + QUAMERAFirebird.ToSQLJour(dimanche) + ")" +
                     " or (service = " + ((int)Service.RESERVATION).ToString() + " and DATE_REPAS_RESA >= " + QUAMERAFirebird.ToSQLJour(lundi) +
                     " AND DATE_REPAS_RESA <= " + QUAMERAFirebird.ToSQLJour(dimanche) +
                     " and not exists (select RESERVATION from PASSAGE p2 where p1.id = p2.RESERVATION) )) " +
-                    " and prestation=" + _resa.prestation.ToString()) < NJoursSemaine)
+                    " and prestation=" + _resa.prestation.ToString()) >= NJoursSemaine)
                     throw new AccesException(codeAcces.repasSemaine);
             }
         }
@@ -403,7 +403,7 @@ namespace MIVENIX
             {
                 if (_data.SelectInt(" select count(*) from PASSAGE where  " +
                     " DATE_REPAS_RESA = " + QUAMERAFirebird.ToSQLJour(_resa.jourReserved) + " and service = 4" +
-                    " and (refus = 0 or forced = 1) and prestation = " + _resa.prestation.ToString()) > NResaMaxPrest)
+                    " and (refus = 0 or forced = 1) and prestation = " + _resa.prestation.ToString()) >= NResaMaxPrest)
                     throw new AccesException(codeAcces.resaAlreadyMultiple);//trop de réservation pour cette prestation pour cette journée.
             }
         }

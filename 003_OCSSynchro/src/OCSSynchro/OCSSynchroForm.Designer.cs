@@ -1748,15 +1748,15 @@ namespace OCSSynchro
 		}
 		void arreterControleurToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			
+			ProcessReponseSynchro.stop(true);
 		}
 		void startControleurToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			
+			ProcessReponseSynchro.start(true);
 		}
 		void stopReponseOKToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			
+			ProcessReponseSynchro.stopReponse();
 		}
 		
 		void sendPostTest1ToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1941,7 +1941,7 @@ namespace OCSSynchro
 		
 		void sendEleveAsynchToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			
+			sendEleveAsynch(sender, e);
 		}
 		
 		void sedElevesSynchwhereToolStripMenuItem_Click(object sender, EventArgs e)

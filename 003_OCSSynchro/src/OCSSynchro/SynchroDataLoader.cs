@@ -831,7 +831,7 @@ namespace OCSSynchro
                 + " and DATE_REPAS_RESA >= current_date " //Inutile de renvoyer les réservations qui ont expirées
                 + " and (refus=0 or forced=1 or rweb.id is not null) " //On envoi pas les resas refusées sauf celles de la table resa_web
                 + " and p.service = 4 "
-                + " and p.id not in (select reservation from PASSAGE)" //Reservation validée
+                + " and p.id not in (select reservation from PASSAGE where reservation is not null)" //Reservation validée
                 + " order by DATE_REPAS_RESA ";
             DataTable dtp = _dataConnection.Select(sql);
 

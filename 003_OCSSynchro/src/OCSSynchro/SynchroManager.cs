@@ -93,11 +93,12 @@ namespace OCSSynchro
             // manager can still be built offline.
             try
             {
-                // A local ID that the server does not recognise is only logged here; it is not
-                // reset to 0, so no new ID is requested by this constructor.
+                // A local ID that the server does not recognise is reset to 0, so that a new ID is
+                // requested just below.
                 if (SynchroDataLoader.etablissement.getIdWEB() > 0 && !etabIDExists())
                 {
                     QUAMERAConsole.WriteLine("l'ID WEB de l'établissement (" + SynchroDataLoader.etablissement.idWEB + ") n'existe pas dans la base WEB. Il va être renouvellé", QUAMERAConsole.LogLevel.log_normal);
+                    SynchroDataLoader.etablissement.setIdWeb(0);
                 }
             }
             catch

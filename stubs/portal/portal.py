@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
 # Stand-in for the families' web portal (synchro.php, erreur.php, recevoir_files.php).
-# It is NOT the real portal: it only speaks the protocol OCSSynchro uses (see
-# /work/shared/notes/gaps-OCSSynchro.md, section 3) and keeps what it receives as JSON
-# files in the data folder, so that a run or a test can read it back.
+# It is NOT the real portal: it only speaks the protocol OCSSynchro uses (as
+# 003_OCSSynchro/src/OCSSynchro/WEBClientOCSSynchro.cs and SynchroManager.cs send and read it)
+# and keeps what it receives as JSON files in the data folder, so that a run or a test can read it back.
 #
 #   python3 stubs/portal/portal.py --port 8089 --data DIR --pass PASSWORD
 #
@@ -317,7 +317,7 @@ def main():
     DATA, PASS = a.data, a.password
     os.makedirs(DATA, exist_ok=True)
     srv = ThreadingHTTPServer(("127.0.0.1", a.port), Handler)
-    print("portail (stand-in) sur http://127.0.0.1:%d/OCS/synchro.php, donnees dans %s" % (a.port, DATA), flush=True)
+    print("portail (stand-in) sur http://127.0.0.1:%d/synchro.php, donnees dans %s" % (a.port, DATA), flush=True)
     try:
         srv.serve_forever()
     except KeyboardInterrupt:

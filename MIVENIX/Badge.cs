@@ -132,7 +132,8 @@ namespace MIVENIX
     }
 
     /// <summary>
-    /// Codage des numéros de la table BADGE cryptée (colonnes NUM_CRP et LU_CRP) : chaque octet
+    /// Codage propre à ce projet des numéros de la table BADGE cryptée (colonnes NUM_CRP et LU_CRP),
+    /// écrits et relus par ce même code (ce n'est pas un format connu de la table) : chaque octet
     /// est mêlé à une clé et à sa position, puis écrit en deux chiffres hexadécimaux. Un même
     /// texte donne toujours le même code, ce qui permet la recherche par égalité.
     /// </summary>

@@ -147,19 +147,26 @@ namespace MIVENIX
 
         #region requêtes
 
-        private FbCommand command(string sql)
+        private FbCommand command(string sql, FbParameter[] parametres)
         {
             Connect();
             FbCommand cmd = new FbCommand(sql, _connection);
             if (_transaction != null) cmd.Transaction = _transaction;
+            cmd.Parameters.AddRange(parametres);
             return cmd;
         }
 
         public DataTable Select(string sql)
         {
+            return Select(sql, new FbParameter[0]);
+        }
+
+        /// <summary>Les valeurs de la requête sont des paramètres (@nom).</summary>
+        public DataTable Select(string sql, params FbParameter[] parametres)
+        {
             lock (_lock)
             {
-                using (FbCommand cmd = command(sql))
+                using (FbCommand cmd = command(sql, parametres))
                 using (FbDataAdapter da = new FbDataAdapter(cmd))
                 {
                     DataTable dt = new DataTable();
@@ -173,7 +180,7 @@ namespace MIVENIX
         {
             lock (_lock)
             {
-                using (FbCommand cmd = command(sql))
+                using (FbCommand cmd = command(sql, new FbParameter[0]))
                     cmd.ExecuteNonQuery();
             }
         }
@@ -181,23 +188,15 @@ namespace MIVENIX
         /// <summary>Première colonne de la première ligne ; null si aucune ligne ou NULL.</summary>
         public object SelectValue(string sql)
         {
-            lock (_lock)
-            {
-                using (FbCommand cmd = command(sql))
-                {
-                    object o = cmd.ExecuteScalar();
-                    return o == DBNull.Value ? null : o;
-                }
-            }
+            return SelectValue(sql, new FbParameter[0]);
         }
 
-        private object selectValue(string sql, FbParameter[] parametres)
+        public object SelectValue(string sql, params FbParameter[] parametres)
         {
             lock (_lock)
             {
-                using (FbCommand cmd = command(sql))
+                using (FbCommand cmd = command(sql, parametres))
                 {
-                    cmd.Parameters.AddRange(parametres);
                     object o = cmd.ExecuteScalar();
                     return o == DBNull.Value ? null : o;
                 }
@@ -208,6 +207,12 @@ namespace MIVENIX
         public int SelectInt(string sql)
         {
             object o = SelectValue(sql);
+            return o == null ? 0 : Convert.ToInt32(o);
+        }
+
+        public int SelectInt(string sql, params FbParameter[] parametres)
+        {
+            object o = SelectValue(sql, parametres);
             return o == null ? 0 : Convert.ToInt32(o);
         }
 
@@ -266,13 +271,13 @@ namespace MIVENIX
 
         public bool tableExists(string table)
         {
-            return Convert.ToInt32(selectValue("select count(*) from rdb$relations where rdb$relation_name = upper(@t)",
+            return Convert.ToInt32(SelectValue("select count(*) from rdb$relations where rdb$relation_name = upper(@t)",
                 new[] { new FbParameter("@t", table) })) > 0;
         }
 
         public bool fieldExistsInTable(string table, string champ)
         {
-            return Convert.ToInt32(selectValue("select count(*) from rdb$relation_fields where rdb$relation_name = upper(@t) and trim(rdb$field_name) = upper(@c)",
+            return Convert.ToInt32(SelectValue("select count(*) from rdb$relation_fields where rdb$relation_name = upper(@t) and trim(rdb$field_name) = upper(@c)",
                 new[] { new FbParameter("@t", table), new FbParameter("@c", champ) })) > 0;
         }
 

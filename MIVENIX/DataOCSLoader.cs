@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using FirebirdSql.Data.FirebirdClient;
 using QUAMERA;
 
 namespace MIVENIX
@@ -19,7 +20,7 @@ namespace MIVENIX
         public static void LoadReader(DataConnectionOCS dataConnection, ReaderBase reader)
         {
             if (reader.Id == 0) return;
-            DataTable dt = dataConnection.Select("select * from LECTEUR where ID = " + reader.Id.ToString());
+            DataTable dt = dataConnection.Select("select * from LECTEUR where ID = @id", new FbParameter("@id", reader.Id));
             if (dt.Rows.Count == 0) throw new AccesException(codeAcces.Lecteur_inconnu);
             DataRow r = dt.Rows[0];
 
@@ -48,7 +49,7 @@ namespace MIVENIX
         /// </summary>
         public static DateTime havePhoto(DataConnectionOCS dataConnectionPhoto, int individuID)
         {
-            DataTable dt = dataConnectionPhoto.Select("select DATE_PHOTO from PHOTO where INDIVIDU = " + individuID.ToString() + " and PHOTO is not null");
+            DataTable dt = dataConnectionPhoto.Select("select DATE_PHOTO from PHOTO where INDIVIDU = @individu and PHOTO is not null", new FbParameter("@individu", individuID));
             if (dt.Rows.Count == 0) return QUAMERADateTime.dateZero();
             return QUAMERADataRow.getDateTime(dt.Rows[0], "DATE_PHOTO");
         }
@@ -59,7 +60,7 @@ namespace MIVENIX
         public static byte[] GetPhoto(DataConnectionOCS dataConnectionPhoto, int individuID)
         {
             if (dataConnectionPhoto == null) return null;
-            return dataConnectionPhoto.SelectValue("select PHOTO from PHOTO where INDIVIDU = " + individuID.ToString()) as byte[];
+            return dataConnectionPhoto.SelectValue("select PHOTO from PHOTO where INDIVIDU = @individu", new FbParameter("@individu", individuID)) as byte[];
         }
         #endregion
 
@@ -70,11 +71,12 @@ namespace MIVENIX
         internal static int getCurrentRepas(DataConnectionOCS dataConnection)
         {
             DateTime now = DateTime.Now;
+            TimeSpan heure = new TimeSpan(now.Hour, now.Minute, 0);   // hh:mm
             try
             {
                 return dataConnection.SelectInt(" Select ID from repas"
-                    + " where  cast(HEURE_DEBUT as time) <=" + QUAMERAFirebird.ToSQLHeureShort(now)
-                    + " and cast(HEURE_FIN as time) >=" + QUAMERAFirebird.ToSQLHeureShort(now));
+                    + " where  cast(HEURE_DEBUT as time) <= @heure"
+                    + " and cast(HEURE_FIN as time) >= @heure", new FbParameter("@heure", heure));
             }
             catch
             {
@@ -83,21 +85,32 @@ namespace MIVENIX
         }
 
         /// <summary>
-        /// Passages acceptés (ou forcés) du jour sur le service, du repas donné (0 : toute la
-        /// journée), des lecteurs donnés (aucun : tous). Sans regul, les passages manuels
-        /// (TYPE_PASSAGE = 1) ne comptent pas.
+        /// Passages acceptés (ou forcés) du jour donné sur le service (réservations : celles du repas
+        /// de ce jour, DATE_REPAS_RESA), du repas donné (0 : toute la journée), des lecteurs donnés
+        /// (aucun : tous). Sans regul, les passages manuels (TYPE_PASSAGE = 1) ne comptent pas.
+        /// Les valeurs vont dans parametres.
         /// </summary>
-        internal static string wherePassages(Service service, bool regul, int[] readers, int repas)
+        internal static string wherePassages(Service service, DateTime jour, bool regul, int[] readers, int repas, List<FbParameter> parametres)
         {
-            string where = " where JOUR = " + QUAMERAFirebird.ToSQLJour(DateTime.Now)
-                         + " and SERVICE = " + ((int)service).ToString()
+            string where = (service == Service.C_Reservation ? " where DATE_REPAS_RESA = @jour" : " where JOUR = @jour")
+                         + " and SERVICE = @service"
                          + " and (REFUS = 0 or FORCED = 1)";
-            if (repas != 0) where += " and IDREPAS = " + repas.ToString();
+            parametres.Add(new FbParameter("@jour", jour.Date));
+            parametres.Add(new FbParameter("@service", (int)service));
+            if (repas != 0)
+            {
+                where += " and IDREPAS = @repas";
+                parametres.Add(new FbParameter("@repas", repas));
+            }
             if (!regul) where += " and (TYPE_PASSAGE = 0 or TYPE_PASSAGE is null)";
             if (readers != null && readers.Length > 0)
             {
                 List<string> ids = new List<string>();
-                foreach (int id in readers) ids.Add(id.ToString());
+                foreach (int id in readers)
+                {
+                    ids.Add("@lecteur" + ids.Count);
+                    parametres.Add(new FbParameter(ids[ids.Count - 1], id));
+                }
                 where += " and LECTEUR in (" + string.Join(",", ids) + ")";
             }
             return where;
@@ -108,8 +121,9 @@ namespace MIVENIX
         /// </summary>
         public static int getCountPassage(DataConnectionOCS dataConnection, Service service, bool regul, int[] readers)
         {
+            List<FbParameter> parametres = new List<FbParameter>();
             return dataConnection.SelectInt("select count(*) from PASSAGE"
-                + wherePassages(service, regul, readers, getCurrentRepas(dataConnection)));
+                + wherePassages(service, DateTime.Now, regul, readers, getCurrentRepas(dataConnection), parametres), parametres.ToArray());
         }
 
         /// <summary>
@@ -117,9 +131,10 @@ namespace MIVENIX
         /// </summary>
         public static int getCountPassageOfPrestation(DataConnectionOCS dataConnection, Service service, bool regul, int[] readers, int prestation)
         {
-            return dataConnection.SelectInt("select count(*) from PASSAGE"
-                + wherePassages(service, regul, readers, getCurrentRepas(dataConnection))
-                + " and PRESTATION = " + prestation.ToString());
+            List<FbParameter> parametres = new List<FbParameter>();
+            string where = wherePassages(service, DateTime.Now, regul, readers, getCurrentRepas(dataConnection), parametres);
+            parametres.Add(new FbParameter("@prestation", prestation));
+            return dataConnection.SelectInt("select count(*) from PASSAGE" + where + " and PRESTATION = @prestation", parametres.ToArray());
         }
 
         /// <summary>
@@ -144,13 +159,20 @@ namespace MIVENIX
         /// </summary>
         public static int getCountResasOfDejeuner(DataConnectionOCS dataConnection, bool decompte, int prestation)
         {
+            List<FbParameter> parametres = new List<FbParameter>();
             string sql = "select count(*) from PASSAGE p"
-                + " where p.SERVICE = " + ((int)Service.C_Reservation).ToString()
-                + " and p.DATE_REPAS_RESA = " + QUAMERAFirebird.ToSQLJour(getCurrentDateRepasResa(dataConnection))
+                + " where p.SERVICE = @service"
+                + " and p.DATE_REPAS_RESA = @jour"
                 + " and (p.REFUS = 0 or p.FORCED = 1)";
-            if (prestation != 0) sql += " and p.PRESTATION = " + prestation.ToString();
+            parametres.Add(new FbParameter("@service", (int)Service.C_Reservation));
+            parametres.Add(new FbParameter("@jour", getCurrentDateRepasResa(dataConnection).Date));
+            if (prestation != 0)
+            {
+                sql += " and p.PRESTATION = @prestation";
+                parametres.Add(new FbParameter("@prestation", prestation));
+            }
             if (decompte) sql += " and not exists (select p2.ID from PASSAGE p2 where p2.RESERVATION = p.ID)";
-            return dataConnection.SelectInt(sql);
+            return dataConnection.SelectInt(sql, parametres.ToArray());
         }
 
         /// <summary>
@@ -195,10 +217,19 @@ namespace MIVENIX
 
         public PassageCompteurOnreaderList getCountPassage()
         {
+            return getCountPassage(_service, DateTime.Now);
+        }
+
+        /// <summary>
+        /// Passages d'un autre service ou d'un autre jour (réservations : repas réservés pour ce jour).
+        /// </summary>
+        public PassageCompteurOnreaderList getCountPassage(Service service, DateTime jour)
+        {
             _currentRepas = DataOCSLoader.getCurrentRepas(_dataConnection);
+            List<FbParameter> parametres = new List<FbParameter>();
             DataTable dt = _dataConnection.Select("select LECTEUR, count(*) as N from PASSAGE"
-                + DataOCSLoader.wherePassages(_service, true, _lecteurs == null ? null : _lecteurs.ToArray(), _currentRepas)
-                + " group by LECTEUR");
+                + DataOCSLoader.wherePassages(service, jour, true, _lecteurs == null ? null : _lecteurs.ToArray(), _currentRepas, parametres)
+                + " group by LECTEUR", parametres.ToArray());
             PassageCompteurOnreaderList list = new PassageCompteurOnreaderList();
             foreach (DataRow r in dt.Rows)
                 list.add(QUAMERADataRow.getInt(r, "LECTEUR"), QUAMERADataRow.getInt(r, "N"));

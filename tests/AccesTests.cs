@@ -167,6 +167,17 @@ namespace Tests
         }
 
         [Fact]
+        public void Comptage_des_reservations_d_un_jour_sur_le_lecteur()
+        {
+            // Réservations du lecteur 3 faites aujourd'hui : le repas de demain et celui d'aujourd'hui.
+            c.Exec("INSERT INTO PASSAGE (ID, JOUR, SERVICE, LECTEUR, IDREPAS, REFUS, FORCED, DATE_REPAS_RESA) VALUES (9001, current_date, 4, 3, 2, 0, 0, dateadd(1 day to current_date))");
+            c.Exec("INSERT INTO PASSAGE (ID, JOUR, SERVICE, LECTEUR, IDREPAS, REFUS, FORCED, DATE_REPAS_RESA) VALUES (9002, current_date, 4, 3, 2, 0, 0, current_date)");
+            CountPassage demain = module.getCountPassage(Service.RESERVATION, 3, DateTime.Now.AddDays(1));
+            Assert.Equal(1, demain.countPassageOnReader);
+            Assert.Equal(1, demain.countPassageOnService);
+        }
+
+        [Fact]
         public void Photo_et_liste_des_individus_pour_les_lecteurs()
         {
             CheckAccesModule avecPhotos = new CheckAccesModule(new DataConnectionOCSAndPhoto(c));

@@ -621,7 +621,7 @@ namespace MIVENIX
           }
         }
         PassageCompteurOnreaderList passageCompteurOnreaderList;
-        passageCompteurOnreaderList = _passageCompteur.getCountPassage();
+        passageCompteurOnreaderList = _passageCompteur.getCountPassage(service, jour);
         countPassage.countPassageOnReader = passageCompteurOnreaderList.getCount(v_readerID);
         countPassage.countPassageOnService = passageCompteurOnreaderList.getCount();
         if (_repas != null)

@@ -72,7 +72,13 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (int pid in Pids("")) try { Process.GetProcessById(pid).Kill(); } catch { }
+            // ce que le test a lancé, par pid : le programme et ce qu'il a lancé (contrôleur, StartProcessNet, programme relancé)
+            WaitFor(() =>
+            {
+                List<int> l = Pids("");
+                foreach (int pid in l) try { Process.GetProcessById(pid).Kill(); } catch { }
+                return l.Count == 0;
+            }, 10000);
             portal.Dispose();
             try { Directory.Delete(dir, true); } catch { }
         }

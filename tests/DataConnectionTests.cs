@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
-using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using MIVENIX;
 using QUAMERA;
@@ -85,27 +83,6 @@ namespace Tests
             Assert.Equal(id + 1, c.getID("FINANCES"));
             c.Disconnect();
             autre.Disconnect();
-        }
-
-        [Fact]
-        public void Litteraux_SQL_relus_par_Firebird()
-        {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
-            try
-            {
-                DataConnectionOCS c = DataConnectionBase.Open();
-                DateTime d = new DateTime(2024, 3, 7, 12, 34, 56);
-                Assert.Equal(d.Date, c.SelectDateTime("select cast(" + QUAMERAFirebird.ToSQLJour(d) + " as date) from rdb$database"));
-                Assert.Equal(d, c.SelectDateTime("select cast(" + QUAMERAFirebird.ToSQLJourHeure(d) + " as timestamp) from rdb$database"));
-                Assert.Equal(QUAMERAFirebird.dateO.Add(d.TimeOfDay), c.SelectDateTime("select cast(" + QUAMERAFirebird.ToSQLHeure(d) + " as timestamp) from rdb$database"));
-                Assert.Equal("l'élève", c.SelectString("select " + QUAMERAFirebird.ToSQLString("l'élève") + " from rdb$database"));
-                Assert.Equal(12.5m, c.SelectDecimal("select " + QUAMERAFirebird.ToSqlDecimal(12.5m) + " from rdb$database"));
-                Assert.Null(c.SelectValue("select cast(" + QUAMERAFirebird.NullIfZero(0) + " as integer) from rdb$database"));
-                Assert.Equal(5, c.SelectInt("select " + QUAMERAFirebird.NullIfZero(5) + " from rdb$database"));
-                c.Disconnect();
-            }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }

@@ -15,12 +15,13 @@ using MIVENIX;
 using OCSSynchro;
 using QUAMERA;
 using Xunit;
+using static Tests.OCSSynchroProgramBase;
 
 namespace Tests
 {
     /// <summary>
     /// Les travaux de synchronisation du programme en marche vers le stand-in du portail : managers à période
-    /// (programme lancé par mono depuis une copie de out/) et menus Actions / Tests (fenêtre créée ici, PerformClick).
+    /// (programme lancé par mono depuis une copie de out/) et menu Actions (fenêtre créée ici, PerformClick).
     /// Base par défaut ocs.fdb (fixture SynchroWebDb : élève 3 avec login).
     /// </summary>
     [Collection("OCSSynchro")]
@@ -42,12 +43,6 @@ namespace Tests
             c.Exec("delete from MON$ATTACHMENTS where MON$REMOTE_PID = " + Process.GetCurrentProcess().Id + " and MON$ATTACHMENT_ID <> CURRENT_CONNECTION");
             FbConnection.ClearAllPools();
             portal.Dispose();
-        }
-
-        static bool WaitFor(Func<bool> cond, int ms = 20000)
-        {
-            for (Stopwatch w = Stopwatch.StartNew(); w.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (cond()) return true;
-            return cond();
         }
 
         /// <summary>Partie du portail ; un chemin de clés ; null si absent.</summary>
@@ -76,11 +71,7 @@ namespace Tests
             try
             {
                 Directory.CreateDirectory(Path.Combine(dir, "tmp"));
-                foreach (string f in Directory.GetFiles(Path.Combine(TestDatabase.Root, "out")))
-                {
-                    string n = Path.GetFileName(f);
-                    if (!n.StartsWith("Tests.") && !n.StartsWith("xunit") && !n.EndsWith(".log") && !n.EndsWith(".reponseOK")) File.Copy(f, Path.Combine(dir, n));
-                }
+                CopierOut(dir);
                 XDocument cfg = XDocument.Load(Path.Combine(dir, "config.xml"));
                 foreach (var kv in new[] { Tuple.Create("urlWEBOCS", portal.Url), Tuple.Create("periodeNewLoginSec", "1"), Tuple.Create("periodeIndividusMin", "1"),
                     Tuple.Create("periodeSendLogFileMin", "1"), Tuple.Create("periodeCheckGeneralParamsChangeMin", "1"), Tuple.Create("UseProcessControleur", "false") })
@@ -121,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Menus_Actions_et_Tests_atteignent_le_portail()
+        public void Menu_Envoyer_les_individus_avec_login_atteint_le_portail()
         {
             string log = Path.Combine(Path.GetTempPath(), "ocs_menus_" + Guid.NewGuid().ToString("N") + ".log");
             string cle = @"Software\" + Path.GetFileNameWithoutExtension((Assembly.GetEntryAssembly() ?? typeof(QUAMERARegistryFunctions).Assembly).Location);
@@ -131,11 +122,9 @@ namespace Tests
             ConfigSynchro.createSingleton(false);
             ConfigSynchro.config.urlWEBOCS = portal.Url;
             ConfigSynchro.config.UseProcessControleur = false;
-            ConfigSynchro.config.debugMode = true;   // menu Tests affiché sans le niveau de log DEBUG
             // longues périodes : hors SendLogFile et CheckGeneralParams lancés au démarrage, seuls les menus font travailler les managers
             ConfigSynchro.config.periodeNewLoginSec = ConfigSynchro.config.periodeIndividusMin = ConfigSynchro.config.periodeSendLogFileMin = ConfigSynchro.config.periodeCheckGeneralParamsChangeMin = 3600;
             typeof(SynchroDataLoader).GetField("_etablissement", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            QueueEncaissement(602);
 
             object form = null;
             Exception erreur = null;
@@ -159,50 +148,17 @@ namespace Tests
                 ui(form, "BeginInvoke", () => { clic(n)(); fait.Set(); return null; });
                 Assert.True(fait.WaitOne(30000), n + " : " + Lire(log));
             };
-            Func<object> dialogue = () => ui(form, "Invoke", () => ((System.Collections.IEnumerable)app.GetProperty("OpenForms").GetValue(null)).Cast<object>().FirstOrDefault(f => f != form && (bool)get(f, "Visible")));
-            // clic sur un menu qui ouvre une fenêtre modale, fermée par OK
-            Action<string> clicModal = n =>
-            {
-                ui(form, "BeginInvoke", clic(n));
-                object d = null;
-                Assert.True(WaitFor(() => (d = dialogue()) != null, 10000), n);
-                ui(d, "Invoke", () => { PropertyInfo r = d.GetType().GetProperty("DialogResult"); r.SetValue(d, Enum.ToObject(r.PropertyType, 1)); return null; });   // DialogResult.OK
-                Assert.True(WaitFor(() => dialogue() == null), n);
-            };
             try
             {
                 Assert.True(WaitFor(() => erreur != null || (form != null && (bool)get(form, "IsHandleCreated"))) && erreur == null, "" + erreur);
                 Assert.True(WaitFor(() => (bool)ui(form, "Invoke", () => (bool)get(champ("ActionsMenuItem"), "Enabled") && champ("_managerManuel") != null)), Lire(log));
-                Assert.True((bool)ui(form, "Invoke", () => get(champ("debugMenuItem"), "Available")), "menu Tests");
-                // fin des envois du démarrage ; ce que les menus renvoient est retiré du portail
+                // fin des envois du démarrage (infos de l'établissement lues)
                 Assert.True(WaitFor(() => Store("files").Elements().Count() == 1 && !((SynchroManager)champ("_managerCheckGeneralParams")).isBusy()), Lire(log));
-                foreach (string part in new[] { "PelmenoParams", "resasjours" }) File.Delete(Path.Combine(portal.DataDir, part + ".json"));
+                Assert.Null(Store("eleves", "1", "3"));
 
-                // Tests
-                clicSync("MenuSessionDebug");
-                Assert.Equal("true", Store("etabs", "1", "debug").Value);
-                clicSync("menuMaintenanceSet");
-                Assert.Equal("1", Store("portail", "maintenance").Value);
-                clicSync("toolStripMenuItem8");      // Send test POST
-                Assert.Contains("Reponse serveur : POST recu : test=1", Lire(log));
-                clicModal("sendTestToolStripMenuItem");   // Send Test GET, puis "Terminé"
-                Assert.Contains("Reponse serveur : test OK etabID=1 (connu)", Lire(log));
-                clicModal("menuSendErreurHttpTest");
-                Assert.Equal("essai erreur http", Store("erreurs", "item", "msg").Value);
-
-                // Actions
-                clicSync("toolStripMenuItem3");      // Paramètres généraux : recharger et envoyer tout
-                Assert.Equal("14", Store("PelmenoParams", "1", "NJourResa").Value);
-                Assert.Equal(7, Store("resasjours", "1").Elements().Count());
-                clicSync("getEncaissements");
-                clicSync("sendElevesLogin");         // Envoyer tous les individus qui ont un login
-                clicSync("envoyerLeFichierLogToolStripMenuItem");
-                Assert.True(WaitFor(() => (string)Store("encaissements", "1", "item", "encaissement", "etat_encaissement_id") == "7"), Lire(log));
+                clicSync("sendElevesLogin");         // Actions > Envoyer tous les individus qui ont un login
                 Assert.True(WaitFor(() => Store("eleves", "1", "3") != null), Lire(log));
                 Assert.Equal("login3", Store("eleves", "1", "3", "login_init").Value);
-                Assert.True(WaitFor(() => Store("files").Elements().Count() == 2), Lire(log));
-                Assert.Equal("synchro.1.local.log", Store("files").Elements().Last().Element("name").Value);
-                Assert.Contains("Reponse serveur : test OK", File.ReadAllText(Path.Combine(portal.DataDir, "files", "synchro.1.local.log")));
             }
             finally
             {

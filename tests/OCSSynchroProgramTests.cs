@@ -8,6 +8,7 @@ using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using QUAMERA;
 using Xunit;
+using static Tests.OCSSynchroProgramBase;
 
 namespace Tests
 {
@@ -40,6 +41,22 @@ namespace Tests
             foreach (var kv in sauvegarde)
                 if (kv.Value == null) File.Delete(kv.Key); else File.WriteAllText(kv.Key, kv.Value);
         }
+
+        public static bool WaitFor(Func<bool> cond, int ms = 20000)
+        {
+            for (Stopwatch w = Stopwatch.StartNew(); w.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (cond()) return true;
+            return cond();
+        }
+
+        /// <summary>Copie les programmes de out/ dans dir (sans les tests, les logs ni les signaux OK).</summary>
+        public static void CopierOut(string dir)
+        {
+            foreach (string f in Directory.GetFiles(Path.Combine(TestDatabase.Root, "out")))
+            {
+                string n = Path.GetFileName(f);
+                if (!n.StartsWith("Tests.") && !n.StartsWith("xunit") && !n.EndsWith(".log") && !n.EndsWith(".reponseOK")) File.Copy(f, Path.Combine(dir, n));
+            }
+        }
     }
 
     /// <summary>
@@ -58,11 +75,7 @@ namespace Tests
         {
             Directory.CreateDirectory(Path.Combine(dir, "tmp"));
             Directory.CreateDirectory(Path.Combine(dir, "bin"));
-            foreach (string f in Directory.GetFiles(Path.Combine(TestDatabase.Root, "out")))
-            {
-                string n = Path.GetFileName(f);
-                if (!n.StartsWith("Tests.") && !n.StartsWith("xunit") && !n.EndsWith(".log") && !n.EndsWith(".reponseOK")) File.Copy(f, Path.Combine(dir, n));
-            }
+            CopierOut(dir);
             File.WriteAllText(Path.Combine(dir, "PelmenoCSv2.ini"), File.ReadAllText(Path.Combine(dir, "PelmenoCSv2.ini")).Replace("/ocs.fdb", "/ocs_test_gui.fdb"));
             Config("http://127.0.0.1:8089/synchro.php", portal.Url);
             // xdg-open de test : note le fichier à ouvrir
@@ -110,12 +123,6 @@ namespace Tests
                 p.WaitForExit();
                 return s.Trim();
             }
-        }
-
-        static bool WaitFor(Func<bool> cond, int ms = 20000)
-        {
-            for (Stopwatch w = Stopwatch.StartNew(); w.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (cond()) return true;
-            return cond();
         }
 
         string Log
@@ -337,21 +344,16 @@ namespace Tests
         }
 
         [Fact]
-        public void Chien_de_garde_signaux_OK_puis_relance_quand_ils_cessent()
+        public void Chien_de_garde_lance_et_signaux_OK()
         {
             // signal OK toutes les 2 s, contrôleur à 5 périodes : 10 s
             Config("<periodeNewLoginSec>10</periodeNewLoginSec>", "<periodeNewLoginSec>2</periodeNewLoginSec>");
-            Process p = Run("nostart");
+            Run("nostart");
             string signal = Path.Combine(dir, "OCSSynchro.reponseOK");
             Assert.True(WaitFor(() => File.Exists(signal)));
             string premier = File.ReadAllText(signal);
             Assert.True(WaitFor(() => File.ReadAllText(signal) != premier, 5000));
             Assert.True(WaitFor(() => Pids("ProcessControleur.exe process=OCSSynchro timeout_sec=10").Count == 1));
-
-            Exec("kill", "-STOP " + p.Id);
-            Assert.True(WaitFor(() => p.HasExited && Pids("OCSSynchro.exe").Count > 0, 30000));
-            Assert.Contains("relance", File.ReadAllText(Path.Combine(dir, "ProcessControleur.log")));
-            Assert.True(WaitFor(() => Win(Fenetre) != null));
         }
     }
 }

@@ -55,18 +55,18 @@ namespace Tests
         }
 
         [Fact]
-        public void getIndivInfoSolde_ticket_et_individu_inconnu()
+        public void getIndivInfoSolde_ticket_forfait_et_individu_inconnu()
         {
             CheckAccesModule m = new CheckAccesModule(c);
             IndivInfoSolde s = m.getIndivInfoSolde(new SendCheckAccesInfo { userId = 2 });
             Assert.Equal(codeAcces.OK, s.codeRetour);
             Assert.Equal(2, s.ID);
-            Assert.False(s.isForfait);
             SoldeService t = s.soldeService(Service.RESTAURATION, 2);
             Assert.Equal(14m, t.solde);
             Assert.Equal(4, t.creditPassage);           // 14 / 3,50
             Assert.Equal(0m, s.soldeService(Service.RESTAURATION, 1).solde);
             Assert.Equal(0, s.NPreEncaissement);
+            Assert.True(m.getIndivInfoSolde(new SendCheckAccesInfo { userId = 1 }).isForfait);   // régime 1 au forfait
 
             Assert.Equal(codeAcces.Badge_Inconnu, m.getIndivInfoSolde(new SendCheckAccesInfo { userId = 99 }).codeRetour);
         }

@@ -215,13 +215,8 @@ namespace MIVENIX
         /// </summary>
         public int currentRepas { get { return _currentRepas; } }
 
-        public PassageCompteurOnreaderList getCountPassage()
-        {
-            return getCountPassage(_service, DateTime.Now);
-        }
-
         /// <summary>
-        /// Passages d'un autre service ou d'un autre jour (réservations : repas réservés pour ce jour).
+        /// Passages du service et du jour donnés (réservations : repas réservés pour ce jour).
         /// </summary>
         public PassageCompteurOnreaderList getCountPassage(Service service, DateTime jour)
         {

@@ -11,7 +11,9 @@
    - Colonnes "heure" : TIMESTAMP facon Delphi (1899-12-30 + heure) ; le code compare
      ACCES.DEBUT a '12-30-1899 00:00', applique cast(x as time) et lit min(PASSAGE.HEURE)
      en (DateTime).
-   - Cles primaires seulement : ni autre contrainte, ni index, ni trigger.
+   - Cles primaires seulement : ni autre contrainte, ni index. Des triggers (section 3)
+     tiennent les totaux que le code lit sans jamais les ecrire (PORTE_MONNAIE.CONSOMME,
+     CONSOMME_REMISEPRINCIPE, REPAS_CONSOMMES, PAYE ; PM_FRAIS_DETAIL.PAYE).
    - Identifiants non quotes (majuscules), sauf PARAM_MAIL."FROM"/"USER" (mots reserves).
 
    Le serveur doit avoir RelaxedAliasChecking = 1 (database/setup_firebird.sh) :
@@ -26,8 +28,8 @@
    1. GENERATORS
    Explicit gen_id(...) calls: LECTEUR, FINANCES, VENTILATION, MODE_REGLEMENT,
    BADGE_OUBLI_PASSAGE, PRE_ENCAISSEMENT.
-   The names below are taken via DataConnection.getID("<name>") (missing code,
-   assumed to run "select gen_id(<name>,1) from rdb$database"): PASSAGE,
+   The names below are taken via DataConnection.getID("<name>")
+   ("select gen_id(<name>,1) from rdb$database"): PASSAGE,
    PASSAGE_PHOTOCOPIE, PORTE_MONNAIE, PM_FRAIS_DETAIL, PHOTOCOPIEUR_INDIV.
    --------------------------------------------------------------------------- */
 CREATE GENERATOR LECTEUR;
@@ -62,7 +64,7 @@ CREATE TABLE INDIVIDU (
   ID INTEGER NOT NULL PRIMARY KEY, NOM VARCHAR(60), PRENOM VARCHAR(60), BADGE INTEGER, STATUT INTEGER,
   REGIME INTEGER, DIVISION INTEGER, ETABLISSEMENT INTEGER, RESPONSABLE INTEGER, SESSION VARCHAR(50),
   MOT_PASSE VARCHAR(50), OCSWEB_INACTIF INTEGER, LAST_OCSWEB_CONNECT TIMESTAMP, MESSAGES VARCHAR(255),
-  MESSAGE VARCHAR(255), BADGE_TEMPO INTEGER, BADGE_TEMPO_ACTIF INTEGER, BADGE_OUBLI_PASS VARCHAR(50),
+  BADGE_TEMPO INTEGER, BADGE_TEMPO_ACTIF INTEGER, BADGE_OUBLI_PASS VARCHAR(50),
   BADGE_OUBLI_N_MAX INTEGER, QUOTIENT_FAMILIAL INTEGER);
 
 -- SDL.saveEncaissement (TIRE_BENEFICIAIRE, ORGANISME, COMPENSATION), sendmailPassOubli (MAIL)
@@ -128,10 +130,12 @@ CREATE TABLE OCSWEB (
 CREATE TABLE OCSWEB_LOAD_INDIVIDU (
   INDIVIDU INTEGER NOT NULL PRIMARY KEY, DATE_SEND TIMESTAMP, DATE_CHANGE TIMESTAMP);
 
--- SDL.lecteurResaWEB (row '<RESA_WEB>' service 4 repas 2, created by code); CA.saveReservation (REPAS)/checkAntiPassTime; CAGP (ATB_ACTIF); Zone.createFromlecteur/checkATB; (missing DataOCSLoader.LoadReader reads more LECTEUR columns - not visible); ReaderBase fields filled by that missing loader (column names unknown): service, noRecordPassage, consultation, display_photo, service_hors_resa, prestationResa, repasResa, AntiPassBack_sec, entree, boissonAdd, name (designation).
+-- SDL.lecteurResaWEB (row '<RESA_WEB>' service 4 repas 2, created by code); CA.saveReservation (REPAS)/checkAntiPassTime; CAGP (ATB_ACTIF); Zone.createFromlecteur/checkATB; DataOCSLoader.LoadReader (select *: DESIGNATION, SERVICE, REPAS, ENTREE, ANTI_PASS_BACK_SEC and the reader settings from SERVICE_HORS_RESA on; flags 0/1, CONNEXION_INFO for ReaderBase.loadConnexionInfo).
 CREATE TABLE LECTEUR (
   ID INTEGER NOT NULL PRIMARY KEY, DESIGNATION VARCHAR(60), SERVICE INTEGER, REPAS INTEGER, ENTREE INTEGER,
-  ANTI_PASS_BACK_SEC INTEGER, ATB_ACTIF INTEGER, ZONE INTEGER);
+  ANTI_PASS_BACK_SEC INTEGER, ATB_ACTIF INTEGER, ZONE INTEGER, SERVICE_HORS_RESA INTEGER, PRESTATION_RESA INTEGER,
+  CONSULTATION INTEGER, NO_RECORD_PASSAGE INTEGER, DISPLAY_PHOTO INTEGER, BOISSONADD INTEGER, DISPLAY_SOLDE INTEGER,
+  DISPLAY_SOLDE_POSTPAIEMENT INTEGER, DISPLAY_SOLDE_ELEVE INTEGER, CONNEXION_INFO VARCHAR(255));
 
 -- Zone.createFromlecteur/checkATB
 CREATE TABLE ZONE (
@@ -151,12 +155,11 @@ CREATE TABLE PRESTATION (
 CREATE TABLE PRESTATION_LECTEUR (
   PRESTATION INTEGER, LECTEUR INTEGER);
 
--- CA.GetPrestation/GetPrestations_sql (a.* + DataTable.Select("Monday= 1")), setRepasOfPrestation, CheckDroitAcces (french day column "=1"), getAccesTarifOfRegime; Prestation.getPrestationOfRepas*/getRepasOfPrestation/getPrestationListOfRepas* (a.LUNDI..a.DIMANCHE); R_ACCES_TABLEAU_INDIV (below); REGROUPEMENT: 1 = prestation time slot (with HEURE_ACCES, VALEUR = PRESTATION), 2 = division, 3 = regime, 5 = individu. TYPE_ACCES: 2 inclusion, 3 exclusion.; Must NOT contain columns SERVICE, LECTEUR, HEURE_DEBUT, HEURE_FIN (unqualified names in joins would become ambiguous).
+-- CA.GetPrestation/GetPrestations_sql (a.* + DataTable.Select("<french day>= 1")), setRepasOfPrestation, CheckDroitAcces (french day column "=1"), getAccesTarifOfRegime; Prestation.getPrestationOfRepas*/getRepasOfPrestation/getPrestationListOfRepas* (a.LUNDI..a.DIMANCHE); R_ACCES_TABLEAU_INDIV (below); REGROUPEMENT: 1 = prestation time slot (with HEURE_ACCES, VALEUR = PRESTATION), 2 = division, 3 = regime, 5 = individu. TYPE_ACCES: 2 inclusion, 3 exclusion.; Must NOT contain columns SERVICE, LECTEUR, HEURE_DEBUT, HEURE_FIN (unqualified names in joins would become ambiguous).
 CREATE TABLE ACCES (
   ID INTEGER NOT NULL PRIMARY KEY, PRESTATION INTEGER, REGROUPEMENT INTEGER, VALEUR INTEGER, TYPE_ACCES INTEGER,
   TARIF INTEGER, DEBUT TIMESTAMP, FIN TIMESTAMP, LUNDI INTEGER, MARDI INTEGER, MERCREDI INTEGER, JEUDI INTEGER,
-  VENDREDI INTEGER, SAMEDI INTEGER, DIMANCHE INTEGER, MONDAY INTEGER, TUESDAY INTEGER, WEDNESDAY INTEGER,
-  THURSDAY INTEGER, FRIDAY INTEGER, SATURDAY INTEGER, SUNDAY INTEGER);
+  VENDREDI INTEGER, SAMEDI INTEGER, DIMANCHE INTEGER);
 
 -- CA.GetPrestation/GetPrestations_sql/setRepasOfPrestation; Prestation.* (time slots of ACCES rows with REGROUPEMENT = 1)
 CREATE TABLE HEURE_ACCES (
@@ -166,14 +169,14 @@ CREATE TABLE HEURE_ACCES (
 CREATE TABLE ACCES_LECTEURS (
   ACCES INTEGER, LECTEUR INTEGER);
 
--- Tarif.LoadFromBase*/loadFromBase/getTarifsRestoIndividu/hasTarifTicket/hasTarifForfait/getTarifTicketForfaitOfPrestation/hasTarifCafet ("Tarif"+trimestre column); CA.isTicket; II.getSQLClause (t.REGIME as REGIMET must be non-null); Prestation.getPrestationListOfRepas_WithTarifIndividu*; QuotientFamilial(+Functions); PhotocopiePassage.loadFrombase
+-- Tarif.LoadFromBase*/loadFromBase/getTarifsRestoIndividu/hasTarifTicket/hasTarifForfait/getTarifTicketForfaitOfPrestation/hasTarifCafet ("Tarif"+trimestre column); CA.isTicket; II.getSQLClause (t.REGIME as REGIMET must be non-null); Prestation.getPrestationListOfRepas_WithTarifIndividu*; QuotientFamilial(+Functions); PhotocopiePassage.loadFrombase; R_PHOTOCOPIEUR_INDIV (a photocopy tariff: TARIFn = price of a copy, NB_GRATUIT = free copies in the school year)
 CREATE TABLE TARIF (
   ID INTEGER NOT NULL PRIMARY KEY, REGIME INTEGER, PRESTATION INTEGER, ANNEE INTEGER, TARIF1 NUMERIC(15,2),
   TARIF2 NUMERIC(15,2), TARIF3 NUMERIC(15,2), FORFAIT_TICKET INTEGER, PREPAIEMENT INTEGER,
   POSTPAIEMENT_IF_PRELEV INTEGER, DEBIT_RESA INTEGER, NB_JOUR_SEM INTEGER, DAYS_RESA_BLOQUANT VARCHAR(7),
-  USE_QUOTIENT_FAMILIAL INTEGER, BOISSONADD INTEGER);
+  USE_QUOTIENT_FAMILIAL INTEGER, BOISSONADD INTEGER, NB_GRATUIT INTEGER);
 
--- PorteMonnaieDB.getPorteMonnaieID (creates rows); PMI.CalculSolde/CalculAidesTotal/loadPorteMonnaieCafet/loadPorteMonnaieFrais; PorteMonnaiePhotocopie.loadFromBase; SDL.loadEncaissementsEleve/loadPMCreancesTPrecedents/saveEncaissement (SelectFloat SOLDECLOTURER); CAM.deleteNextResa; SERVICE 1 (SOUS_SERVICE 1 forfait, 2 ticket, 10 creances) per term+year; SERVICE 2 (frais) and 5 (cafet) per year.
+-- PorteMonnaieDB.getPorteMonnaieID (creates rows); PMI.CalculSolde/CalculAidesTotal/loadPorteMonnaieCafet/loadPorteMonnaieFrais; PorteMonnaiePhotocopie.loadFromBase; SDL.loadEncaissementsEleve/loadPMCreancesTPrecedents/saveEncaissement (SelectFloat SOLDECLOTURER); CAM.deleteNextResa; SERVICE 1 (SOUS_SERVICE 1 forfait, 2 ticket, 10 creances) per term+year; SERVICE 2 (frais) and 5 (cafet) per year. CONSOMME, CONSOMME_REMISEPRINCIPE, REPAS_CONSOMMES and PAYE are kept by triggers (section 3).
 CREATE TABLE PORTE_MONNAIE (
   ID INTEGER NOT NULL PRIMARY KEY, INDIVIDU INTEGER, SERVICE INTEGER, SOUS_SERVICE INTEGER, TRIMESTRE INTEGER,
   ANNEE INTEGER, PREPAIEMENT INTEGER, RESPECT_REGIME INTEGER, PRELEVEMENT INTEGER, PAYE NUMERIC(15,2),
@@ -181,10 +184,18 @@ CREATE TABLE PORTE_MONNAIE (
   CONSOMME NUMERIC(15,2), CONSOMME_REMISEPRINCIPE NUMERIC(15,2), DECOUVERT NUMERIC(15,2), REPAS_CONSOMMES INTEGER,
   SOLDECLOTURER FLOAT);
 
--- SDL.saveEncaissementOnFrais (insert, select by PORTE_MONNAIE and FRAIS_LIEN is null); OCSSynchroForm.testMenu_Click_1
+-- SDL.saveEncaissementOnFrais (insert, select by PORTE_MONNAIE and FRAIS_LIEN is null); OCSSynchroForm.testMenu_Click_1; GET_FRAIS_INDIV. PAYE is kept by a trigger (section 3).
 CREATE TABLE PM_FRAIS_DETAIL (
   ID INTEGER NOT NULL PRIMARY KEY, PORTE_MONNAIE INTEGER, FRAIS_LIEN INTEGER, PAYE NUMERIC(15,2), ACTIF INTEGER,
   AIDES NUMERIC(15,2));
+
+-- GET_FRAIS_INDIV / MTFRAISINDIV: the fees (FRAISID, read by EncaissementModule.getCompte as COMPTE.FRAIS)
+CREATE TABLE FRAIS (
+  ID INTEGER NOT NULL PRIMARY KEY, DESIGNATION VARCHAR(100), MONTANT NUMERIC(15,2), DATE_FRAIS DATE);
+
+-- PM_FRAIS_DETAIL.FRAIS_LIEN; GET_FRAIS_INDIV / MTFRAISINDIV: who owes a fee. REGROUPEMENT 2 division / 3 regime / 5 individu (as ACCES), VALEUR = its id.
+CREATE TABLE FRAIS_LIEN (
+  ID INTEGER NOT NULL PRIMARY KEY, FRAIS INTEGER, REGROUPEMENT INTEGER, VALEUR INTEGER);
 
 -- SDL.getModeCBWEB (creates '<CB_Internet>' if no designation like '%INTERNET%')
 CREATE TABLE MODE_REGLEMENT (
@@ -273,11 +284,11 @@ CREATE TABLE BOURSE_INDIV (
   QUOTIENT1 NUMERIC(15,2), QUOTIENT2 NUMERIC(15,2), QUOTIENT3 NUMERIC(15,2), QUOTIENT4 NUMERIC(15,2),
   REDUCTION_BOURSES_DEF INTEGER, DEDUCTION_TYPE INTEGER, DEDUCTION_MONTANT NUMERIC(15,2));
 
--- PMI.CalculSolde ("select BOURSE from BOURSES where TRAITER=1 and individu=...")
+-- PMI.CalculSolde ("select BOURSE from BOURSES where TRAITER=1 and individu=..."); MONTANT_BOURSES_ONE_INDIV. BOURSE = the TypeBourse number (= BOURSES_DEF.ID).
 CREATE TABLE BOURSES (
-  BOURSE INTEGER, INDIVIDU INTEGER, TRAITER INTEGER);
+  BOURSE INTEGER, INDIVIDU INTEGER, TRAITER INTEGER, MONTANT NUMERIC(15,2), ACTIF INTEGER);
 
--- PMI.CalculSolde (reduction: REDUCTION, DESIGNATION, PAYE)
+-- PMI.CalculSolde (reduction: REDUCTION, DESIGNATION, PAYE); MONTANT_BOURSES_ONE_INDIV (PAYE)
 CREATE TABLE BOURSES_DEF (
   ID INTEGER NOT NULL PRIMARY KEY, DESIGNATION VARCHAR(60), REDUCTION NUMERIC(9,2), PAYE INTEGER);
 
@@ -308,21 +319,64 @@ CREATE TABLE PRE_ENCAISSEMENT (
   ID INTEGER NOT NULL PRIMARY KEY, INDIVIDU INTEGER, DATE_PRE TIMESTAMP, MONTANT NUMERIC(15,2), SERVICE INTEGER,
   SOUS_SERVICE INTEGER, DATE_TRAITEMENT TIMESTAMP, FINANCES INTEGER, NPASSAGE INTEGER);
 
--- PhotocopiePassage.loadPhotocopieurIndivID (creates rows)
+-- PhotocopiePassage.loadPhotocopieurIndivID (creates rows); R_PHOTOCOPIEUR_INDIV
 CREATE TABLE PHOTOCOPIEUR_INDIV (
   ID INTEGER NOT NULL PRIMARY KEY, INDIVIDU INTEGER, PRESTATION INTEGER);
 
--- CA.createPassagePhotocopie: "insert into PASSAGE_PHOTOCOPIE values (id, passage, photocopieurIndivID, gratuit, payant, montant)"; Inserted WITHOUT a column list: exactly these 6 columns in this order; the names are placeholders.
+-- CA.createPassagePhotocopie: "insert into PASSAGE_PHOTOCOPIE values (id, passage, photocopieurIndivID, gratuit, payant, montant)"; Inserted WITHOUT a column list: exactly these 6 columns in this order. R_PHOTOCOPIEUR_INDIV counts NB_GRATUIT.
 CREATE TABLE PASSAGE_PHOTOCOPIE (
   ID INTEGER NOT NULL PRIMARY KEY, PASSAGE INTEGER, PHOTOCOPIEUR_INDIV INTEGER, NB_GRATUIT INTEGER,
   NB_PAYANT INTEGER, MONTANT NUMERIC(15,2));
 
+-- CAM.getPhoto/getListIndividus, DataOCSLoader.havePhoto/GetPhoto, through the photo connection of DataConnectionOCSAndPhoto (this base or another one with this table)
+CREATE TABLE PHOTO (
+  INDIVIDU INTEGER NOT NULL PRIMARY KEY, DATE_PHOTO TIMESTAMP, PHOTO BLOB SUB_TYPE 0);
+
 /* ---------------------------------------------------------------------------
-   3. STORED PROCEDURES (no view is referenced anywhere in the code)
-   Bodies are minimal placeholders unless stated; names, argument count and
-   output columns are what the C# needs.
+   3. TRIGGERS AND STORED PROCEDURES (no view is referenced anywhere in the code)
+   Names, argument count and output columns are what the C# needs; the bodies
+   are worked out from the callers and the tables above.
    --------------------------------------------------------------------------- */
 SET TERM ^ ;
+
+-- PORTE_MONNAIE.CONSOMME / CONSOMME_REMISEPRINCIPE / REPAS_CONSOMMES (read by PMI.CalculSolde/CalculAidesTotal/loadPorteMonnaieCafet,
+-- written by no code) from the passages of the wallet that count (REFUS = 0 or FORCED = 1, as everywhere in CheckAcces):
+-- CONSOMME adds MONTANT, CONSOMME_REMISEPRINCIPE the MONTANT of passages with REMISE_POSSIBLE = 1, REPAS_CONSOMMES one per
+-- meal (a passage on a reservation, RESERVATION not null, is the meal of that reservation row, counted once).
+-- Added on insert, taken off on delete, both on update (a refusal forced later, an amount set to 0, a wallet changed).
+CREATE TRIGGER PASSAGE_PORTE_MONNAIE FOR PASSAGE AFTER INSERT OR UPDATE OR DELETE
+AS
+BEGIN
+  IF (NOT INSERTING AND OLD.PORTE_MONNAIE IS NOT NULL AND (OLD.REFUS = 0 OR OLD.FORCED = 1)) THEN
+    UPDATE PORTE_MONNAIE
+       SET CONSOMME = COALESCE(CONSOMME, 0) - COALESCE(OLD.MONTANT, 0),
+           CONSOMME_REMISEPRINCIPE = COALESCE(CONSOMME_REMISEPRINCIPE, 0) - IIF(OLD.REMISE_POSSIBLE = 1, COALESCE(OLD.MONTANT, 0), 0),
+           REPAS_CONSOMMES = COALESCE(REPAS_CONSOMMES, 0) - IIF(OLD.RESERVATION IS NULL, 1, 0)
+     WHERE ID = OLD.PORTE_MONNAIE;
+  IF (NOT DELETING AND NEW.PORTE_MONNAIE IS NOT NULL AND (NEW.REFUS = 0 OR NEW.FORCED = 1)) THEN
+    UPDATE PORTE_MONNAIE
+       SET CONSOMME = COALESCE(CONSOMME, 0) + COALESCE(NEW.MONTANT, 0),
+           CONSOMME_REMISEPRINCIPE = COALESCE(CONSOMME_REMISEPRINCIPE, 0) + IIF(NEW.REMISE_POSSIBLE = 1, COALESCE(NEW.MONTANT, 0), 0),
+           REPAS_CONSOMMES = COALESCE(REPAS_CONSOMMES, 0) + IIF(NEW.RESERVATION IS NULL, 1, 0)
+     WHERE ID = NEW.PORTE_MONNAIE;
+END^
+
+-- PORTE_MONNAIE.PAYE and PM_FRAIS_DETAIL.PAYE (read by PMI and GET_FRAIS_INDIV, written by no code) from the payment
+-- VENTILATION rows that point at them (VENTIL_ON = 0, SynchroDataLoader.VENTIL_ON_PAYED), on insert, update and delete.
+CREATE TRIGGER VENTILATION_PAYE FOR VENTILATION AFTER INSERT OR UPDATE OR DELETE
+AS
+BEGIN
+  IF (NOT INSERTING AND OLD.VENTIL_ON = 0) THEN
+  BEGIN
+    UPDATE PORTE_MONNAIE SET PAYE = COALESCE(PAYE, 0) - COALESCE(OLD.MONTANT, 0) WHERE ID = OLD.PORTE_MONNAIE;
+    UPDATE PM_FRAIS_DETAIL SET PAYE = COALESCE(PAYE, 0) - COALESCE(OLD.MONTANT, 0) WHERE ID = OLD.PM_FRAIS_DETAIL;
+  END
+  IF (NOT DELETING AND NEW.VENTIL_ON = 0) THEN
+  BEGIN
+    UPDATE PORTE_MONNAIE SET PAYE = COALESCE(PAYE, 0) + COALESCE(NEW.MONTANT, 0) WHERE ID = NEW.PORTE_MONNAIE;
+    UPDATE PM_FRAIS_DETAIL SET PAYE = COALESCE(PAYE, 0) + COALESCE(NEW.MONTANT, 0) WHERE ID = NEW.PM_FRAIS_DETAIL;
+  END
+END^
 
 -- SynchroDataLoader.update_OCSWEB_LOAD_INDIVIDU: "Execute procedure OCSWEB_LOAD_IND_DATE_SEND(<individu>)" after each pupil is loaded; nothing read back.
 CREATE PROCEDURE OCSWEB_LOAD_IND_DATE_SEND (INDIVIDU INTEGER)
@@ -393,13 +447,31 @@ BEGIN
 END^
 
 -- SynchroDataLoader.loadProduitsIndividu / saveEncaissementOnFrais: "select * from GET_FRAIS_INDIV(<individu>) where ... order by datefrais"
--- reads FRAISDES, DATEFRAIS, MONTANT (decimal), PAYE (decimal), SOLDE, PMFID (int), FLID, FRAISID (int). Placeholder: no row (fee tables are not visible in the code).
+-- reads FRAISDES, DATEFRAIS, MONTANT (decimal), PAYE (decimal), SOLDE, PMFID (int), FLID, FRAISID (int).
+-- One row per fee linked to the pupil (FRAIS_LIEN by division, regime or pupil); PMFID/PAYE = the pupil's PM_FRAIS_DETAIL
+-- for that link, null before the first payment (saveEncaissementOnFrais then creates it).
 CREATE PROCEDURE GET_FRAIS_INDIV (INDIVIDU INTEGER)
 RETURNS (FRAISID INTEGER, FLID INTEGER, PMFID INTEGER, FRAISDES VARCHAR(100), DATEFRAIS TIMESTAMP,
          MONTANT NUMERIC(15,2), PAYE NUMERIC(15,2), SOLDE NUMERIC(15,2))
 AS
 BEGIN
-  IF (1 = 0) THEN SUSPEND;   -- a selectable procedure must contain SUSPEND (FB3 checks it); returns no row
+  FOR SELECT F.ID, FL.ID, F.DESIGNATION, F.DATE_FRAIS, F.MONTANT
+        FROM INDIVIDU I
+        JOIN FRAIS_LIEN FL ON (FL.REGROUPEMENT = 2 AND FL.VALEUR = I.DIVISION) OR (FL.REGROUPEMENT = 3 AND FL.VALEUR = I.REGIME)
+                           OR (FL.REGROUPEMENT = 5 AND FL.VALEUR = I.ID)
+        JOIN FRAIS F ON F.ID = FL.FRAIS
+       WHERE I.ID = :INDIVIDU
+        INTO :FRAISID, :FLID, :FRAISDES, :DATEFRAIS, :MONTANT
+  DO
+  BEGIN
+    PMFID = NULL;
+    PAYE = NULL;
+    SELECT FIRST 1 D.ID, D.PAYE FROM PM_FRAIS_DETAIL D JOIN PORTE_MONNAIE PM ON PM.ID = D.PORTE_MONNAIE
+     WHERE D.FRAIS_LIEN = :FLID AND PM.INDIVIDU = :INDIVIDU
+      INTO :PMFID, :PAYE;
+    SOLDE = MONTANT - COALESCE(PAYE, 0);
+    SUSPEND;
+  END
 END^
 
 -- PorteMonnaiesIndiv.CalculSolde: "select * from GETMONTANTFORFAIT(<individu>,<trimestre>,<annee>)"; columns read BY POSITION [0],[1] with (decimal)(float) => both FLOAT.
@@ -430,20 +502,33 @@ BEGIN
 END^
 
 -- PorteMonnaiesIndiv.CalculSolde: "select paye, montant, TYPE_BOURSE from MONTANT_BOURSES_ONE_INDIV(<individu>,0) where actif=1 and traiter=0"
--- (int)PAYE, (decimal)MONTANT, TYPE_BOURSE in (1,3,5,6,7). Meaning of the 2nd argument unknown. Placeholder: no grant.
+-- (int)PAYE, (decimal)MONTANT, TYPE_BOURSE in (1,3,5,6,7) (TypeBourse numbers). Meaning of the 2nd argument unknown (unused).
+-- One row per BOURSES row of the pupil; PAYE = BOURSES_DEF.PAYE of its type (0 = deducted, 1 = paid out).
 CREATE PROCEDURE MONTANT_BOURSES_ONE_INDIV (INDIVIDU INTEGER, OPTION_0 INTEGER)
 RETURNS (BOURSE INTEGER, TYPE_BOURSE INTEGER, PAYE INTEGER, MONTANT NUMERIC(15,2), ACTIF INTEGER, TRAITER INTEGER)
 AS
 BEGIN
-  IF (1 = 0) THEN SUSPEND;   -- returns no row
+  FOR SELECT B.BOURSE, B.BOURSE, COALESCE(D.PAYE, 0), B.MONTANT, B.ACTIF, B.TRAITER
+        FROM BOURSES B
+        LEFT JOIN BOURSES_DEF D ON D.ID = B.BOURSE
+       WHERE B.INDIVIDU = :INDIVIDU
+        INTO :BOURSE, :TYPE_BOURSE, :PAYE, :MONTANT, :ACTIF, :TRAITER
+  DO SUSPEND;
 END^
 
--- PorteMonnaiesIndiv.loadPorteMonnaieFrais: "select MT from MTFRAISINDIV(<individu>,<regime>,<division>)" (SelectDecimal). Placeholder 0.
+-- PorteMonnaiesIndiv.loadPorteMonnaieFrais: "select MT from MTFRAISINDIV(<individu>,<regime>,<division>)" (SelectDecimal): what the
+-- yearly fee wallet owes, the fees linked to the pupil, his regime or his division dated in the current school year (from DEBUTT1).
 CREATE PROCEDURE MTFRAISINDIV (INDIVIDU INTEGER, REGIME INTEGER, DIVISION INTEGER)
 RETURNS (MT NUMERIC(15,2))
 AS
 BEGIN
-  MT = 0;
+  SELECT COALESCE(SUM(F.MONTANT), 0)
+    FROM FRAIS_LIEN FL
+    JOIN FRAIS F ON F.ID = FL.FRAIS
+   WHERE ((FL.REGROUPEMENT = 2 AND FL.VALEUR = :DIVISION) OR (FL.REGROUPEMENT = 3 AND FL.VALEUR = :REGIME)
+          OR (FL.REGROUPEMENT = 5 AND FL.VALEUR = :INDIVIDU))
+     AND F.DATE_FRAIS >= (SELECT DEBUTT1 FROM PARAMETRES_GENERAUX)
+    INTO :MT;
   SUSPEND;
 END^
 
@@ -457,23 +542,42 @@ BEGIN
   SUSPEND;
 END^
 
--- QuotientFamilial.CalculAidesTicket: "select sum(aides) as aides from OGIL_CONSOMME_INDIVIDU(<individu>)" (SelectDecimal). Placeholder 0.
+-- QuotientFamilial.CalculAidesTicket: "select sum(aides) as aides from OGIL_CONSOMME_INDIVIDU(<individu>)" (SelectDecimal):
+-- the aid (PASSAGE.AIDE, written by CheckAcces.CreatePassage) of the pupil's passages that count on his ticket wallet of the current term.
 CREATE PROCEDURE OGIL_CONSOMME_INDIVIDU (INDIVIDU INTEGER)
 RETURNS (AIDES NUMERIC(15,2))
 AS
 BEGIN
-  AIDES = 0;
-  SUSPEND;
+  FOR SELECT P.AIDE
+        FROM PASSAGE P
+        JOIN PORTE_MONNAIE PM ON PM.ID = P.PORTE_MONNAIE
+        JOIN PARAMETRES_GENERAUX G ON G.TRIMESTRECOURANT = PM.TRIMESTRE AND G.ANNEECOURANTE = PM.ANNEE
+       WHERE P.INDIVIDU = :INDIVIDU AND (P.REFUS = 0 OR P.FORCED = 1) AND P.AIDE IS NOT NULL
+         AND PM.SERVICE = 1 AND PM.SOUS_SERVICE = 2
+        INTO :AIDES
+  DO SUSPEND;
 END^
 
--- PhotocopiePassage.loadFrombase: "select GRATUITRESTANT, TARIFUNITAIRE, PREPAIEMENT from R_PHOTOCOPIEUR_INDIV(<individu>,<tarif id>)"; (int), (decimal), (int). Placeholder row.
+-- PhotocopiePassage.loadFrombase: "select GRATUITRESTANT, TARIFUNITAIRE, PREPAIEMENT from R_PHOTOCOPIEUR_INDIV(<individu>,<tarif id>)"; (int), (decimal), (int).
+-- From the tariff: price of a copy for the current term, PREPAIEMENT, and its free copies (NB_GRATUIT) less the free copies already
+-- taken this school year (PASSAGE_PHOTOCOPIE.NB_GRATUIT of the pupil's passages on the tariff's prestation since DEBUTT1).
 CREATE PROCEDURE R_PHOTOCOPIEUR_INDIV (INDIVIDU INTEGER, TARIF INTEGER)
 RETURNS (GRATUITRESTANT INTEGER, TARIFUNITAIRE NUMERIC(15,4), PREPAIEMENT INTEGER)
 AS
+DECLARE VARIABLE PRESTATION INTEGER;
+DECLARE VARIABLE NB_GRATUIT INTEGER;
 BEGIN
-  GRATUITRESTANT = 0;
-  TARIFUNITAIRE = 0;
-  PREPAIEMENT = 1;
+  SELECT CASE G.TRIMESTRECOURANT WHEN 1 THEN T.TARIF1 WHEN 2 THEN T.TARIF2 ELSE T.TARIF3 END, T.PREPAIEMENT, T.NB_GRATUIT, T.PRESTATION
+    FROM TARIF T CROSS JOIN PARAMETRES_GENERAUX G
+   WHERE T.ID = :TARIF
+    INTO :TARIFUNITAIRE, :PREPAIEMENT, :NB_GRATUIT, :PRESTATION;
+  SELECT COALESCE(:NB_GRATUIT, 0) - COALESCE(SUM(PP.NB_GRATUIT), 0)
+    FROM PASSAGE_PHOTOCOPIE PP
+    JOIN PHOTOCOPIEUR_INDIV PI ON PI.ID = PP.PHOTOCOPIEUR_INDIV
+    JOIN PASSAGE P ON P.ID = PP.PASSAGE
+   WHERE PI.INDIVIDU = :INDIVIDU AND PI.PRESTATION = :PRESTATION
+     AND P.JOUR >= (SELECT DEBUTT1 FROM PARAMETRES_GENERAUX)
+    INTO :GRATUITRESTANT;
   SUSPEND;
 END^
 

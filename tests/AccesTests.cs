@@ -45,10 +45,18 @@ namespace Tests
                 "INSERT INTO ACCES (ID, PRESTATION, REGROUPEMENT, VALEUR, TYPE_ACCES, LUNDI, MARDI, MERCREDI, JEUDI, VENDREDI, SAMEDI, DIMANCHE) VALUES (1, 1, 1, 1, 2, 1, 1, 1, 1, 1, 1, 1)",
                 "INSERT INTO HEURE_ACCES (ACCES, HEURE_DEBUT, HEURE_FIN) VALUES (1, '1899-12-30 00:00:00', '1899-12-30 23:59:59')",
                 "INSERT INTO ACCES (ID, PRESTATION, REGROUPEMENT, VALEUR, TYPE_ACCES, LUNDI, MARDI, MERCREDI, JEUDI, VENDREDI, SAMEDI, DIMANCHE) VALUES (2, 1, 3, 1, 2, 1, 1, 1, 1, 1, 1, 1)",
-                "CREATE TABLE PHOTO (INDIVIDU INTEGER, DATE_PHOTO TIMESTAMP, PHOTO BLOB SUB_TYPE 0)", // base des photos (ici la même)
                 "INSERT INTO PHOTO (INDIVIDU, DATE_PHOTO, PHOTO) VALUES (10, '2026-09-01', x'FFD8FF')",
                 "INSERT INTO TARIF (ID, REGIME, PRESTATION, ANNEE, TARIF1, TARIF2, TARIF3, FORFAIT_TICKET, PREPAIEMENT) VALUES (1, 1, 1, 2026, 3.50, 3.50, 3.50, 2, 1)",
             };
+            // photocopieur (lecteur 5, service 7) : 0,10 la copie en postpaiement, 5 copies gratuites dans l'année
+            sql.AddRange(new[] {
+                "INSERT INTO PRESTATION (ID, DESIGNATION, SERVICE) VALUES (2, 'Copies', 7)",
+                "INSERT INTO ACCES (ID, PRESTATION, REGROUPEMENT, VALEUR, TYPE_ACCES, LUNDI, MARDI, MERCREDI, JEUDI, VENDREDI, SAMEDI, DIMANCHE) VALUES (3, 2, 1, 2, 2, 1, 1, 1, 1, 1, 1, 1)",
+                "INSERT INTO HEURE_ACCES (ACCES, HEURE_DEBUT, HEURE_FIN) VALUES (3, '1899-12-30 00:00:00', '1899-12-30 23:59:59')",
+                "INSERT INTO ACCES (ID, PRESTATION, REGROUPEMENT, VALEUR, TYPE_ACCES, LUNDI, MARDI, MERCREDI, JEUDI, VENDREDI, SAMEDI, DIMANCHE) VALUES (4, 2, 3, 1, 2, 1, 1, 1, 1, 1, 1, 1)",
+                "INSERT INTO TARIF (ID, REGIME, PRESTATION, ANNEE, TARIF1, TARIF2, TARIF3, FORFAIT_TICKET, PREPAIEMENT, NB_GRATUIT) VALUES (2, 1, 2, 2026, 0.10, 0.10, 0.10, 2, 0, 5)",
+                "INSERT INTO LECTEUR (ID, DESIGNATION, SERVICE) VALUES (5, 'Copieur', 7)",
+                "INSERT INTO LECTEUR (ID, DESIGNATION, SERVICE, REPAS, CONSULTATION) VALUES (6, 'Borne', 1, 2, 1)" });
             for (int l = 1; l <= 4; l++) sql.Add("INSERT INTO LECTEUR (ID, DESIGNATION, SERVICE, REPAS) VALUES (" + l + ", 'Self " + l + "', 1, 2)");
             foreach (int i in new[] { 10, 11, 15, 16, 17 }) sql.Add(porteMonnaie(i));
             c = TestDatabase.Create("acces", sql.ToArray());
@@ -88,6 +96,8 @@ namespace Tests
             Assert.Equal(3.50m, r.montantPassage);
             Assert.Equal(16.50m, r.soldeService);
             Assert.Equal(1, passages("INDIVIDU = 10 and REFUS = 0 and MONTANT = 3.50 and LECTEUR = 1 and PRESTATION = 1 and BADGE = 12345"));
+            // relu en base ensuite (PORTE_MONNAIE.CONSOMME) : 20,00 - 3,50
+            Assert.Equal(16.50m, module.getIndivInfoSolde(new SendCheckAccesInfo { userId = 10 }).soldeService(Service.RESTAURATION, 2).solde);
 
             // Refus : déjà passé (enregistré, sans débit), badge inconnu, régime sans tarif, lecteur inconnu.
             Assert.Equal(codeAcces.Deja_Passe, passer("12345", 1).codeRetour);
@@ -112,6 +122,26 @@ namespace Tests
             // Un passage fait est enregistré même au-delà du nombre de passages permis.
             Assert.Equal(codeAcces.Passage_Autorise, module.savePassageDone(p, true));
             Assert.Equal(2, passages("INDIVIDU = 15 and LECTEUR = 2 and REFUS = 0 and MONTANT = 3.50"));
+        }
+
+        [Fact]
+        public void Lecteur_en_consultation_n_enregistre_rien()
+        {
+            CheckAccesInfos r = passer("55555", 6);
+            Assert.Equal(codeAcces.Passage_Autorise, r.codeRetour);
+            Assert.Equal(0, passages("LECTEUR = 6"));
+        }
+
+        [Fact]
+        public void Photocopies_gratuites_puis_payantes()
+        {
+            PassageInfos p = new PassageInfos { userID = 10, readerID = 5, count = 8 };
+            Assert.Equal(codeAcces.Passage_Autorise, module.savePassageDone(p).codeRetour);
+            p.count = 4;
+            Assert.Equal(codeAcces.Passage_Autorise, module.savePassageDone(p).codeRetour);
+            // 8 copies dont 5 gratuites : 0,30 ; puis plus de gratuites : 0,40
+            Assert.Equal(1, passages("INDIVIDU = 10 and SERVICE = 7 and MONTANT = 0.30"));
+            Assert.Equal(1, passages("INDIVIDU = 10 and SERVICE = 7 and MONTANT = 0.40"));
         }
 
         [Fact]

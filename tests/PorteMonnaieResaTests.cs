@@ -30,6 +30,11 @@ namespace Tests
             PM + "(202,2,1,2,1,2026,1,1,20,6,6,null)",
             "insert into AIDE_INDIV (ID,AIDE,INDIVIDU,TRIMESTRE,ANNEE,MONTANT) values (1,1,1,1,2026,60)",
             "insert into BOURSE_INDIV (ID,INDIVIDU,PAYE_EXCEDANT,REMISE_PRINCIPE) values (1,1,0,4)",
+            // élève 4 : une bourse nationale de 45 à traiter, une autre déjà traitée, une inactive
+            "insert into BOURSES_DEF (ID,DESIGNATION,PAYE) values (1,'Bourse nationale',0)",
+            "insert into BOURSES (BOURSE,INDIVIDU,TRAITER,MONTANT,ACTIF) values (1,4,0,45,1)",
+            "insert into BOURSES (BOURSE,INDIVIDU,TRAITER,MONTANT,ACTIF) values (1,4,1,30,1)",
+            "insert into BOURSES (BOURSE,INDIVIDU,TRAITER,MONTANT,ACTIF) values (1,4,0,20,0)",
             Compte("10,1,2,null,0,null,null"), Compte("11,1,2,3,0,1,null"), Compte("12,2,null,null,null,null,7"), Compte("13,1,2,null,2,null,null"));
         static string Compte(string v) { return "insert into COMPTE (ID,SERVICE,SOUS_SERVICE,STATUT,TRIMESTRE_COMPTE,ETABLISSEMENT,FRAIS) values (" + v + ")"; }
     }
@@ -52,6 +57,15 @@ namespace Tests
             Assert.Equal(9.20m, pmi.PMTicket.BoursesCalcul);
             // 20 payé + 9,20 + 10 - 30 consommé + 5 antérieur
             Assert.Equal(14.20m, pmi.PMTicket.getSolde());
+        }
+
+        [Fact]
+        public void CalculSolde_bourse_a_traiter_comptee()
+        {
+            PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(c);
+            pmi.CalculSolde(4);
+            Assert.Equal(45m, pmi.PMTicket.BoursesCalcul);
+            Assert.Equal(45m, pmi.PMTicket.getSolde());
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace Tests
                 ind + "(4,'N4','P4',1,1,null,'l4','p4',0,current_timestamp)", // TEMPO
                 ind + "(5,'N5','P5',1,2,null,null,null,0,current_timestamp)", // sans login
                 ind + "(6,'N6','P6',1,2,null,'l6','p6',1,current_timestamp)", // inactif sur le WEB
-                "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE,CONSOMME) values (201,2,1,2,1,2026,1,1,30,7)",
+                "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE,CONSOMME) values (201,2,1,2,1,2026,1,1,30,null)",   // CONSOMME : les passages 9101 et 9102
                 "insert into FINANCES (ID,INDIVIDU,MONTANT,REFERENCE,DATE_ENCAISSEMENT,TYPE_ENREG) values (1,2,30,'CHQ12',current_timestamp,1)",
                 "insert into VENTILATION (ID,ENCAISSEMENT,PORTE_MONNAIE,MONTANT) values (1,1,201,30)",
                 // RESERVATION vaut 0 sur chaque passage : avec un NULL, « p.id not in (select reservation from PASSAGE) »

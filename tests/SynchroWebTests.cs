@@ -44,6 +44,9 @@ namespace Tests
                 "insert into INDIVIDU (ID,NOM,PRENOM,REGIME) values (2,'N2','P2',1)",
                 "insert into INDIVIDU (ID,NOM,PRENOM,REGIME,SESSION,MOT_PASSE) values (3,'N3','P3',1,'login3','pass3')",
                 "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE) values (201,2,1,2,1,2026,1,1,100)",
+                // un frais de 12,00 dû par l'élève 1
+                "insert into FRAIS (ID,DESIGNATION,MONTANT,DATE_FRAIS) values (7,'Sortie',12,DATE '2026-10-01')",
+                "insert into FRAIS_LIEN (ID,FRAIS,REGROUPEMENT,VALEUR) values (1,7,5,1)",
                 // réservation existante de l'élève 2, que le portail annulera
                 "insert into PASSAGE (ID,INDIVIDU,PORTE_MONNAIE,JOUR,SERVICE,PRESTATION,IDREPAS,MONTANT,REFUS,FORCED,DATE_REPAS_RESA) values (9001,2,201,current_date,4,10,2,0,0,0," + Jour(3) + ")" };
             for (int d = 1; d <= 7; d++)
@@ -155,7 +158,7 @@ namespace Tests
                 + " where v.ENCAISSEMENT = " + f["ID"] + " order by pm.SERVICE");
             Assert.Equal(2, v.Rows.Count);
             Assert.Equal(new object[] { 20m, DBNull.Value, 1, 2, 1, 2026 }, v.Rows[0].ItemArray.Take(6).ToArray());
-            Assert.Equal(new object[] { 5m, 2, 2026, DBNull.Value }, new[] { v.Rows[1]["MONTANT"], v.Rows[1]["SERVICE"], v.Rows[1]["ANNEE"], v.Rows[1]["FRAIS_LIEN"] });
+            Assert.Equal(new object[] { 5m, 2, 2026, 1 }, new[] { v.Rows[1]["MONTANT"], v.Rows[1]["SERVICE"], v.Rows[1]["ANNEE"], v.Rows[1]["FRAIS_LIEN"] });
             Assert.False(c.Select("select LAST_OCSWEB_CONNECT from INDIVIDU where ID=1").Rows[0].IsNull(0));
 
             XElement encs = Portal.Json(portal.Store("encaissements"), "1");
@@ -164,6 +167,15 @@ namespace Tests
             XElement erreur = Portal.Json(portal.Store("erreurs"), 0);
             Assert.Equal("1", erreur.Element("etab").Value);
             Assert.Contains("Service non trait", erreur.Element("msg").Value);
+
+            // l'élève envoyé ensuite : ticket payé 20,00 ; frais 12,00 payé 5,00 (porte-monnaie produit à -7,00)
+            c.Exec("update OCSWEB set PRODUIT=1 where IDOCS=1");
+            c.Exec("update INDIVIDU set SESSION='login1', MOT_PASSE='pass1' where ID=1");
+            New().sendEleve_byID(1);
+            XElement e = Portal.Json(portal.Store("eleves"), "1", "1");
+            Assert.Equal(new[] { "1|20", "2|-7" }, e.Element("portemonnaies").Elements().Select(x => x.Element("service").Value + "|" + x.Element("solde").Value));
+            XElement fr = e.Element("produits").Elements().Single();
+            Assert.Equal(new[] { "1", "Sortie", "12.00", "5.00" }, new[] { "flid", "designation", "montant", "paye" }.Select(k => fr.Element(k).Value));
         }
 
         static string Reservation(string etat, int eleve, int jour, string id_ocs)

@@ -19,9 +19,6 @@
    Le serveur doit avoir RelaxedAliasChecking = 1 (database/setup_firebird.sh) :
    plusieurs requetes qualifient par le nom de table apres un alias
    ("from INDIVIDU i ... where individu.id = 5", "select tarif.id from TARIF t", ...).
-   QuotientFamilial.loadIndividu ("from GET_TRANCHE_OGILINDIVIDU(..) p, INDIVIDU i join ...
-   on qft.id = p.QFID_TICKET") est refusee par Firebird 3 quel que soit le reglage :
-   le module quotient familial reste donc inactif (ligne PARAM_APPLI ci-dessous).
    ============================================================================ */
 
 /* ---------------------------------------------------------------------------
@@ -609,7 +606,7 @@ VALUES (1, 2026, 1,
   0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO PARAM_BOURSES (FRAISPAYE, REMISEPRINCIPEPAYE, USE_QUOTIENT_BOURSE, QUOTIENT_BEFORE_VENTIL,
   USE_AIDES_POURCENT, USE_REDUCTION, USE_AIDE_TICKET_REPAS) VALUES (0, 0, 0, 0, 0, 0, 0);
--- QF_AIDE_DESIGNATION left NULL => family-quotient "aide" module stays OFF
+-- QF_AIDE_DESIGNATION left NULL => family-quotient "aide" module off (set a designation to switch it on)
 INSERT INTO PARAM_APPLI (QF_AIDE_DESIGNATION, RESA_CHECK_FINANCE, BADGE_TEMPO_ACTIF, RESTO_USE_MAX_PASS, BOISSONADD)
   VALUES (NULL, 0, 0, 0, 0);
 INSERT INTO PARAM_RESA (N_JOURS_AVANT, N_JOURS_APRES) VALUES (0, 21);

@@ -69,6 +69,40 @@ namespace Tests
         }
 
         [Fact]
+        public void CalculSolde_quotient_familial_tarif_et_aide()
+        {
+            // Base à part : module quotient familial en marche (désignation d'aide), élève au quotient 2 (1,50 le ticket
+            // au lieu de 4,00) sur un tarif au quotient, un repas pris avec 2,50 d'aide.
+            DataConnectionOCS q = TestDatabase.Create("quotient",
+                "update PARAM_APPLI set QF_AIDE_DESIGNATION = 'Aide QF'",
+                "insert into REGIME (ID) values (1)",
+                "insert into PRESTATION (ID,DESIGNATION,SERVICE) values (10,'Midi',1)",
+                "insert into TARIF (ID,REGIME,PRESTATION,ANNEE,TARIF1,FORFAIT_TICKET,PREPAIEMENT,USE_QUOTIENT_FAMILIAL) values (1,1,10,2026,4,2,1,1)",
+                "insert into QUOTIENT_FAMILIAL (ID,ANNEE,MONTANT,MONTANT_TICKET) values (0,2026,300,4)",
+                "insert into QUOTIENT_FAMILIAL (ID,ANNEE,MONTANT,MONTANT_TICKET) values (2,2026,120,1.50)",
+                "insert into INDIVIDU (ID,REGIME,QUOTIENT_FAMILIAL) values (1,1,2)",
+                "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE) values (101,1,1,2,1,2026,1,1,10)",
+                "insert into PASSAGE (ID,INDIVIDU,PORTE_MONNAIE,JOUR,SERVICE,PRESTATION,MONTANT,REFUS,FORCED,AIDE) values (1,1,101,current_date,1,10,1.50,0,0,2.50)");
+            // paramètres du quotient gardés en statiques : relus de cette base, puis de la suivante
+            FieldInfo charge = typeof(QuotientFamilial).GetField("_useQuotientFamilial", BindingFlags.NonPublic | BindingFlags.Static);
+            charge.SetValue(null, -1);
+            try
+            {
+                PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(q);
+                pmi.CalculSolde(1);
+                Assert.True(QuotientFamilial.useQuotientFamilial);
+                Assert.Equal(1.50m, pmi.PMTicket.quotientFamilialMontant);
+                Assert.Equal(2.50m, pmi.PMTicket.AidesCalcul);
+                Assert.Equal(11m, pmi.PMTicket.getSolde());   // 10 payé - 1,50 + 2,50
+            }
+            finally
+            {
+                charge.SetValue(null, -1);
+                q.Disconnect();
+            }
+        }
+
+        [Fact]
         public void getIndivInfoSolde_ticket_et_individu_inconnu()
         {
             CheckAccesModule m = new CheckAccesModule(c);

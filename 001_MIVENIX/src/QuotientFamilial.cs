@@ -305,7 +305,7 @@ namespace MIVENIX
                   + " p.QFID_FORFAIT, qff.MONTANT as qffMONTANT "
                   + QUAMERAFunctions.IfThen(useQuotientFamilialAideOGIL, " , R.REGIME_OGIL ","")
                   + QUAMERAFunctions.IfThen(useQuotientFamilialAideOGILCollege, " , e.OGIL_LYCEE0_COLLEGE1 ", "")
-                  + " from GET_TRANCHE_OGILINDIVIDU(" + _individu.ToString() + ") p , INDIVIDU i "
+                  + " from GET_TRANCHE_OGILINDIVIDU(" + _individu.ToString() + ") p cross join INDIVIDU i "
                   + "    join TARIF t on t.REGIME = i.REGIME and t.ANNEE =  (select anneecourante from parametres_generaux) " +
                   " and t.USE_QUOTIENT_FAMILIAL = 1 "
                   + "  left join QUOTIENT_FAMILIAL qfi on qfi.id = i.QUOTIENT_FAMILIAL and qfi.annee = (select anneecourante from parametres_generaux) "

@@ -30,6 +30,11 @@ namespace Tests
             PM + "(202,2,1,2,1,2026,1,1,20,6,6,null)",
             "insert into AIDE_INDIV (ID,AIDE,INDIVIDU,TRIMESTRE,ANNEE,MONTANT) values (1,1,1,1,2026,60)",
             "insert into BOURSE_INDIV (ID,INDIVIDU,PAYE_EXCEDANT,REMISE_PRINCIPE) values (1,1,0,4)",
+            // élève 4 : une bourse nationale de 45 à traiter, une autre déjà traitée, une inactive
+            "insert into BOURSES_DEF (ID,DESIGNATION,PAYE) values (1,'Bourse nationale',0)",
+            "insert into BOURSES (BOURSE,INDIVIDU,TRAITER,MONTANT,ACTIF) values (1,4,0,45,1)",
+            "insert into BOURSES (BOURSE,INDIVIDU,TRAITER,MONTANT,ACTIF) values (1,4,1,30,1)",
+            "insert into BOURSES (BOURSE,INDIVIDU,TRAITER,MONTANT,ACTIF) values (1,4,0,20,0)",
             Compte("10,1,2,null,0,null,null"), Compte("11,1,2,3,0,1,null"), Compte("12,2,null,null,null,null,7"), Compte("13,1,2,null,2,null,null"));
         static string Compte(string v) { return "insert into COMPTE (ID,SERVICE,SOUS_SERVICE,STATUT,TRIMESTRE_COMPTE,ETABLISSEMENT,FRAIS) values (" + v + ")"; }
     }
@@ -52,6 +57,49 @@ namespace Tests
             Assert.Equal(9.20m, pmi.PMTicket.BoursesCalcul);
             // 20 payé + 9,20 + 10 - 30 consommé + 5 antérieur
             Assert.Equal(14.20m, pmi.PMTicket.getSolde());
+        }
+
+        [Fact]
+        public void CalculSolde_bourse_a_traiter_comptee()
+        {
+            PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(c);
+            pmi.CalculSolde(4);
+            Assert.Equal(45m, pmi.PMTicket.BoursesCalcul);
+            Assert.Equal(45m, pmi.PMTicket.getSolde());
+        }
+
+        [Fact]
+        public void CalculSolde_quotient_familial_tarif_et_aide()
+        {
+            // Base à part : module quotient familial en marche (désignation d'aide), élève au quotient 2 (1,50 le ticket
+            // au lieu de 4,00) sur un tarif au quotient, un repas pris avec 2,50 d'aide.
+            DataConnectionOCS q = TestDatabase.Create("quotient",
+                "update PARAM_APPLI set QF_AIDE_DESIGNATION = 'Aide QF'",
+                "insert into REGIME (ID) values (1)",
+                "insert into PRESTATION (ID,DESIGNATION,SERVICE) values (10,'Midi',1)",
+                "insert into TARIF (ID,REGIME,PRESTATION,ANNEE,TARIF1,FORFAIT_TICKET,PREPAIEMENT,USE_QUOTIENT_FAMILIAL) values (1,1,10,2026,4,2,1,1)",
+                "insert into QUOTIENT_FAMILIAL (ID,ANNEE,MONTANT,MONTANT_TICKET) values (0,2026,300,4)",
+                "insert into QUOTIENT_FAMILIAL (ID,ANNEE,MONTANT,MONTANT_TICKET) values (2,2026,120,1.50)",
+                "insert into INDIVIDU (ID,REGIME,QUOTIENT_FAMILIAL) values (1,1,2)",
+                "insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE) values (101,1,1,2,1,2026,1,1,10)",
+                "insert into PASSAGE (ID,INDIVIDU,PORTE_MONNAIE,JOUR,SERVICE,PRESTATION,MONTANT,REFUS,FORCED,AIDE) values (1,1,101,current_date,1,10,1.50,0,0,2.50)");
+            // paramètres du quotient gardés en statiques : relus de cette base, puis de la suivante
+            FieldInfo charge = typeof(QuotientFamilial).GetField("_useQuotientFamilial", BindingFlags.NonPublic | BindingFlags.Static);
+            charge.SetValue(null, -1);
+            try
+            {
+                PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(q);
+                pmi.CalculSolde(1);
+                Assert.True(QuotientFamilial.useQuotientFamilial);
+                Assert.Equal(1.50m, pmi.PMTicket.quotientFamilialMontant);
+                Assert.Equal(2.50m, pmi.PMTicket.AidesCalcul);
+                Assert.Equal(11m, pmi.PMTicket.getSolde());   // 10 payé - 1,50 + 2,50
+            }
+            finally
+            {
+                charge.SetValue(null, -1);
+                q.Disconnect();
+            }
         }
 
         [Fact]

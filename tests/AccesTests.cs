@@ -152,8 +152,8 @@ namespace Tests
             Assert.Equal(codeAcces.Deja_Passe, passer("66666", 3).codeRetour);
             long refus = c.SelectInt64("select ID from PASSAGE where INDIVIDU = 16 and REFUS > 0");
             // Un refus plus récent d'un autre individu sur ce lecteur : c'est celui de l'individu donné qui est forcé.
-            passer("55555", 3);
-            Assert.NotEqual(codeAcces.Passage_Autorise, passer("55555", 3).codeRetour);
+            passer("44444", 3);
+            Assert.NotEqual(codeAcces.Passage_Autorise, passer("44444", 3).codeRetour);
 
             CheckAccesInfos r = module.forcerRefus(16, 3);
             Assert.True(r.codeRetour == codeAcces.Passage_Autorise, r.message);

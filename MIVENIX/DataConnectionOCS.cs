@@ -206,8 +206,7 @@ namespace MIVENIX
         /// <summary>0 si aucune valeur (les COUNT de Firebird 3 sont des BIGINT : convertis).</summary>
         public int SelectInt(string sql)
         {
-            object o = SelectValue(sql);
-            return o == null ? 0 : Convert.ToInt32(o);
+            return SelectInt(sql, new FbParameter[0]);
         }
 
         public int SelectInt(string sql, params FbParameter[] parametres)

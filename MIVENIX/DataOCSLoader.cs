@@ -198,15 +198,14 @@ namespace MIVENIX
     public class PassageCompteur
     {
         DataConnectionOCS _dataConnection;
-        Service _service;
         List<int> _lecteurs;
         int _currentRepas;
 
+        /// <param name="service">non retenu : chaque comptage donne son service (getCountPassage)</param>
         /// <param name="lecteurs">lecteurs comptés ; null : tous</param>
         public PassageCompteur(DataConnectionOCS dataConnection, Service service, List<int> lecteurs)
         {
             _dataConnection = dataConnection;
-            _service = service;
             _lecteurs = lecteurs;
         }
 

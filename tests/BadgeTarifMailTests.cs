@@ -178,15 +178,11 @@ namespace Tests
 
     public class MailTests
     {
-        [Fact]
-        public void Envoi_par_le_serveur_de_PARAM_MAIL()
+        // Serveur SMTP minimal : une connexion, tout ce qui est reçu est gardé ; STARTTLS est refusé.
+        static Task ServeurSmtp(TcpListener ecoute, StringBuilder recu)
         {
-            TcpListener ecoute = new TcpListener(IPAddress.Loopback, 0);
             ecoute.Start();
-            int port = ((IPEndPoint)ecoute.LocalEndpoint).Port;
-            StringBuilder recu = new StringBuilder();
-            // Serveur SMTP minimal : une connexion, tout ce qui est reçu est gardé.
-            Task serveur = Task.Run(() =>
+            return Task.Run(() =>
             {
                 using (TcpClient client = ecoute.AcceptTcpClient())
                 {
@@ -202,10 +198,20 @@ namespace Tests
                         if (data) { if (ligne == ".") { data = false; w.WriteLine("250 OK"); } }
                         else if (ligne.StartsWith("DATA", StringComparison.OrdinalIgnoreCase)) { data = true; w.WriteLine("354 go"); }
                         else if (ligne.StartsWith("QUIT", StringComparison.OrdinalIgnoreCase)) { w.WriteLine("221 bye"); break; }
+                        else if (ligne.StartsWith("STARTTLS", StringComparison.OrdinalIgnoreCase)) { w.WriteLine("454 TLS indisponible"); break; }
                         else w.WriteLine("250 OK");
                     }
                 }
             });
+        }
+
+        [Fact]
+        public void Envoi_par_le_serveur_de_PARAM_MAIL()
+        {
+            TcpListener ecoute = new TcpListener(IPAddress.Loopback, 0);
+            StringBuilder recu = new StringBuilder();
+            Task serveur = ServeurSmtp(ecoute, recu);
+            int port = ((IPEndPoint)ecoute.LocalEndpoint).Port;
             DataConnectionOCS c = TestDatabase.Create("mail", "update PARAM_MAIL set HOST = '127.0.0.1', PORT = " + port);
 
             SendMailOCS m = new SendMailOCS();
@@ -219,6 +225,21 @@ namespace Tests
             Assert.Contains("RCPT TO:<parent@ecole.test>", s);
             Assert.Contains("Subject: Mot de passe OCS", s);
             Assert.Contains("Votre mot de passe : abc123", s);
+        }
+
+        [Fact]
+        public void TLS_demande_STARTTLS_avant_le_message()
+        {
+            TcpListener ecoute = new TcpListener(IPAddress.Loopback, 0);
+            StringBuilder recu = new StringBuilder();
+            Task serveur = ServeurSmtp(ecoute, recu);
+            SendMailOCS.Send(new Mail { host = "127.0.0.1", port = ((IPEndPoint)ecoute.LocalEndpoint).Port, from = "ocs@localhost",
+                to = "parent@ecole.test", subject = "Mot de passe OCS", body = "Votre mot de passe : abc123", ssl = Mail.SSlType.TLS });
+            bool fini = serveur.Wait(5000);
+            ecoute.Stop();
+            Assert.True(fini);
+            Assert.Contains("STARTTLS", recu.ToString());
+            Assert.DoesNotContain("abc123", recu.ToString());
         }
     }
 

@@ -109,8 +109,8 @@ namespace MIVENIX
             {
                 client.Credentials = CredentialCache.DefaultNetworkCredentials;
             }
-            // Only SSL turns on EnableSsl; TLS is treated the same as noSSL.
-            if (mail.ssl == Mail.SSlType.SSL)
+            // SSL and TLS both turn on EnableSsl (STARTTLS); only noSSL sends in clear text.
+            if (mail.ssl == Mail.SSlType.SSL || mail.ssl == Mail.SSlType.TLS)
             {
                 client.EnableSsl = true;
             }

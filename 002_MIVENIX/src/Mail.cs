@@ -126,6 +126,12 @@ namespace MIVENIX
                 Console.WriteLine("Erreur send mail à {0} : {1}", mail.to, ex.ToString());
                 return;
             }
+            finally
+            {
+                // Message et client libérés après chaque envoi, réussi ou non.
+                quameraMail.Dispose();
+                client.Dispose();
+            }
         }
         /// <summary>
         /// Sends on a new thread, so a slow SMTP server does not block the caller.

@@ -151,6 +151,8 @@ namespace Tests
             Badge tech = BadgeTable.getBadgeNumFromTableBADGE(c, "99887766");
             Assert.True(tech.Fonction == BadgeFonction.FB_CleControleAcces && tech.Type == BadgeType.BadgeTechnique);
             Assert.Null(BadgeTable.getBadgeNumFromTableBADGE(c, "55555555"));
+            // Code d'un seul caractère, sans contrôle du modulo : aucun badge n'y répond.
+            Assert.Null(BadgeTable.getBadgeNumFromTableBADGE(c, "5"));
             Assert.Equal("776426785", BadgeTable.getBadgeLuFromBadgeIndiv(c, 12345));
         }
 

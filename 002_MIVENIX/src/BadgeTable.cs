@@ -117,9 +117,8 @@ namespace MIVENIX
                     }
                     // Without modulo control, the last 8 characters minus the final one are
                     // matched, with any one trailing character allowed, e.g. "12345678" gives like
-                    // '%1234567_'. A code read with no characters makes Substring throw, and the
-                    // catch then returns null.
-                    if (!Badge.badgeParams.controler_modulo)
+                    // '%1234567_'. As above, codes shorter than 6 characters are not matched this way.
+                    if (!Badge.badgeParams.controler_modulo && v_badgeLu.Length >= 6)
                     {
                         // Recherche sur les 7 premier chiffres
                         string nuban = v_badgeLu;

@@ -25,6 +25,7 @@ namespace MIVENIX
                     RegistryKey key = Registry.CurrentUser.OpenSubKey(keyname, true);
 
                     iniFile = (string)key.GetValue("InstallPath") + @"\PelmenoCSv2.ini";
+                    key.Close();
                     if (!System.IO.File.Exists(iniFile))
                     {
                         iniFile = @"C:\PelmenoCSv2\PelmenoCSv2.ini";

@@ -79,6 +79,16 @@ namespace Tests
         }
 
         [Fact]
+        public void StartProcessNet_transmet_un_argument_qui_contient_les_lettres_stop()
+        {
+            string mark = Path.Combine(Path.GetTempPath(), "arrets_bus_stops_" + Guid.NewGuid().ToString("N"));
+            Run("StartProcessNet.exe", "/usr/bin/touch " + mark);
+            for (int i = 0; i < 50 && !File.Exists(mark); i++) Thread.Sleep(100);
+            Assert.True(File.Exists(mark), "l'argument est transmis au programme");
+            File.Delete(mark);
+        }
+
+        [Fact]
         public void StartProcessNet_stop_seul_arrete_le_nom_du_programme_et_signale_un_echec()
         {
             Process old = StartSleeper("ocsnoexist");

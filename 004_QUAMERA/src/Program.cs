@@ -24,9 +24,9 @@ namespace QUAMERA
                     checkstop(args);
                     for (Int32 i = 1; i < args.Length; i++)
                     {
-                        // Any argument containing "delay_ms" or "stop" anywhere, case-sensitively,
+                        // An argument containing "delay_ms", or being "stop" or "stop=name", in any case,
                         // is not forwarded. Every other argument is appended with a leading space.
-                        if ((args[i].Contains("delay_ms")== false) && (args[i].Contains("stop") == false))
+                        if ((args[i].ToLower().Contains("delay_ms")== false) && (args[i].ToLower() != "stop") && (args[i].ToLower().StartsWith("stop=") == false))
                         {
                             s += " " + args[i];
                         }
@@ -56,10 +56,11 @@ namespace QUAMERA
         {
             try
             {
-                // Every argument is scanned, including the program path in args[0].
+                // Every argument is scanned, including the program path in args[0]; only "stop" or
+                // "stop=name" counts, not a path or word merely containing those letters.
                 foreach (String s in args)
                 {
-                    if (s.ToLower().Contains("stop") == true)
+                    if ((s.ToLower() == "stop") || (s.ToLower().StartsWith("stop=") == true))
                     {
                         doStop = true;
                         // "stop=name" targets that name. A bare "stop" targets the program's own
@@ -75,7 +76,8 @@ namespace QUAMERA
                         }
                         if (doStop == true)
                         {
-                            foreach (Process p in Process.GetProcesses())
+                            // Liste déjà filtrée par nom : un processus qui se termine pendant le parcours n'interrompt pas la recherche.
+                            foreach (Process p in Process.GetProcessesByName(stopProcessname))
                                 if (p.ProcessName.ToLower() == stopProcessname.ToLower())
                                 {
                                     // A failed kill is ignored so the remaining matches are still

@@ -30,8 +30,7 @@ namespace Tests
             }
         }
 
-        /// <summary>Sous Mono, un processus qui se termine pendant le parcours de la liste fait échouer la lecture de son nom,
-        /// et l'outil s'arrête (« Echec arrêt ») : comme l'opérateur, on relance alors l'outil, trois fois au plus.</summary>
+        /// <summary>Comme l'opérateur, relance l'outil, trois fois au plus, tant que sa sortie n'a pas le texte attendu.</summary>
         static string RunUntil(string exe, string args, string attendu)
         {
             string s = "";
@@ -49,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StopProcessNet_attend_puis_arrete_le_premier_processus_du_nom()
+        public void StopProcessNet_attend_puis_arrete_les_processus_du_nom()
         {
             Process a = StartSleeper("ocsstopa"), b = StartSleeper("ocsstopa");
             Thread.Sleep(300);
@@ -59,7 +58,7 @@ namespace Tests
             Assert.Contains("Process arrêté ocsstopa", output);
             Assert.DoesNotContain("Process arrêté inconnu_xyz", output);
             Thread.Sleep(300);
-            Assert.True(a.HasExited ^ b.HasExited, "un seul des deux processus est arrêté");
+            Assert.True(a.HasExited && b.HasExited, "les deux processus sont arrêtés");
             if (!a.HasExited) a.Kill(); if (!b.HasExited) b.Kill();
         }
 

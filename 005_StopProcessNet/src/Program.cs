@@ -18,7 +18,8 @@ namespace StopProcessNet
                     waitIfDelay(args);
                     foreach (string p in args)
                     {
-                        foreach (Process pr in Process.GetProcesses())
+                        // Liste déjà filtrée par nom : un processus qui se termine pendant le parcours n'interrompt pas la recherche.
+                        foreach (Process pr in Process.GetProcessesByName(p))
                         {
                             // Names compare case-insensitively without the .exe extension, since
                             // ProcessName omits it.
@@ -28,15 +29,12 @@ namespace StopProcessNet
                                 {
                                     pr.Kill();
                                     Console.WriteLine("Process arrêté " + p);
-                                    // Only the first matching process per name is stopped; later
-                                    // instances with the same name keep running.
-                                    break;
+                                    // Every matching process is stopped, not only the first one.
                                 }
                                 catch
                                 {
-                                    // A failed kill also stops the search for that name, so no
-                                    // other instance is tried.
-                                    break;
+                                    // A failed kill is ignored so the other instances are still
+                                    // tried.
                                 }
                             }
                         }

@@ -41,7 +41,7 @@ namespace MIVENIX
         /// <summary>
         /// The device is written only when the value differs or a redraw is forced, and each write
         /// result sets the online or offline state. The value is stored even when no display is
-        /// attached.
+        /// attached, but not when the write fails, so it is sent again at the next check.
         /// </summary>
         public bool displayCount(int value,bool forceDisplay)
         {
@@ -56,7 +56,7 @@ namespace MIVENIX
                     
                 }
             }
-            _currentCount = value;
+            if (retour) _currentCount = value;
             return retour;
            
         }
@@ -87,8 +87,8 @@ namespace MIVENIX
             else name = "Compteur " + Id.ToString();
             this._idTouchPanel = config.idTouchPanel;
             // Virtual counters and touch-panel counters draw on a control; otherwise a COM port
-            // gives a serial display. When neither applies, no display is created, and start, stop
-            // and test will then fail.
+            // gives a serial display. When neither applies, no display is created, start and stop
+            // will then fail and test reports a failure.
             if (config.virtuel ||config.idTouchPanel != 0)  _displayCompteur = new CompteurQUAMERADisplayOnControl(name, (Control)null);
             else if (config.com != 0) _displayCompteur = new CompteurQUAMERASerial(config.com);
             this._readerList = config.getLecteurs();
@@ -168,7 +168,8 @@ namespace MIVENIX
 
         public override bool test()
         {
-            return _displayCompteur.test();
+            // Sans affichage (ni port COM, ni virtuel, ni écran tactile), le test est un échec.
+            return _displayCompteur != null && _displayCompteur.test();
         }
 
         public override string ToString()
@@ -362,7 +363,7 @@ namespace MIVENIX
                                     // The delegate is copied so a handler removed at the same
                                     // moment cannot leave a null call.
                                     CountChangeEventDelegate handler = OnCountChange;
-                                    handler.Invoke(CompteurinList, new CountChangeEventArgs(countNow, CompteurinList.Id));
+                                    handler?.Invoke(CompteurinList, new CountChangeEventArgs(countNow, CompteurinList.Id));
                                 }
                             }
                         }
@@ -391,9 +392,10 @@ namespace MIVENIX
             {
 				checkCount(false);
             }
-            // Re-armed at a fixed 1000 ms, not _timerInterval_ms, and only while the manager has
-            // not been stopped.
-            if (_timer != null) _timer.Change(1000, -1);
+            // Re-armed at 1000 ms (150 ms in thread test mode), not _timerInterval_ms, and only while
+            // the manager has not been stopped; stop() may dispose the timer on another thread meanwhile.
+            try { _timer?.Change(_threadtest ? 150 : 1000, -1); }
+            catch (ObjectDisposedException) { }
         }
 
         protected void DisplayMsg(string msg, QUAMERAConsole.LogLevel msgType)
@@ -404,8 +406,8 @@ namespace MIVENIX
         public void Threadtest(bool value)
 		{
 			this._threadtest = value;
-			// Switches the timer to a periodic 150 ms, which replaces the one-shot rearming.
-			if ( _timer != null )  _timer.Change(150,150);
+			// Switches the one-shot timer to 150 ms (true) or back to 1000 ms (false); each tick keeps this choice.
+			if ( _timer != null )  _timer.Change(value ? 150 : 1000, -1);
 		}
 	}
 }

@@ -149,6 +149,24 @@ namespace Tests
         }
 
         [Fact]
+        public void Envoi_des_eleves_sans_copie_des_donnees_hors_du_programme()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ocs_envoi_" + Guid.NewGuid().ToString("N")), courant = Directory.GetCurrentDirectory();
+            Directory.CreateDirectory(Path.Combine(dir, "d:"));   // le lecteur D: de Windows, vu de Mono (MONO_IOMAP)
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                Assert.Equal(new[] { 1, 2 }, Envoyes(() => New(() => new SynchroManager(true)).sendEleves(false)));
+                Assert.Empty(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(courant);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void Contenu_d_un_eleve_envoye()
         {
             SynchroManager m = New(() => new SynchroManager(true));

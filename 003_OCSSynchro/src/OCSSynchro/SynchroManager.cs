@@ -937,11 +937,18 @@ namespace OCSSynchro
 
                     WEBClientOCSSynchro webclient = WEBClientOCSSynchro.init();
 
-                        try
+                        // copie des données envoyées : seulement en debug depuis l'éditeur, dans le dossier du programme
+                        if (QUAMERADebug.executionFromEDI)
                         {
-                            System.IO.File.WriteAllText("d:\\OcsSynchElevejson.txt", json);
+                            try
+                            {
+                                System.IO.File.WriteAllText(QUAMERAFileNameFunctions.AddToApplicationPath("OcsSynchElevejson.txt"), json);
+                            }
+                            catch (Exception ex)
+                            {
+                                QUAMERAConsole.WriteLine("Erreur écriture OcsSynchElevejson.txt : " + ex.Message);
+                            }
                         }
-                        catch { }
 
                         NameValueCollection outgoingQueryString = getPOST(commandsend.eleves, json);
                         byte[] responsebytes = webclient.UploadValues(baseURI, "POST", outgoingQueryString);

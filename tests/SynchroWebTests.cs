@@ -201,6 +201,15 @@ namespace Tests
         }
 
         [Fact]
+        public void Encaissement_WEB_sans_ventilation_enregistre()
+        {
+            portal.Admin("/_queue/encaissements?etabID=1", "[" + Encaissement(503, 2, "").Replace(",\"ventilations\":[]", "") + "]");
+            New().getEncaissements(false, null);
+            Assert.Equal(25m, c.SelectDecimal("select MONTANT from FINANCES where REF_WEB = 503"));
+            c.Exec("delete from FINANCES where REF_WEB = 503");
+        }
+
+        [Fact]
         public void NewLogin_date_de_connexion_et_eleve_envoye()
         {
             portal.Admin("/_queue/logins?etabID=1", "[3]");

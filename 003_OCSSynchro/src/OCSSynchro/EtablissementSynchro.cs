@@ -454,7 +454,7 @@ namespace OCSSynchro
             public Encaissement(EncaissementSynchro eWEB)
             {
                 // Throws on empty id, eleve_id, type_finance or a badly formatted date; only
-                // id_ocs and some split fields may be missing.
+                // id_ocs, the split lines and some split fields may be missing.
                 id = int.Parse(eWEB.id);
                 montant = QUAMERAConvert.stringToDecimal(eWEB.montant);
                 reference_CMD = eWEB.reference_CMD;
@@ -471,7 +471,8 @@ namespace OCSSynchro
                 encaissementWEB = eWEB.isweb == "1";
                 type_finance = int.Parse(eWEB.type_finance);
                 payeur_name = eWEB.payeur_name;
-                // eWEB.ventilations must not be null here, or a NullReferenceException is raised.
+                // eWEB.ventilations is null when the payment has no split lines: nothing to add then.
+                if (eWEB.ventilations != null)
                 foreach (var v in eWEB.ventilations)
                 {
                     var v2 = new Ventilation();

@@ -177,10 +177,10 @@ namespace Tests
             Assert.Equal(new[] { "1", "Sortie", "12.00", "5.00" }, new[] { "flid", "designation", "montant", "paye" }.Select(k => fr.Element(k).Value));
         }
 
-        static string Reservation(string etat, int eleve, int jour, string id_ocs)
+        static string Reservation(string etat, int eleve, int jour, string id_ocs, string prestation = "MIDI", string format = SynchroClass.SYNCHRO_DATE_FORMAT)
         {
-            return "{\"id\":\"7" + etat + "\",\"etat\":\"" + etat + "\",\"eleve_id\":\"" + eleve + "\",\"prestation\":\"MIDI\",\"id_ocs\":\"" + id_ocs
-                + "\",\"date_heure\":\"" + DateTime.Now.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT, CultureInfo.InvariantCulture) + "\",\"dateHeure_repasResa\":\"" + SynchroWebDb.J.AddDays(jour).ToString(SynchroClass.SYNCHRO_DATE_FORMAT, CultureInfo.InvariantCulture) + "\"}";
+            return "{\"id\":\"" + (eleve == 2 ? 7 : jour) + etat + "\",\"etat\":\"" + etat + "\",\"eleve_id\":\"" + eleve + "\",\"prestation\":\"" + prestation + "\",\"id_ocs\":\"" + id_ocs
+                + "\",\"date_heure\":\"" + DateTime.Now.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT, CultureInfo.InvariantCulture) + "\",\"dateHeure_repasResa\":\"" + SynchroWebDb.J.AddDays(jour).ToString(format, CultureInfo.InvariantCulture) + "\"}";
         }
 
         [Fact]
@@ -198,6 +198,17 @@ namespace Tests
             Assert.Equal("<RESA_WEB>", c.SelectString("select DESIGNATION from LECTEUR where ID=" + p["LECTEUR"]));
             DataRow w = c.Select("select * from RESA_WEB where ID=71").Rows[0];
             Assert.Equal(new object[] { p["ID"], 2, 1 }, new[] { w["ID_OCS"], w["INDIVIDU"], w["ENREGISTRER"] });
+        }
+
+        [Fact]
+        public void Reservations_WEB_jour_au_format_date_heure_et_prestation_en_minuscules()
+        {
+            c.Exec("update or insert into PRESTATION (ID,DESIGNATION,SERVICE,NB_RESERVATION) values (11,'Soir',1,1) matching (ID)");
+            // jour du repas écrit comme ReservationSynchro l'écrit (date et heure) ; prestation nommée comme sa désignation en base
+            portal.Admin("/_queue/reservations?etabID=1", "[" + Reservation("1", 3, 4, "", "MIDI", SynchroClass.SYNCHRO_DATE_HEURE_FORMAT) + "," + Reservation("1", 3, 5, "", "Soir") + "]");
+            New().getReservations(false, null);
+            Assert.Equal(new object[] { SynchroWebDb.J.AddDays(4), 10, SynchroWebDb.J.AddDays(5), 11 },
+                c.Select("select DATE_REPAS_RESA, PRESTATION from PASSAGE where INDIVIDU=3 order by DATE_REPAS_RESA").Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray());
         }
 
         [Fact]

@@ -641,10 +641,10 @@ namespace OCSSynchro
             }
             if (r.dateHeure_repasResa != null)
             {
-                // The meal day is parsed as a date only, but ReservationSynchro writes it with the
-                // date-and-time format, so the two formats differ.
-                dateHeure_repasResa = DateTime.ParseExact(r.dateHeure_repasResa, SynchroClass.SYNCHRO_DATE_FORMAT,
-                    null);
+                // The meal day is read as a date only, or with the date-and-time format that
+                // ReservationSynchro writes.
+                dateHeure_repasResa = DateTime.ParseExact(r.dateHeure_repasResa, new[] { SynchroClass.SYNCHRO_DATE_FORMAT, SynchroClass.SYNCHRO_DATE_HEURE_FORMAT },
+                    null, System.Globalization.DateTimeStyles.None);
             }
             eleve_id = int.Parse(r.eleve_id);
             // Uses the non-short-circuit &, so both sides are always evaluated; a null value still
@@ -708,8 +708,7 @@ namespace OCSSynchro
         public ReservationSynchro(ReservationWEB r)
         {
             date_heure = r.date_heure.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT);
-            // Written with the date-and-time format; reading it back in ReservationWEB expects the
-            // date-only format.
+            // Written with the date-and-time format; ReservationWEB reads it back in either format.
             dateHeure_repasResa = r.dateHeure_repasResa.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT);
             eleve_id = r.eleve_id.ToString();
             codeAcces = r.codeAcces.ToString();

@@ -872,7 +872,7 @@ namespace OCSSynchro
             MIVENIX.ResaInfos resa = rw.toResaInfos();
             if (rw.prestation != "")
             {
-                resa.prestation = this.SelectInt("select id from PRESTATION where upper(designation) = " + DMISQLFormat.toSQL(rw.prestation));
+                resa.prestation = this.SelectInt("select id from PRESTATION where upper(designation) = upper(" + DMISQLFormat.toSQL(rw.prestation) + ")");
             }
             if (saveReservation(resa))
             {

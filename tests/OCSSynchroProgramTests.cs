@@ -318,6 +318,19 @@ namespace Tests
         }
 
         [Fact]
+        public void F6_et_F9_avant_le_demarrage_de_la_synchronisation()
+        {
+            Process p = Run("nostart");
+            Assert.True(WaitFor(() => Log.Contains("Synchronisation arrêtée")));
+            Click(Attendre("^La synchronisation est arr"));
+            foreach (string touche in new[] { "F6", "F9" })
+            {
+                Exec("xdotool", "key " + touche);
+                Assert.False(WaitFor(() => p.HasExited, 3000), touche);
+            }
+        }
+
+        [Fact]
         public void Fermer_et_redemarrer_avec_le_mot_de_passe_admin()
         {
             Process p = Run("nostart");

@@ -1900,11 +1900,11 @@ namespace OCSSynchro
                 case Keys.F1:
                     displayHelp(null,null);
                     break;
-                 case Keys.F6: //envoi eleve
-                    sendOneEleve_asynch();
+                 case Keys.F6: //envoi eleve (managers créés au démarrage de la synchronisation)
+                    if(_managerSendEleves!=null) sendOneEleve_asynch();
 		            break;
 		        case Keys.F9: //récupérer les données web
-                    toolStripMenuItem4_Click(null, null);
+                    if(_managerGetDatas!=null) toolStripMenuItem4_Click(null, null);
                     break; 
 		    }
 		}

@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
+using OCSSynchro;
 using QUAMERA;
 using Xunit;
 using static Tests.OCSSynchroProgramBase;
@@ -327,6 +329,35 @@ namespace Tests
             {
                 Exec("xdotool", "key " + touche);
                 Assert.False(WaitFor(() => p.HasExited, 3000), touche);
+            }
+        }
+
+        /// <summary>Configuration d'une autre classe que ConfigSynchro, enregistrée et relue par ConfigFileXML.</summary>
+        public class ConfigEssai : ConfigFileXML { public string valeur = "défaut"; }
+
+        [Fact]
+        public void Configuration_enregistree_et_relue_dans_le_dossier_du_programme()
+        {
+            string f = QUAMERAFileNameFunctions.AddToApplicationPath("config.xml"), courant = Directory.GetCurrentDirectory();
+            byte[] avant = File.ReadAllBytes(f);
+            Directory.SetCurrentDirectory(dir);   // dossier courant autre que celui du programme
+            try
+            {
+                ConfigSynchro.createSingleton(true);
+                ConfigSynchro.config.urlWEBOCS = portal.Url;
+                ConfigSynchro.config.saveToXMLFile();
+                ConfigSynchro.createSingleton(true);
+                Assert.Equal(portal.Url, ConfigSynchro.config.urlWEBOCS);
+
+                new ConfigEssai { valeur = "enregistrée" }.saveToXMLFile();
+                object lu = typeof(ConfigFileXML).GetMethod("createFromXMLFile", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { typeof(ConfigEssai) });
+                Assert.Equal("enregistrée", ((ConfigEssai)lu).valeur);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(courant);
+                File.WriteAllBytes(f, avant);
+                try { Directory.Delete(Path.Combine(Path.GetDirectoryName(f), "save.config"), true); } catch { }
             }
         }
 

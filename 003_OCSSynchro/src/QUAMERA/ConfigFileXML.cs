@@ -14,8 +14,8 @@ namespace QUAMERA
     /// On doit définir les valeurs par défaut des attributs dans la sous classe
     /// myConfig.myAttr = valeurDefaut;
     /// 
-    /// Puis on appelle createFromXMLFile pour remplir tous les attributs avec le contenu du fichier XML
-    /// Le fichier est chargé dans le champs qui passent en static
+    /// Puis on appelle createFromXMLFile(typeof(sous classe)) qui rend la configuration remplie avec le contenu du fichier XML
+    /// (null si le fichier n'existe pas) ; elle est aussi gardée dans le champ static config
     /// </summary>
     public abstract class ConfigFileXML
     {
@@ -49,7 +49,7 @@ namespace QUAMERA
 
         protected static string _XMLFileName = "";
 
-        protected static void createFromXMLFile()
+        protected static ConfigFileXML createFromXMLFile(Type type)
         {
             // Always empty here, so the application-path default is always tried first.
             string pathDll = "";
@@ -65,9 +65,9 @@ namespace QUAMERA
 
             if (System.IO.File.Exists(pathDll))
             {
-                // Built for the abstract base type, so the file's content must match what this
-                // serializer accepts.
-                System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(ConfigFileXML));
+                // Built for the subclass given by the caller, whose name is the root element that
+                // saveToXMLFile writes.
+                System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(type);
 
                 // on ouvre le fichier s'il existe déja 
                 System.IO.FileStream fichier = new System.IO.FileStream(pathDll, System.IO.FileMode.Open);
@@ -79,10 +79,11 @@ namespace QUAMERA
                         // A null resolver stops external resources referenced by the XML from
                         // being fetched.
                         lecteur.XmlResolver = null;
-                        // The result goes into the static field; 'as' yields null if the root is
-                        // another type.
+                        // The result goes into the static field and back to the caller; a root of
+                        // another type makes Deserialize throw.
                         config = ser.Deserialize(lecteur) as ConfigFileXML;
                         QUAMERAConsole.WriteLine("Fichier de configuration chargé " + pathDll, QUAMERAConsole.LogLevel.LogFull);
+                        return config;
                     }
                     finally
                     {
@@ -96,6 +97,7 @@ namespace QUAMERA
                 // A missing file only logs; the defaults set by the subclass stay in use.
                 QUAMERAConsole.WriteLine("Le fichier de configuration " + pathDll + " n'existe pas ");
             }
+            return null;
         }
 
         public void saveToXMLFile()
@@ -105,8 +107,8 @@ namespace QUAMERA
             // recorded.
             save_a_copy_of_XMLFile();
 
-            string pathDll = "";
-            // on enregistre dans le dossier courant
+            string pathDll = _XMLFileName;
+            // on enregistre dans le fichier chargé, sinon dans le dossier courant
             if ((pathDll == null) || ((pathDll == "")))
                 pathDll =System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "config.xml");
 

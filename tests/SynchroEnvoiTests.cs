@@ -185,9 +185,9 @@ namespace Tests
             XElement p = e.Element("passagesSynchro").Elements().Single().Element("passages").Elements().Single();
             Assert.Equal(new[] { "9003", "3.50", DateTime.Today.ToString("yyyy-MM-dd") + " 12:00:00" }, V(p, "id_ocs", "montant", "dateheure"));
 
-            // semaine courante, du lundi au lundi suivant : présent aujourd'hui seulement
+            // semaine courante, du lundi au dimanche : présent aujourd'hui seulement
             List<XElement> pr = e.Element("presences").Elements().ToList();
-            Assert.Equal(8, pr.Count);
+            Assert.Equal(7, pr.Count);
             Assert.Equal(new[] { DateTime.Today.ToString("yyyy-MM-dd") + " 12:00:00" },
                 pr.Where(x => x.Element("ispresent").Value == "1").Select(x => x.Element("jour").Value + " " + x.Element("heure_passage").Value));
 

@@ -333,7 +333,7 @@ namespace OCSSynchro
         private void loadPresencesElevesSemaineCurrent(EleveSynchro eleve, bool onlyAbsence)
         {
             DateTime startOfWeek = QUAMERADateTime.lundiOfWeek(DateTime.Now);
-            DateTime endOfWeek = startOfWeek.AddDays(7);
+            DateTime endOfWeek = startOfWeek.AddDays(6);
             loadPresenceElevesEntre(eleve, onlyAbsence, startOfWeek, endOfWeek);
 
         }

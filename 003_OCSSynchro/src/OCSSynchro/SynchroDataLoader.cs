@@ -1347,6 +1347,9 @@ namespace OCSSynchro
             p.NJourResaAvant = CheckAccesGeneralParams.generalParams.resaNJoursAvant;
             p.anneecourante = this.getDataConnection().SelectInt("select anneecourante from parametres_generaux");
             p.trimestrecourant = this.getDataConnection().SelectInt("select trimestrecourant from parametres_generaux");
+            // année et trimestre gardés pour les ventilations : relus avec les paramètres généraux
+            _annee = p.anneecourante;
+            _trimestre = p.trimestrecourant;
             return p;
         }
 

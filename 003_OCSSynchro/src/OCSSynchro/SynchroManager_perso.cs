@@ -48,8 +48,8 @@ namespace OCSSynchro
                 {
                     // on doit envoyer tous les eleves avec login
                     // ou juste ceux modifies qu'on a gardé en mémoire
-                    if ((lastSendAllElevesWithLogin.DayOfYear < DateTime.Now.DayOfYear) ||
-                        (lastSendAllElevesWithLogin.DayOfYear > DateTime.Now.DayOfYear + 1))
+                    if ((lastSendAllElevesWithLogin.Date < DateTime.Now.Date) ||
+                        (lastSendAllElevesWithLogin.Date > DateTime.Now.Date.AddDays(1)))
                     {
 
                         QUAMERAConsole.WriteLine("Envoi de tous les élèves qui ont un login (sauf TEMPO et sans régime)");

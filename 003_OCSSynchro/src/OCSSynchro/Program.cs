@@ -31,14 +31,15 @@ namespace OCSSynchro
                     //on lance le fichier de configuration
                 try
                 {
-                    // Loading errors are only logged; the lines below still read
-                    // ConfigSynchro.config and will throw if no singleton exists.
+                    // Loading errors are logged, then shown by the last-resort handler below,
+                    // which stops the start.
                     ConfigSynchro.createSingleton(true);
 
                 }
                 catch (Exception e)
                 {
                     QUAMERAConsole.WriteLine("Erreur au chargement du fichier de configuration : " + e.Message);
+                    throw;
                 }
 
                 // The log level is switched only once the configuration is read, so the banner

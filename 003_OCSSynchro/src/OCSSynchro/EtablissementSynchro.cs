@@ -363,6 +363,7 @@ namespace OCSSynchro
                 eleve_etablissement_id = enc.eleve_etablissement_id.ToString();
                 isweb = QUAMERAConvert.boolToInt(enc.encaissementWEB).ToString();
                 type_finance = enc.type_finance.ToString();
+                payeur_name = enc.payeur_name ?? "";
                 // Reads enc.ventilations without a null check; the list is created only when there
                 // is at least one line, so an empty split is sent as null.
                 foreach (var v in enc.ventilations)

@@ -1362,7 +1362,8 @@ namespace OCSSynchro
 				MethodInvoker method = delegate {
 					if(webBrowser.Document==null)
 						webBrowser.Navigate("about:blank");
-					webBrowser.Document.Write(e.msg);
+					//Navigate est asynchrone : le document peut ne pas exister encore
+					if(webBrowser.Document!=null) webBrowser.Document.Write(e.msg);
 				};
 				if(webBrowser.Visible){
 					if(webBrowser.InvokeRequired) {
@@ -1838,9 +1839,10 @@ namespace OCSSynchro
 		
 		void uploadFileToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			OpenFileDialog openFileDialog=new OpenFileDialog();
-			if(openFileDialog.ShowDialog()==DialogResult.OK){
-				_managerManuel.uploadFile(openFileDialog.FileName);
+			using(OpenFileDialog openFileDialog=new OpenFileDialog()){
+				if(openFileDialog.ShowDialog()==DialogResult.OK){
+					_managerManuel.uploadFile(openFileDialog.FileName);
+				}
 			}
 		}
 		

@@ -149,6 +149,24 @@ namespace Tests
         }
 
         [Fact]
+        public void Envoi_des_eleves_sans_copie_des_donnees_hors_du_programme()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ocs_envoi_" + Guid.NewGuid().ToString("N")), courant = Directory.GetCurrentDirectory();
+            Directory.CreateDirectory(Path.Combine(dir, "d:"));   // le lecteur D: de Windows, vu de Mono (MONO_IOMAP)
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                Assert.Equal(new[] { 1, 2 }, Envoyes(() => New(() => new SynchroManager(true)).sendEleves(false)));
+                Assert.Empty(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(courant);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void Contenu_d_un_eleve_envoye()
         {
             SynchroManager m = New(() => new SynchroManager(true));
@@ -167,9 +185,9 @@ namespace Tests
             XElement p = e.Element("passagesSynchro").Elements().Single().Element("passages").Elements().Single();
             Assert.Equal(new[] { "9003", "3.50", DateTime.Today.ToString("yyyy-MM-dd") + " 12:00:00" }, V(p, "id_ocs", "montant", "dateheure"));
 
-            // semaine courante, du lundi au lundi suivant : présent aujourd'hui seulement
+            // semaine courante, du lundi au dimanche : présent aujourd'hui seulement
             List<XElement> pr = e.Element("presences").Elements().ToList();
-            Assert.Equal(8, pr.Count);
+            Assert.Equal(7, pr.Count);
             Assert.Equal(new[] { DateTime.Today.ToString("yyyy-MM-dd") + " 12:00:00" },
                 pr.Where(x => x.Element("ispresent").Value == "1").Select(x => x.Element("jour").Value + " " + x.Element("heure_passage").Value));
 

@@ -363,6 +363,7 @@ namespace OCSSynchro
                 eleve_etablissement_id = enc.eleve_etablissement_id.ToString();
                 isweb = QUAMERAConvert.boolToInt(enc.encaissementWEB).ToString();
                 type_finance = enc.type_finance.ToString();
+                payeur_name = enc.payeur_name ?? "";
                 // Reads enc.ventilations without a null check; the list is created only when there
                 // is at least one line, so an empty split is sent as null.
                 foreach (var v in enc.ventilations)
@@ -454,7 +455,7 @@ namespace OCSSynchro
             public Encaissement(EncaissementSynchro eWEB)
             {
                 // Throws on empty id, eleve_id, type_finance or a badly formatted date; only
-                // id_ocs and some split fields may be missing.
+                // id_ocs, the split lines and some split fields may be missing.
                 id = int.Parse(eWEB.id);
                 montant = QUAMERAConvert.stringToDecimal(eWEB.montant);
                 reference_CMD = eWEB.reference_CMD;
@@ -471,7 +472,8 @@ namespace OCSSynchro
                 encaissementWEB = eWEB.isweb == "1";
                 type_finance = int.Parse(eWEB.type_finance);
                 payeur_name = eWEB.payeur_name;
-                // eWEB.ventilations must not be null here, or a NullReferenceException is raised.
+                // eWEB.ventilations is null when the payment has no split lines: nothing to add then.
+                if (eWEB.ventilations != null)
                 foreach (var v in eWEB.ventilations)
                 {
                     var v2 = new Ventilation();
@@ -640,10 +642,10 @@ namespace OCSSynchro
             }
             if (r.dateHeure_repasResa != null)
             {
-                // The meal day is parsed as a date only, but ReservationSynchro writes it with the
-                // date-and-time format, so the two formats differ.
-                dateHeure_repasResa = DateTime.ParseExact(r.dateHeure_repasResa, SynchroClass.SYNCHRO_DATE_FORMAT,
-                    null);
+                // The meal day is read as a date only, or with the date-and-time format that
+                // ReservationSynchro writes.
+                dateHeure_repasResa = DateTime.ParseExact(r.dateHeure_repasResa, new[] { SynchroClass.SYNCHRO_DATE_FORMAT, SynchroClass.SYNCHRO_DATE_HEURE_FORMAT },
+                    null, System.Globalization.DateTimeStyles.None);
             }
             eleve_id = int.Parse(r.eleve_id);
             // Uses the non-short-circuit &, so both sides are always evaluated; a null value still
@@ -707,8 +709,7 @@ namespace OCSSynchro
         public ReservationSynchro(ReservationWEB r)
         {
             date_heure = r.date_heure.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT);
-            // Written with the date-and-time format; reading it back in ReservationWEB expects the
-            // date-only format.
+            // Written with the date-and-time format; ReservationWEB reads it back in either format.
             dateHeure_repasResa = r.dateHeure_repasResa.ToString(SynchroClass.SYNCHRO_DATE_HEURE_FORMAT);
             eleve_id = r.eleve_id.ToString();
             codeAcces = r.codeAcces.ToString();

@@ -1362,7 +1362,8 @@ namespace OCSSynchro
 				MethodInvoker method = delegate {
 					if(webBrowser.Document==null)
 						webBrowser.Navigate("about:blank");
-					webBrowser.Document.Write(e.msg);
+					//Navigate est asynchrone : le document peut ne pas exister encore
+					if(webBrowser.Document!=null) webBrowser.Document.Write(e.msg);
 				};
 				if(webBrowser.Visible){
 					if(webBrowser.InvokeRequired) {
@@ -1838,9 +1839,10 @@ namespace OCSSynchro
 		
 		void uploadFileToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			OpenFileDialog openFileDialog=new OpenFileDialog();
-			if(openFileDialog.ShowDialog()==DialogResult.OK){
-				_managerManuel.uploadFile(openFileDialog.FileName);
+			using(OpenFileDialog openFileDialog=new OpenFileDialog()){
+				if(openFileDialog.ShowDialog()==DialogResult.OK){
+					_managerManuel.uploadFile(openFileDialog.FileName);
+				}
 			}
 		}
 		
@@ -1900,11 +1902,11 @@ namespace OCSSynchro
                 case Keys.F1:
                     displayHelp(null,null);
                     break;
-                 case Keys.F6: //envoi eleve
-                    sendOneEleve_asynch();
+                 case Keys.F6: //envoi eleve (managers créés au démarrage de la synchronisation)
+                    if(_managerSendEleves!=null) sendOneEleve_asynch();
 		            break;
 		        case Keys.F9: //récupérer les données web
-                    toolStripMenuItem4_Click(null, null);
+                    if(_managerGetDatas!=null) toolStripMenuItem4_Click(null, null);
                     break; 
 		    }
 		}

@@ -333,7 +333,7 @@ namespace OCSSynchro
         private void loadPresencesElevesSemaineCurrent(EleveSynchro eleve, bool onlyAbsence)
         {
             DateTime startOfWeek = QUAMERADateTime.lundiOfWeek(DateTime.Now);
-            DateTime endOfWeek = startOfWeek.AddDays(7);
+            DateTime endOfWeek = startOfWeek.AddDays(6);
             loadPresenceElevesEntre(eleve, onlyAbsence, startOfWeek, endOfWeek);
 
         }
@@ -872,7 +872,7 @@ namespace OCSSynchro
             MIVENIX.ResaInfos resa = rw.toResaInfos();
             if (rw.prestation != "")
             {
-                resa.prestation = this.SelectInt("select id from PRESTATION where upper(designation) = " + DMISQLFormat.toSQL(rw.prestation));
+                resa.prestation = this.SelectInt("select id from PRESTATION where upper(designation) = upper(" + DMISQLFormat.toSQL(rw.prestation) + ")");
             }
             if (saveReservation(resa))
             {
@@ -1347,6 +1347,9 @@ namespace OCSSynchro
             p.NJourResaAvant = CheckAccesGeneralParams.generalParams.resaNJoursAvant;
             p.anneecourante = this.getDataConnection().SelectInt("select anneecourante from parametres_generaux");
             p.trimestrecourant = this.getDataConnection().SelectInt("select trimestrecourant from parametres_generaux");
+            // année et trimestre gardés pour les ventilations : relus avec les paramètres généraux
+            _annee = p.anneecourante;
+            _trimestre = p.trimestrecourant;
             return p;
         }
 

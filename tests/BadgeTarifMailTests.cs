@@ -86,6 +86,7 @@ namespace Tests
             Assert.True(Tarif.hasTarifTicket(c, 10));
             Assert.False(Tarif.hasTarifForfait(c, 10));
             Assert.True(Tarif.hasTarifCafet(c, 10));
+            Assert.Equal(2, Tarif.getTarifTicketForfaitOfPrestation(c, 10, 1));
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace MIVENIX
 
                     // Classes whose DESIGNATION contains TEMPO are excluded; people with no class
                     // are kept.
-                    whereClause += @" (DIVISION.DESIGNATION not like '%TEMPO%'  or DIVISION.DESIGNATION is null) ";
+                    whereClause += @" (d.DESIGNATION not like '%TEMPO%'  or d.DESIGNATION is null) ";
                     
                 }
                 if (listIndivParams.otherWhereClause != null &&  listIndivParams.otherWhereClause != "")

@@ -77,7 +77,7 @@ namespace MIVENIX
             loadPhotocopieurIndivID(vIndividu, vPrestation, dataConnection);
             
             DataTable dtPhoto = dataConnection.Select(" SELECT  t.ID from TARIF t " +
-                                                           " join INDIVIDU i on TARIF.REGIME = INDIVIDU.REGIME " + 
+                                                           " join INDIVIDU i on t.REGIME = i.REGIME " + 
                                                            " where i.id  = "+ vIndividu.ToString() + " and prestation =" + vPrestation.ToString());
             // No tariff for the individual's regime and this prestation means no right to
             // photocopies.

@@ -106,7 +106,7 @@ namespace MIVENIX
             // the value must name an existing column or the query fails.
             string sql = "SELECT Tarif" + vtrimestre.ToString() +
                      " as tarif, t.*  from TARIF t " +
-                     " join individu i on individu.regime = t.regime " +
+                     " join individu i on i.regime = t.regime " +
                      " where i.id = " + individu.ToString() + " and t.prestation=" + vprestation.ToString();
             loadFromBase(dataConnection, sql);
 		}
@@ -178,8 +178,8 @@ namespace MIVENIX
 			 // This column list omits POSTPAIEMENT_IF_PRELEV and USE_QUOTIENT_FAMILIAL, so those
 			 // fields keep their defaults on the returned rates.
 			 string sql = "SELECT t.ID ,Tarif" + vtrimestre.ToString() +
-						" as tarif, t.PRESTATION, individu.REGIME , t.PREPAIEMENT, t.FORFAIT_TICKET, NB_JOUR_SEM, DEBIT_RESA , DAYS_RESA_BLOQUANT " +
-						" from TARIF t join individu i on individu.regime = t.regime where i.id = " + individu.ToString();
+						" as tarif, t.PRESTATION, i.REGIME , t.PREPAIEMENT, t.FORFAIT_TICKET, NB_JOUR_SEM, DEBIT_RESA , DAYS_RESA_BLOQUANT " +
+						" from TARIF t join individu i on i.regime = t.regime where i.id = " + individu.ToString();
 			DataTable dTable = dataConnection.Select(sql);
 			// Returns an empty list when the individual has no rate.
 			foreach (DataRow r in dTable.Rows)
@@ -206,7 +206,7 @@ namespace MIVENIX
 		private static bool hasTarifTicketForfait(DataConnectionMIVENIX dataConnection, int individu, int sous_service)
 		{
 			string sql = 
-			" select tarif.id from TARIF t join PRESTATION p on t.PRESTATION = p.id join INDIVIDU i on t.REGIME = i.REGIME " +
+			" select t.id from TARIF t join PRESTATION p on t.PRESTATION = p.id join INDIVIDU i on t.REGIME = i.REGIME " +
 			"  where t.forfait_ticket = " + sous_service.ToString() + " and  p.service=1  " +
 			" and annee = (select ANNEECOURANTE from PARAMETRES_GENERAUX) " +
 			" and i.id=" + individu.ToString() ;
@@ -217,7 +217,7 @@ namespace MIVENIX
 		public static int getTarifTicketForfaitOfPrestation(DataConnectionMIVENIX dataConnection, int individu, int prestationID)
 		{
 			string sql =
-			" select tarif.FORFAIT_TICKET from TARIF t join PRESTATION p on t.PRESTATION = p.id join INDIVIDU i on t.REGIME = i.REGIME " +
+			" select t.FORFAIT_TICKET from TARIF t join PRESTATION p on t.PRESTATION = p.id join INDIVIDU i on t.REGIME = i.REGIME " +
 			"  where  t.prestation = " + prestationID.ToString()  +
 			" and annee = (select ANNEECOURANTE from PARAMETRES_GENERAUX) " +
 			" and i.id=" + individu.ToString();
@@ -229,7 +229,7 @@ namespace MIVENIX
         public static bool hasTarifCafet(DataConnectionMIVENIX dataConnection, int individu)
         {
             string sql =
-            " select tarif.id from TARIF t join PRESTATION p on t.PRESTATION = p.id join INDIVIDU i on t.REGIME = i.REGIME " +
+            " select t.id from TARIF t join PRESTATION p on t.PRESTATION = p.id join INDIVIDU i on t.REGIME = i.REGIME " +
             "  where  p.service= " + 5 + " and t.annee = " +
             " (select ANNEECOURANTE from PARAMETRES_GENERAUX) " +
             " and i.id=" + individu.ToString();

@@ -146,6 +146,16 @@ namespace Tests
             Assert.Equal(12, e.getCompte(4, 2, 0, 0, 0, 7));        // frais 7
             Assert.Equal(0, e.getCompte(4, 2, 0, 0, 0, 0));
         }
+
+        [Fact]
+        public void getCompte_sans_champ_etablissement()
+        {
+            // fichier ancien : COMPTE sans champ ETABLISSEMENT, le compte se cherche sans lui
+            DataConnectionOCS s = TestDatabase.Create("comptesansetab", "alter table COMPTE drop ETABLISSEMENT",
+                "insert into INDIVIDU (ID,STATUT) values (3,3)", "insert into COMPTE (ID,SERVICE,SOUS_SERVICE,STATUT,TRIMESTRE_COMPTE) values (11,1,2,3,0)");
+            Assert.Equal(11, new EncaissementModule(s).getCompte(3, 1, 2));
+            s.Disconnect();
+        }
     }
 
     public class PorteMonnaiePreEncaissementDb

@@ -114,7 +114,10 @@ namespace MIVENIX
               filterAdd(filtreEtab);
               rows = comptes.Select(filtre);
             }
-            if (rows.Length == 0)
+            // sans champ etablissement : recherche sans lui
+            if (rows == null)
+              withEtab = false;
+            else if (rows.Length == 0)
               filtreEtab = " (etablissement <> " + etablissement.ToString() + " OR etablissement is null) ";
           }
           else

@@ -156,6 +156,18 @@ namespace Tests
             Assert.Equal(11, new EncaissementModule(s).getCompte(3, 1, 2));
             s.Disconnect();
         }
+
+        [Fact]
+        public void VentilerBourses_deduction_forcee_deja_deduite_excedent_paye()
+        {
+            // plafond 200, déduction forcée 100 dont 30 déjà déduits : 70 déduits sur 90, 20 payés
+            object v = Activator.CreateInstance(typeof(Tarif).Assembly.GetType("MIVENIX.Ventilation"), true);
+            foreach (KeyValuePair<string, object> f in new Dictionary<string, object> { { "PayerExcedant", true }, { "DeductionLimit", 200m },
+                { "DeductionForced", 100m }, { "DejaDeduit", 30m }, { "BourseADeduire", 90m } })
+                v.GetType().GetField(f.Key).SetValue(v, f.Value);
+            v.GetType().GetMethod("VentilerBourses").Invoke(v, null);
+            Assert.Equal(new object[] { 70m, 20m }, new[] { v.GetType().GetField("VentilOnTicket").GetValue(v), v.GetType().GetField("ExcedentPayable").GetValue(v) });
+        }
     }
 
     public class PorteMonnaiePreEncaissementDb

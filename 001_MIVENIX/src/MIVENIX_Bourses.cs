@@ -159,7 +159,7 @@ namespace MIVENIX
                 {
                     // Under a forced deduction, only the room left under DeductionForced is
                     // deducted. The rest of the remainder becomes payable.
-                    if (ResteBourseDeduit > (DeductionForced - (TotalDeduit())))
+                    if (ResteBourseDeduit > ((DeductionForced - DejaDeduit) - (TotalDeduit())))
                     {
                         Deduit = ((DeductionForced - DejaDeduit) - (TotalDeduit()));
                         ExcedentPayable = (ResteBourseDeduit - Deduit);

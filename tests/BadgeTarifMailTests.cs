@@ -99,6 +99,10 @@ namespace Tests
             Assert.Equal(1, Prestation.getPrestationOfRepasMidi(c, false));
             Assert.Throws<Exception>(() => Prestation.getPrestationOfRepasMidi(c, true));
             Assert.Equal(codeAcces.repasNonDetermine, Assert.Throws<AccesException>(() => Prestation.getPrestationOfRepas(c, 2, true)).Code);
+            // Réservations de la prestation 1 sur les lecteurs 1 et 2 : une seule prestation, vue du lecteur 3.
+            c.Exec("insert into RESA_JOURS (PRESTATION, LECTEUR) values (1, 1)");
+            c.Exec("insert into RESA_JOURS (PRESTATION, LECTEUR) values (1, 2)");
+            Assert.Equal(1, Prestation.getPrestationOfRepasMidi_IfExistsIn_ResaJours(c, 3, true));
         }
 
         // Dans un AppDomain à part : les réglages sont statiques, et les autres classes tournent en même temps.

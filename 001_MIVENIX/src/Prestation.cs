@@ -129,7 +129,7 @@ namespace MIVENIX
         }
         /// <summary>
         /// Limited to services that have RESA_JOURS rows. When several match, rows for this reader
-        /// are preferred; otherwise all rows are used.
+        /// are preferred; otherwise all rows are used, one per prestation.
         /// </summary>
         public static int getPrestationOfRepasMidi_IfExistsIn_ResaJours(DataConnectionOCS dataConnection,int lecteur,  bool ExceptionIfMany)
         {
@@ -148,7 +148,7 @@ namespace MIVENIX
             {
                 DataRow[] f = t.Select(" lecteur = " + lecteur.ToString());
                 if (f.Length == 0)
-                    f = t.Select(" 1 = 1 ");
+                    f = t.DefaultView.ToTable(true, "ID").Select(" 1 = 1 ");
 
                     if (f.Length == 0)
                         return 0;

@@ -149,7 +149,7 @@ namespace MIVENIX
             // not lookup.
             SortedList indivByBadge = new SortedList();
             foreach(IndivInfo i in indivList)
-                if( i.Badge != string.Empty  && ! indivByBadge.ContainsKey(i.Badge))
+                if( i != null && i.Badge != string.Empty  && ! indivByBadge.ContainsKey(i.Badge))
                     indivByBadge.Add(i.Badge, i);
 
             DataTable w = dataConnection.Select("select * from BADGE" );

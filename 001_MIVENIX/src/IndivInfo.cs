@@ -96,7 +96,7 @@ namespace MIVENIX
 
                     // Classes whose DESIGNATION contains TEMPO are excluded; people with no class
                     // are kept.
-                    whereClause += @" (DIVISION.DESIGNATION not like '%TEMPO%'  or DIVISION.DESIGNATION is null) ";
+                    whereClause += @" (d.DESIGNATION not like '%TEMPO%'  or d.DESIGNATION is null) ";
                     
                 }
                 if (listIndivParams.otherWhereClause != null &&  listIndivParams.otherWhereClause != "")
@@ -149,7 +149,7 @@ namespace MIVENIX
             // not lookup.
             SortedList indivByBadge = new SortedList();
             foreach(IndivInfo i in indivList)
-                if( i.Badge != string.Empty  && ! indivByBadge.ContainsKey(i.Badge))
+                if( i != null && i.Badge != string.Empty  && ! indivByBadge.ContainsKey(i.Badge))
                     indivByBadge.Add(i.Badge, i);
 
             DataTable w = dataConnection.Select("select * from BADGE" );

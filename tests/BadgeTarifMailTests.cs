@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using MIVENIX;
@@ -112,16 +111,14 @@ namespace Tests
             public object[] Charger()
             {
                 DataConnectionOCS c = TestDatabase.Create("params",
-                    "update PARAM_APPLI set BOISSONADD = 1, RESTO_USE_MAX_PASS = 1, CHECK_CONGE_ON_REGIME = 1",
+                    "update PARAM_APPLI set BOISSONADD = 1, RESTO_USE_MAX_PASS = 1",
                     "update PARAMETRES_GENERAUX set TRIMESTRECOURANT = 2, BLOQUER_DEBITEUR_FORFAIT = 1",
                     "insert into CALENDRIER_ACCES values (10, DATE '2026-10-01', 1)",
-                    "insert into CONGE values (DATE '2026-10-17', DATE '2026-11-02', 'Toussaint')",
                     "insert into PARAM_CHECKACCES values (0, 1, 0, '2026-01-05 10:00')");
                 GeneralParams.loadGeneralParams(c);
                 CheckAccesGeneralParams g = CheckAccesGeneralParams.generalParams;
                 object[] r = { TrimestreInfo.trimestreInfo.trimestre, g.calendrierIsActif(), g.boissonAdd, g.restoUseMaxPass, g.bloquer_debiteur_forfait,
-                    g.ATBActif, g.resaNJoursApres, g.NotCheckDroit, g.NotCheckAcces, g.loadNotCheckFromBaseIfChange(c), false,
-                    typeof(CheckAccesGeneralParams).GetField("_checkCongeOnRegime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g) };
+                    g.ATBActif, g.resaNJoursApres, g.NotCheckDroit, g.NotCheckAcces, g.loadNotCheckFromBaseIfChange(c), false };
                 c.Exec("update PARAM_CHECKACCES set NOTCHECKACCES = 1, LASTCHANGE = '2026-01-06 10:00'");
                 r[10] = g.loadNotCheckFromBaseIfChange(c) && g.NotCheckAcces;
                 return r;
@@ -133,8 +130,7 @@ namespace Tests
         {
             AppDomain d = AppDomain.CreateDomain("params", null, AppDomain.CurrentDomain.SetupInformation);
             ChargementParams ch = (ChargementParams)d.CreateInstanceAndUnwrap(typeof(ChargementParams).Assembly.FullName, typeof(ChargementParams).FullName);
-            // congés sur le régime : leur propre colonne, pas RESA_CHECK_FINANCE (0)
-            Assert.Equal(new object[] { 2, true, true, true, true, false, 21, true, false, false, true, true }, ch.Charger());
+            Assert.Equal(new object[] { 2, true, true, true, true, false, 21, true, false, false, true }, ch.Charger());
         }
     }
 

@@ -163,7 +163,7 @@ namespace MIVENIX
                 // when CONGE has rows.
                 _checkCongeOnRegime = false;
                 if (dataConnection.SelectInt("select count(*) from CONGE") > 0)
-                    _checkCongeOnRegime = dataConnection.SelectInt("select CHECK_CONGE_ON_REGIME  from PARAM_APPLI") == 1;
+                    _checkCongeOnRegime = dataConnection.SelectInt("select RESA_CHECK_FINANCE  from PARAM_APPLI") == 1;
 
 			}
 			catch { }

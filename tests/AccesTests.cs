@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using MIVENIX;
 using Xunit;
@@ -108,6 +109,15 @@ namespace Tests
             // Badge inconnu et lecteur inconnu ne laissent pas de passage ; les autres refus sont enregistrés.
             Assert.Equal(0, passages("BADGE = 99999 or LECTEUR = 9"));
             Assert.Equal(1, passages("BADGE = 22222 and INDIVIDU is null and REFUS = " + (int)codeAcces.individuSansRegime));
+        }
+
+        [Fact]
+        public void Badge_de_controle_refuse_sans_laisser_de_transaction_ouverte()
+        {
+            // badge technique de compteur (type 2, fonction 7) : refusé au lecteur, rien n'est enregistré
+            c.Exec("INSERT INTO BADGE (BADGE_NUM, TYPE_BADGE, FONCTION_BADGES_TECH) VALUES ('88888', 2, 7)");
+            Assert.NotEqual(codeAcces.Passage_Autorise, passer("88888", 1).codeRetour);
+            Assert.Null(typeof(DataConnectionOCS).GetField("_transaction", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c));
         }
 
         [Fact]

@@ -322,8 +322,8 @@ namespace MIVENIX {
                             else throw new ReturnException();
                             break;
                         case BadgeType.Control:
-                            if (badge.Fonction != BadgeFonction.ForcerRefus) return false;
-                            if (codeRetour != codeAcces.PAS_D_ERREUR) return false;
+                            if (badge.Fonction != BadgeFonction.ForcerRefus) throw new ReturnException();
+                            if (codeRetour != codeAcces.PAS_D_ERREUR) throw new ReturnException();
                             break;
                         case BadgeType.Individu:
                             if (individu == null) throw new ReturnException();

@@ -21,6 +21,7 @@ namespace Tests
             DataConnectionOCS c = TestDatabase.Create("badgeoubli",
                 "insert into REGIME (ID, BADGE_OUBLI_N_MAX) values (1, 2)",
                 "insert into INDIVIDU (ID, BADGE, REGIME, BADGE_OUBLI_PASS) values (10, 12345, 1, 'secret')",
+                "insert into INDIVIDU (ID, BADGE, REGIME, BADGE_OUBLI_PASS) values (11, 23456, null, 'secret')",
                 "insert into BADGE_OUBLI_PARAMS values ('adm')");
             BadgeOubliControl b = new BadgeOubliBase(c);
             Assert.True(b.active);
@@ -33,6 +34,8 @@ namespace Tests
             b.checkBadgeOubli("12345", "secret", 0);
             b.checkBadgeOubli(null, "adm", 10);
             Assert.Equal(codeAcces.BADGEOUBLI_BADPASS, Assert.Throws<AccesException>(() => b.checkBadgeOubli("12345", "faux", 0)).Code);
+            // sans régime : refus contrôlé
+            Assert.Equal(codeAcces.BADGEOUBLI_QUOTA_ATTEINT, Assert.Throws<AccesException>(() => b.checkBadgeOubli(null, "secret", 11)).Code);
 
             // Deuxième ticket : le quota de 2 du régime est atteint.
             b.createBadgeOubliTicket(10);

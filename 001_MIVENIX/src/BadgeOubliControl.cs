@@ -246,13 +246,14 @@ namespace MIVENIX
             DataTable dt_max = _dataConnection.Select("select i.BADGE_OUBLI_N_MAX as max_Individu, r.BADGE_OUBLI_N_MAX as max_regime " +
                 " from INDIVIDU i join REGIME r on i.REGIME=r.ID where i.id=" + individuID.ToString());
 
-            // The per-person maximum overrides the regime maximum. When both are NULL, the maximum
-            // is 0, which refuses access.
-            if (dt_max.Rows[0][0] != DBNull.Value)
-                maxAutorise = (int)dt_max.Rows[0][0];
-            else
-                if (dt_max.Rows[0][1] != DBNull.Value)
-                maxAutorise = (int)dt_max.Rows[0][1];
+            // The per-person maximum overrides the regime maximum. When both are NULL, or no
+            // INDIVIDU/REGIME row matches, the maximum is 0, which refuses access.
+            if (dt_max.Rows.Count > 0)
+                if (dt_max.Rows[0][0] != DBNull.Value)
+                    maxAutorise = (int)dt_max.Rows[0][0];
+                else
+                    if (dt_max.Rows[0][1] != DBNull.Value)
+                    maxAutorise = (int)dt_max.Rows[0][1];
 
             if(maxAutorise == 0)
                 throw new AccesException(codeAcces.BADGEOUBLI_QUOTA_ATTEINT);

@@ -171,6 +171,10 @@ namespace Tests
 
             // l'activation est lue une fois par processus : relue sur cette base
             typeof(PreEncaissementCheck).GetField("_activated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, QUAMERABool.InBase);
+            // une erreur de base au premier appel (base absente) n'est pas gardée : l'activation est relue ensuite
+            DatabaseConnectionParams absente = DataConnectionOCS.getBaseParams();
+            absente.database = "/var/lib/firebird/3.0/data/ocs_test_absente.fdb";
+            Assert.False(PreEncaissementCheck.PassageAuthorised(new DataConnectionOCS(absente), 5, QUAMERABool.True, false, Service.RESTAURANT));
             Assert.False(PreEncaissementCheck.PassageAuthorised(c, 5, QUAMERABool.False, true, Service.RESTAURANT));  // forfait : sous-service 1
             Assert.True(PreEncaissementCheck.PassageAuthorised(c, 5, QUAMERABool.True, false, Service.RESTAURANT));
             Assert.True(PreEncaissementCheck.PassageAuthorised(c, 5, QUAMERABool.True, true, Service.RESTAURANT));

@@ -10,8 +10,8 @@ namespace MIVENIX
     public class PreEncaissementCheck
     {
         /// <summary>
-        /// InBase means not read yet. After the first read the result is kept for the life of the
-        /// process.
+        /// InBase means not read yet. After the first successful read the result is kept for the
+        /// life of the process.
         /// </summary>
         private static QUAMERABool _activated = QUAMERABool.InBase;
 
@@ -58,13 +58,14 @@ namespace MIVENIX
             {
                 try
                 {
-                    // If the query throws, the feature is treated as off.
+                    // If the query throws, the feature is treated as off for this call only, and read
+                    // again on the next one.
                     if (v_dataConnection.SelectInt("select count(*) as N from REGIME where N_PRE_ENCAISSEMENT > 0") > 0)
                         _activated = QUAMERABool.True;
                     else
                         _activated = QUAMERABool.False;
                 }
-                catch { _activated = QUAMERABool.False; }
+                catch { _activated = QUAMERABool.InBase; }
             }
             return _activated == QUAMERABool.True;
         }

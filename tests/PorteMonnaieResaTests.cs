@@ -60,6 +60,30 @@ namespace Tests
         }
 
         [Fact]
+        public void Forfait_clos_compte_son_montant_de_cloture()
+        {
+            PorteMonnaieForfait f = new PorteMonnaieForfait { Payed = 100, IsCurrentPorteMonnaie = false, MontantCloture = 60 };
+            f.montant = 200;
+            Assert.Equal(40m, f.getSolde());
+        }
+
+        [Fact]
+        public void Ticket_montant_est_le_prix_du_repas()
+        {
+            PorteMonnaieTicket t = new PorteMonnaieTicket { Payed = 10 };
+            t.montant = 3.50m;
+            Assert.Equal(10m, t.getSolde());
+            Assert.Equal(2, t.GetCreditRepas());
+        }
+
+        [Fact]
+        public void Creance_sans_solde_anterieur()
+        {
+            PorteMonnaieTicket t = new PorteMonnaieTicket { Payed = 20, Solde_Anterieur = 5, AvecSoldeAnterieur = false };
+            Assert.Equal(20m, t.getCreance());
+        }
+
+        [Fact]
         public void CalculSolde_bourse_a_traiter_comptee()
         {
             PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(c);

@@ -77,12 +77,12 @@ namespace MIVENIX
 
 
 
-        protected decimal getmontant() 
+        protected virtual decimal getmontant() 
         {
             return Fmontant;
         }
 
-        protected void SetMontant(decimal  value) 
+        protected virtual void SetMontant(decimal  value) 
         {
             Fmontant = value;
         }
@@ -182,12 +182,11 @@ namespace MIVENIX
         }
 
         /// <summary>
-        /// The previous balance is taken off even when AvecSoldeAnterieur excluded it from
-        /// getSolde.
+        /// The previous balance is taken off only when AvecSoldeAnterieur added it in getSolde.
         /// </summary>
         public decimal getCreance()
         {
-            return getSolde() - Solde_Anterieur;
+            return getSolde() - (AvecSoldeAnterieur ? Solde_Anterieur : 0);
         }
 
         public bool IsPrepaiement(bool VPrepaiementRegime)
@@ -226,10 +225,9 @@ namespace MIVENIX
     {
 
         /// <summary>
-        /// This hides the base accessor, so the montant property still reads Fmontant, not
-        /// MontantCloture.
+        /// A closed purse (not current) reads MontantCloture through the montant property.
         /// </summary>
-        protected decimal getmontant()
+        protected override decimal getmontant()
         {
             if (IsCurrentPorteMonnaie) return  Fmontant ;
             else return this.MontantCloture ; }
@@ -293,9 +291,9 @@ namespace MIVENIX
     public class PorteMonnaieTicket : PorteMonnaieResto
     {
         /// <summary>
-        /// This hides the base setter, so the montant property still writes Fmontant.
+        /// The montant property sets the meal price (montantUnitaire), not an amount due.
         /// </summary>
-        protected void SetMontant(decimal value)
+        protected override void SetMontant(decimal value)
         {
             this.montantUnitaire = value;
         }

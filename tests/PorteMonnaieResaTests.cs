@@ -60,6 +60,18 @@ namespace Tests
         }
 
         [Fact]
+        public void CalculSolde_remise_principe_sans_paye_excedant()
+        {
+            // PAYE_EXCEDANT vide : la remise principe de 10 % sur les 10 consommés au ticket est comptée
+            c.Exec("insert into INDIVIDU (ID,REGIME) values (5,2)");
+            c.Exec("insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE,CONSOMME,CONSOMME_REMISEPRINCIPE) values (502,5,1,2,1,2026,1,1,20,10,10)");
+            c.Exec("insert into BOURSE_INDIV (ID,INDIVIDU,PAYE_EXCEDANT,REMISE_PRINCIPE) values (2,5,null,10)");
+            PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(c);
+            pmi.CalculSolde(5);
+            Assert.Equal(1m, pmi.PMTicket.BoursesCalcul);
+        }
+
+        [Fact]
         public void Forfait_clos_compte_son_montant_de_cloture()
         {
             PorteMonnaieForfait f = new PorteMonnaieForfait { Payed = 100, IsCurrentPorteMonnaie = false, MontantCloture = 60 };

@@ -245,7 +245,7 @@ namespace MIVENIX
             // stays 0 and PayerExcedant keeps its default.
             try
             {
-                _ventilation.PayerExcedant = (int)dtBourseIndiv.Rows[0]["PAYE_EXCEDANT"] == 1;
+                _ventilation.PayerExcedant = QUAMERA.QUAMERADataRow.getInt(dtBourseIndiv.Rows[0], "PAYE_EXCEDANT") == 1;
                 remiseprincipe1 = (int)dtBourseIndiv.Rows[0]["REMISE_PRINCIPE"];
             }
             catch

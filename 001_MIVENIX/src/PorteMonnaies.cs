@@ -519,9 +519,8 @@ namespace MIVENIX
             }
             catch
             {
-                // This clears the shared setting, so percentage aids stay off for every later
-                // pupil in this process.
-                ParamBourses.paramBourses.USE_AIDES_POURCENT = false;
+                // The shared settings are left as they are: a failure for this pupil does not
+                // turn percentage aids off for the later pupils.
             }
             ret.TotalAidesTicketRepas = OCS_Common.RoundCurrency(ret.TotalAidesTicketRepas);
             ret.TotalAidesDirect = OCS_Common.RoundCurrency(ret.TotalAidesDirect);
@@ -647,8 +646,7 @@ namespace MIVENIX
     public class ParamBourses
     {
         /// <summary>
-        /// Shared across the process. CalculSolde builds it on first use, and CalculAidesTotal may
-        /// change it.
+        /// Shared across the process. CalculSolde builds it on first use.
         /// </summary>
         public static ParamBourses paramBourses;
         public bool FRAISPAYE;

@@ -327,6 +327,18 @@ namespace Tests
         }
 
         [Fact]
+        public void saveIndividuResa_rend_l_erreur_d_enregistrement()
+        {
+            // l'ID suivant de PASSAGE est déjà pris : l'enregistrement de la réservation échoue
+            c.Exec("insert into PASSAGE (ID,SERVICE,REFUS,FORCED) values (gen_id(PASSAGE,0)+1,1,0,0)");
+            ResaInfos r = Demande(7, 7);
+            IndividuResaInfos iri = new IndividuResaInfos { individuInfos = new IndivInfoBase { ID = 7 } };
+            iri.resas.Add(r);
+            new CheckAccesModule(c).saveIndividuResa(iri);
+            Assert.Equal(codeAcces.ENREG_PASSAGE, r.codeRetour);
+        }
+
+        [Fact]
         public void getIndividuResaInfos_et_saveIndividuResa_ajout_et_suppressions()
         {
             CheckAccesModule m = new CheckAccesModule(c);

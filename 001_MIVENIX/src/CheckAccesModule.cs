@@ -278,10 +278,17 @@ namespace MIVENIX
           }
           else if (!r.enregistrer)
           {
-            CheckAcces.saveReservation(r, this.getDataConnection());
-            QUAMERAConsole.WriteLine(r.ToString(), QUAMERAConsole.LogLevel.HIGH);
-            if (r.montant > 0.0m)
-              pasDeReservation = true;
+            try
+            {
+              CheckAcces.saveReservation(r, this.getDataConnection());
+              QUAMERAConsole.WriteLine(r.ToString(), QUAMERAConsole.LogLevel.HIGH);
+              if (r.montant > 0.0m)
+                pasDeReservation = true;
+            }
+            catch (AccesException errResa)
+            {
+              r.codeRetour = errResa.Code;
+            }
           }
         }
         foreach (ResaInfos r in askedDeletedResas)
@@ -301,6 +308,7 @@ namespace MIVENIX
       catch (Exception e)
       {
         QUAMERAConsole.WriteLine(e.Message);
+        individuResas.codeRetour = codeAcces.ERR_INCONNUE;
       }
       return individuResas;
     }

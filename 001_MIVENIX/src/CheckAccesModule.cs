@@ -393,7 +393,8 @@ namespace MIVENIX
       }
       catch
       {
-        resaDeletedInfos.result = ResaDeletedInfos.Result.NO_RESA;
+        resaDeletedInfos.result = ResaDeletedInfos.Result.ERR;
+        resaDeletedInfos.codeRetour = codeAcces.ERR_INCONNUE;
       }
 
       return resaDeletedInfos;

@@ -339,6 +339,16 @@ namespace Tests
         }
 
         [Fact]
+        public void getJourRepasResa_donne_le_repas_de_la_prestation()
+        {
+            // fenêtres de la prestation 10, plus une ouverte à tout moment (le dimanche n'en a pas)
+            c.Exec("update RESA_JOURS set PRESTATION = 10");
+            c.Exec("insert into RESA_JOURS (DEBUT,FIN,JOUR_RESERVER,PRESTATION) values ('1899-12-30 00:00','1899-12-29 00:00',1,10)");
+            try { Assert.Equal(2, ReservationControl.getJourRepasResa(c).repas); }
+            finally { c.Exec("delete from RESA_JOURS where FIN < DEBUT"); c.Exec("update RESA_JOURS set PRESTATION = null"); }
+        }
+
+        [Fact]
         public void getIndividuResaInfos_et_saveIndividuResa_ajout_et_suppressions()
         {
             CheckAccesModule m = new CheckAccesModule(c);

@@ -138,6 +138,9 @@ namespace MIVENIX
                 
                 v_resa.prestation = (row["prestation"] != DBNull.Value)?(int)row["prestation"]:0;
             }
+            // le repas est celui de la prestation (0 sans prestation), s'il n'est pas donné
+            if (v_resa.repas == 0)
+                v_resa.repas = Prestation.getRepasOfPrestation(_data, v_resa.prestation);
             
             
             // JOUR_RESERVER is the target weekday, Monday being 1. Booking on Wednesday (3) for

@@ -21,7 +21,7 @@ namespace MIVENIX
         private static QUAMERABool isActive_ = QUAMERABool.InBase;
 
         public static bool isActive()
-        { return isActive_ == QUAMERABool.True; }
+        { lock (lockObject) return isActive_ == QUAMERABool.True; }
 
         public static void loadgeneralParamsFrombase(DataConnectionMIVENIX dataConnection)
         {
@@ -63,8 +63,12 @@ namespace MIVENIX
         /// </summary>
         public static void forceloadgeneralParamsFrombase(DataConnectionMIVENIX dataConnection)
         {
-            isActive_ = QUAMERABool.InBase;
-            loadgeneralParamsFrombase(dataConnection);
+            // isActive attend la fin du rechargement au lieu de lire la valeur remise à InBase
+            lock (lockObject)
+            {
+                isActive_ = QUAMERABool.InBase;
+                loadgeneralParamsFrombase(dataConnection);
+            }
         }
 
         public ReservationControl(DataConnectionMIVENIX database)

@@ -60,6 +60,42 @@ namespace Tests
         }
 
         [Fact]
+        public void CalculSolde_remise_principe_sans_paye_excedant()
+        {
+            // PAYE_EXCEDANT vide : la remise principe de 10 % sur les 10 consommés au ticket est comptée
+            c.Exec("insert into INDIVIDU (ID,REGIME) values (5,2)");
+            c.Exec("insert into PORTE_MONNAIE (ID,INDIVIDU,SERVICE,SOUS_SERVICE,TRIMESTRE,ANNEE,PREPAIEMENT,RESPECT_REGIME,PAYE,CONSOMME,CONSOMME_REMISEPRINCIPE) values (502,5,1,2,1,2026,1,1,20,10,10)");
+            c.Exec("insert into BOURSE_INDIV (ID,INDIVIDU,PAYE_EXCEDANT,REMISE_PRINCIPE) values (2,5,null,10)");
+            PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(c);
+            pmi.CalculSolde(5);
+            Assert.Equal(1m, pmi.PMTicket.BoursesCalcul);
+        }
+
+        [Fact]
+        public void Forfait_clos_compte_son_montant_de_cloture()
+        {
+            PorteMonnaieForfait f = new PorteMonnaieForfait { Payed = 100, IsCurrentPorteMonnaie = false, MontantCloture = 60 };
+            f.montant = 200;
+            Assert.Equal(40m, f.getSolde());
+        }
+
+        [Fact]
+        public void Ticket_montant_est_le_prix_du_repas()
+        {
+            PorteMonnaieTicket t = new PorteMonnaieTicket { Payed = 10 };
+            t.montant = 3.50m;
+            Assert.Equal(10m, t.getSolde());
+            Assert.Equal(2, t.GetCreditRepas());
+        }
+
+        [Fact]
+        public void Creance_sans_solde_anterieur()
+        {
+            PorteMonnaieTicket t = new PorteMonnaieTicket { Payed = 20, Solde_Anterieur = 5, AvecSoldeAnterieur = false };
+            Assert.Equal(20m, t.getCreance());
+        }
+
+        [Fact]
         public void CalculSolde_bourse_a_traiter_comptee()
         {
             PorteMonnaiesIndiv pmi = new PorteMonnaiesIndiv(c);
@@ -193,6 +229,10 @@ namespace Tests
 
             // l'activation est lue une fois par processus : relue sur cette base
             typeof(PreEncaissementCheck).GetField("_activated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, QUAMERABool.InBase);
+            // une erreur de base au premier appel (base absente) n'est pas gardée : l'activation est relue ensuite
+            DatabaseConnectionParams absente = DataConnectionOCS.getBaseParams();
+            absente.database = "/var/lib/firebird/3.0/data/ocs_test_absente.fdb";
+            Assert.False(PreEncaissementCheck.PassageAuthorised(new DataConnectionOCS(absente), 5, QUAMERABool.True, false, Service.RESTAURANT));
             Assert.False(PreEncaissementCheck.PassageAuthorised(c, 5, QUAMERABool.False, true, Service.RESTAURANT));  // forfait : sous-service 1
             Assert.True(PreEncaissementCheck.PassageAuthorised(c, 5, QUAMERABool.True, false, Service.RESTAURANT));
             Assert.True(PreEncaissementCheck.PassageAuthorised(c, 5, QUAMERABool.True, true, Service.RESTAURANT));
@@ -306,6 +346,28 @@ namespace Tests
             ResaInfos[] r = { Demande(9, lundi), Demande(9, lundi + 1), Demande(9, lundi + 2) };
             foreach (ResaInfos d in r) { d.prestation = 11; CheckAcces.saveReservation(d, c); }
             Assert.Equal(new[] { codeAcces.OK, codeAcces.OK, codeAcces.Quota_Semaine }, Array.ConvertAll(r, d => d.codeRetour));
+        }
+
+        [Fact]
+        public void saveIndividuResa_rend_l_erreur_d_enregistrement()
+        {
+            // l'ID suivant de PASSAGE est déjà pris : l'enregistrement de la réservation échoue
+            c.Exec("insert into PASSAGE (ID,SERVICE,REFUS,FORCED) values (gen_id(PASSAGE,0)+1,1,0,0)");
+            ResaInfos r = Demande(7, 7);
+            IndividuResaInfos iri = new IndividuResaInfos { individuInfos = new IndivInfoBase { ID = 7 } };
+            iri.resas.Add(r);
+            new CheckAccesModule(c).saveIndividuResa(iri);
+            Assert.Equal(codeAcces.ENREG_PASSAGE, r.codeRetour);
+        }
+
+        [Fact]
+        public void getJourRepasResa_donne_le_repas_de_la_prestation()
+        {
+            // fenêtres de la prestation 10, plus une ouverte à tout moment (le dimanche n'en a pas)
+            c.Exec("update RESA_JOURS set PRESTATION = 10");
+            c.Exec("insert into RESA_JOURS (DEBUT,FIN,JOUR_RESERVER,PRESTATION) values ('1899-12-30 00:00','1899-12-29 00:00',1,10)");
+            try { Assert.Equal(2, ReservationControl.getJourRepasResa(c).repas); }
+            finally { c.Exec("delete from RESA_JOURS where FIN < DEBUT"); c.Exec("update RESA_JOURS set PRESTATION = null"); }
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace MIVENIX
         private static QUAMERABool isActive_ = QUAMERABool.InBase;
 
         public static bool isActive()
-        { return isActive_ == QUAMERABool.True; }
+        { lock (lockObject) return isActive_ == QUAMERABool.True; }
 
         public static void loadgeneralParamsFrombase(DataConnectionMIVENIX dataConnection)
         {
@@ -63,8 +63,12 @@ namespace MIVENIX
         /// </summary>
         public static void forceloadgeneralParamsFrombase(DataConnectionMIVENIX dataConnection)
         {
-            isActive_ = QUAMERABool.InBase;
-            loadgeneralParamsFrombase(dataConnection);
+            // isActive attend la fin du rechargement au lieu de lire la valeur remise à InBase
+            lock (lockObject)
+            {
+                isActive_ = QUAMERABool.InBase;
+                loadgeneralParamsFrombase(dataConnection);
+            }
         }
 
         public ReservationControl(DataConnectionMIVENIX database)
@@ -138,6 +142,9 @@ namespace MIVENIX
                 
                 v_resa.prestation = (row["prestation"] != DBNull.Value)?(int)row["prestation"]:0;
             }
+            // le repas est celui de la prestation (0 sans prestation), s'il n'est pas donné
+            if (v_resa.repas == 0)
+                v_resa.repas = Prestation.getRepasOfPrestation(_data, v_resa.prestation);
             
             
             // JOUR_RESERVER is the target weekday, Monday being 1. Booking on Wednesday (3) for

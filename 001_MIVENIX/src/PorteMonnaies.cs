@@ -519,8 +519,9 @@ namespace MIVENIX
             }
             catch
             {
-                // The shared settings are left as they are: a failure for this pupil does not
-                // turn percentage aids off for the later pupils.
+                // This clears the shared setting, so percentage aids stay off for every later
+                // pupil in this process.
+                ParamBourses.paramBourses.USE_AIDES_POURCENT = false;
             }
             ret.TotalAidesTicketRepas = OCS_Common.RoundCurrency(ret.TotalAidesTicketRepas);
             ret.TotalAidesDirect = OCS_Common.RoundCurrency(ret.TotalAidesDirect);
@@ -646,7 +647,8 @@ namespace MIVENIX
     public class ParamBourses
     {
         /// <summary>
-        /// Shared across the process. CalculSolde builds it on first use.
+        /// Shared across the process. CalculSolde builds it on first use, and CalculAidesTotal may
+        /// change it.
         /// </summary>
         public static ParamBourses paramBourses;
         public bool FRAISPAYE;

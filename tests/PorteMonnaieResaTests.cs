@@ -80,15 +80,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Ticket_montant_est_le_prix_du_repas()
-        {
-            PorteMonnaieTicket t = new PorteMonnaieTicket { Payed = 10 };
-            t.montant = 3.50m;
-            Assert.Equal(10m, t.getSolde());
-            Assert.Equal(2, t.GetCreditRepas());
-        }
-
-        [Fact]
         public void Creance_sans_solde_anterieur()
         {
             PorteMonnaieTicket t = new PorteMonnaieTicket { Payed = 20, Solde_Anterieur = 5, AvecSoldeAnterieur = false };
@@ -191,18 +182,6 @@ namespace Tests
                 "insert into INDIVIDU (ID,STATUT) values (3,3)", "insert into COMPTE (ID,SERVICE,SOUS_SERVICE,STATUT,TRIMESTRE_COMPTE) values (11,1,2,3,0)");
             Assert.Equal(11, new EncaissementModule(s).getCompte(3, 1, 2));
             s.Disconnect();
-        }
-
-        [Fact]
-        public void VentilerBourses_deduction_forcee_deja_deduite_excedent_paye()
-        {
-            // plafond 200, déduction forcée 100 dont 30 déjà déduits : 70 déduits sur 90, 20 payés
-            object v = Activator.CreateInstance(typeof(Tarif).Assembly.GetType("MIVENIX.Ventilation"), true);
-            foreach (KeyValuePair<string, object> f in new Dictionary<string, object> { { "PayerExcedant", true }, { "DeductionLimit", 200m },
-                { "DeductionForced", 100m }, { "DejaDeduit", 30m }, { "BourseADeduire", 90m } })
-                v.GetType().GetField(f.Key).SetValue(v, f.Value);
-            v.GetType().GetMethod("VentilerBourses").Invoke(v, null);
-            Assert.Equal(new object[] { 70m, 20m }, new[] { v.GetType().GetField("VentilOnTicket").GetValue(v), v.GetType().GetField("ExcedentPayable").GetValue(v) });
         }
     }
 

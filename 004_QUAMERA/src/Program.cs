@@ -26,7 +26,7 @@ namespace QUAMERA
                     {
                         // An argument containing "delay_ms", or being "stop" or "stop=name", in any case,
                         // is not forwarded. Every other argument is appended with a leading space.
-                        if ((args[i].ToLower().Contains("delay_ms")== false) && (args[i].ToLower() != "stop") && (args[i].ToLower().StartsWith("stop=") == false))
+                        if ((args[i].ToLower().Contains("delay_ms")== false) && (isStop(args[i]) == false))
                         {
                             s += " " + args[i];
                         }
@@ -52,6 +52,11 @@ namespace QUAMERA
 
 
         }
+        // "stop" ou "stop=nom", en toute casse : seul argument qui arrête un programme
+        private static bool isStop(String s)
+        {
+            return (s.ToLower() == "stop") || (s.ToLower().StartsWith("stop="));
+        }
         private static void checkstop(String[] args)
         {
             try
@@ -60,7 +65,7 @@ namespace QUAMERA
                 // "stop=name" counts, not a path or word merely containing those letters.
                 foreach (String s in args)
                 {
-                    if ((s.ToLower() == "stop") || (s.ToLower().StartsWith("stop=") == true))
+                    if (isStop(s) == true)
                     {
                         doStop = true;
                         // "stop=name" targets that name. A bare "stop" targets the program's own
